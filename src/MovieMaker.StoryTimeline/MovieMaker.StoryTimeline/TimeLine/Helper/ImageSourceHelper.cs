@@ -1,0 +1,65 @@
+using MovieMaker.DependencyInjection;
+using MovieMaker.Infrastructure.Helpers;
+using MovieMaker.LogFactory;
+using MovieMaker.LogFactory.ITF;
+using MovieMaker.Models.JsonModels;
+using System.Drawing;
+using System.IO;
+using System.Windows;
+using System.Windows.Media;
+
+namespace MovieMaker.StoryTimeline.TimeLine.Helper
+{
+    public class ImageSourceHelper
+    {
+        /// <summary>
+        /// 获取缩略图的宽度
+        /// </summary>
+        public const int THUM_IMAGE_WIDTH = 90;
+
+        /// <summary>
+        /// 获取缩略图的高度
+        /// </summary>
+        public const int THUM_IMAGE_HEIGHT = 90;
+
+        /// <summary>
+        /// 获取图像路径
+        /// </summary>
+        /// <param name="imgPath">图像路径</param>
+        /// <param name="isThumb">是否缩略图</param>
+        /// <returns>ImageSource</returns>
+        public static ImageSource GetImageSource(string imgPath, bool isThumb)
+        {
+            ImageSource imageResouce = MovieMaker.Common.Utls.ImageSourceUtil.GetImageSource(imgPath);
+            return imageResouce;
+        }
+
+        public static string GetThumbImage(string imgPath)
+        {
+            if (!File.Exists(imgPath))
+                return string.Empty;
+            string imgName = Path.GetFileName(imgPath);
+            string tempPath = MovieMaker.Common.Utls.PathUtils.MediaCachePath;
+            if (!Directory.Exists(tempPath))
+                Directory.CreateDirectory(tempPath);
+            string newFileName = Path.Combine(tempPath, imgName);
+            if (!File.Exists(newFileName))
+            {
+                try
+                {
+                    using (Bitmap image = (Bitmap)System.Drawing.Image.FromFile(imgPath))
+                    {
+                        Image tempImage;
+                        tempImage = image.GetThumbnailImage(THUM_IMAGE_WIDTH, THUM_IMAGE_HEIGHT, null, System.IntPtr.Zero);
+                        tempImage.Save(newFileName);
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    Application.Current.GetService<ILog>().Log(LogType.Error, "get thumb(" + imgPath + ") fail", ex);
+                }
+            }
+            return newFileName;
+        }
+    }
+}

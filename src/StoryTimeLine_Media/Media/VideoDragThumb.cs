@@ -1,0 +1,68 @@
+using MovieMaker.Bll.UndoRedo;
+using MovieMaker.Common.DialogService;
+using MovieMaker.Config;
+using MovieMaker.Models;
+using MovieMaker.Models.Model.Enum;
+using MovieMaker.StoryTimeline.TimeLine.DragDrop;
+using MovieMaker.StoryTimeline.TimeLine.Helper;
+using MovieMaker.StoryTimeline.TimeLine.Infrastructure.FilterProcess;
+using MovieMaker.StoryTimeline.TimeLine.Media;
+using MovieMaker.StoryTimeline.TimeLine.Media.Animation;
+using MovieMaker.StoryTimeline.TimeLine.Text;
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using MovieMaker.StoryTimeline.TimeLine.Video.Command;
+
+namespace MovieMaker.StoryTimeline.TimeLine.Video
+{
+    public class VideoDragThumb : DragThumbBase
+    {
+        #region Move
+        private IExecuteCommand Move(TimeLineItemPanel in_timeLineItemPanel, TimeLineItemControl in_audioControl, int time)
+        {
+            return null;
+        }
+        #endregion
+
+        protected override bool CanDragDrop(TimeLineItemControl designerItem)
+        {
+            if (IsNotFound(designerItem))
+            {
+                return false;
+            }
+            return base.CanDragDrop(designerItem);
+        }
+
+        protected override void DragDropComplete(TimeLineItemControl designerItem, DragCompletedEventArgs e)
+        {
+            TimeLinePanel design = designerItem.FindVisualParent<TimeLinePanel>();
+            if (design != null && designerItem.IsSelected)
+            {
+                VideoPanel panel = designerItem.FindVisualParent<VideoPanel>();
+                if (design.GetMediaPanel() != null)
+                {
+                    VideoItem control = designerItem as VideoItem;
+
+                    Point targetPoint = Mouse.GetPosition(panel);
+                    double x = Math.Max(targetPoint.X - itemOffsetX, 0);
+                    if ((x - designerItem.Left) == 0)
+                        return;
+
+                    //检查是否有条件移动(碰撞检查 并不返回 不修改数据库数据）
+                    double validMoveLeft = -1;
+
+                    design.CalcuateStartTime(x, ref validMoveLeft);
+                    if (validMoveLeft < 0)
+                        return;
+
+                    ApiClient.AudioMove(control, (int)validMoveLeft);
+                }
+            }
+
+
+        }
+    }
+}
