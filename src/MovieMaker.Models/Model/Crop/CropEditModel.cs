@@ -1,0 +1,9 @@
+using System;
+
+namespace MovieMaker.Models.Model.Crop
+{
+    [Serializable]
+    public class CropEditModel
+    {
+    }
+}

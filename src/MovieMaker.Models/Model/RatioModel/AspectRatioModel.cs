@@ -1,0 +1,9 @@
+using System;
+
+namespace MovieMaker.Models.Model.RatioModel
+{
+    [Serializable]
+    public class AspectRatioModel
+    {
+    }
+}
