@@ -1,0 +1,6 @@
+namespace MovieMaker.Bll.Services
+{
+    public interface IProjectManager
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace MovieMaker.Bll.UndoRedo
+{
+    public interface IExecuteCommand
+    {
+        void UnExecute();
+    }
+}

@@ -1,0 +1,7 @@
+namespace MovieMaker.Config.Model
+{
+    public class AppConfig
+    {
+        public int SaveProjectRetryMaxCount { get; set; } = 3;
+    }
+}

@@ -1,0 +1,13 @@
+namespace MovieMaker.LogFactory
+{
+    public enum LogType
+    {
+        Debug,
+        Info,
+        Warning,
+        Error,
+        MethodInfo,
+        Operation,
+        PerformanceTest
+    }
+}
