@@ -1,0 +1,1239 @@
+// Stand-in for the editor's project engine, the module behind the bridge paths "Project.*" (/work/shared/ENGINE.md).
+// It holds the project model, carries out each edit the timeline sends through ApiClient, raises the
+// ProjectOperEntity events the timeline applies, keeps undo/redo as whole-model snapshots and saves/restores
+// the project as a JSON file (.mmm). No rendering; no WPF types.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MovieMaker.Bridge.Models;
+using MovieMaker.Common.Utls;
+using MovieMaker.Infrastructure.Helpers;
+using MovieMaker.Models;
+using MovieMaker.Models.JsonModels;
+using MovieMaker.Models.Model.Crop;
+using MovieMaker.Models.Model.EnumType;
+using MovieMaker.Models.Model.RatioModel;
+using MovieMaker.Stubs.Preview;
+using Newtonsoft.Json;
+
+namespace MovieMaker.Stubs.Project
+{
+    public class ProjectModule
+    {
+        /// <summary>The project as saved to the .mmm file and kept in the undo snapshots.</summary>
+        public class ProjectData
+        {
+            public AspectRatioModel AspectRatio { get; set; }
+            public List<AddClipContent> Clips { get; set; } = new List<AddClipContent>();
+            public List<AddTransitionContent> Transitions { get; set; } = new List<AddTransitionContent>();
+            public List<AudioClipContent> Audios { get; set; } = new List<AudioClipContent>();
+            /// <summary>Bottom first; list index i is TrackLevel i+1.</summary>
+            public List<AddTrackContent> Tracks { get; set; } = new List<AddTrackContent>();
+            public List<AddClipContent> Texts { get; set; } = new List<AddClipContent>();
+            public Dictionary<string, CropEditModel> Crops { get; set; } = new Dictionary<string, CropEditModel>();
+            public int TrackCounter { get; set; }
+        }
+
+        private const int MAX_TEXT_TRACK = 9;
+        private const int MAX_PICTURE_LENGTH = 750;
+        // SeekTime of a posted event that is set to the play head when the events are raised
+        private const int SEEK_PH = int.MinValue;
+
+        private readonly PreviewModule m_preview;
+        private readonly Dictionary<string, Func<object, bool>> m_ops;
+        private readonly List<Action<ProjectOperEntity>> m_subscribers = new List<Action<ProjectOperEntity>>();
+        private readonly Stack<string> m_undo = new Stack<string>();
+        private readonly Stack<string> m_redo = new Stack<string>();
+        private List<ProjectOperEntity> m_events = new List<ProjectOperEntity>();
+        private ProjectData m_data = new ProjectData();
+        private string m_path;
+        private bool m_changed;
+
+        public ProjectModule(PreviewModule preview)
+        {
+            m_preview = preview;
+            m_preview.GetLength = () => Length;
+            m_ops = new Dictionary<string, Func<object, bool>>
+            {
+                ["MaterialAddFromMaterial"] = d => AddMaterials((BatchMaterialAddEntity)d),
+                ["BatchPasteClips"] = d => Paste((BatchPasteClipEntity)d),
+                ["MaterialBatchDelete"] = d => Delete((MaterialBatchDeleteEntity)d),
+                ["MediaFullSplit"] = d => FullSplit((MediaFullSplitEntity)d),
+                ["BatchSplit"] = d => BatchSplit((BatchSplitEntity)d),
+                ["SwitchMedisReverse"] = d => Reverse((AddClipContent)d),
+                ["SetMedisSpeedReverse"] = d => MediaSpeed((MedisSpeedReverseEntity)d),
+                ["MediaMove"] = d => MediaMove((MediaMoveEntity)d),
+                ["TrimMedia"] = d => Trim(((MedisTrimEntity)d).ClipContent, c => N(c.In) + ((MedisTrimEntity)d).TrimLeft, c => N(c.Out) + ((MedisTrimEntity)d).TrimRight),
+                ["MediaFullTrim"] = d => Trim(((MediaFullTrimEntity)d).ClipContent, c => ((MediaFullTrimEntity)d).In, c => ((MediaFullTrimEntity)d).Out),
+                ["SetMedisMute"] = d => Mute((MedisMuteEntity)d),
+                ["MedisEffectDelete"] = d => RemoveEffect(((MedisEffectDeleteEntity)d).ClipContent, MaterialType.FadeTransition, ProjectOperStatus.MedisEffectChange),
+                ["MedisMotionDelete"] = d => RemoveEffect(((MedisMotionDeleteEntity)d).ClipContent, MaterialType.Rolling, ProjectOperStatus.MedisMotionChange),
+                ["MedisVisualEffectDelete"] = d => RemoveEffect(((MedisVisualEffectDeleteEntity)d).ClipContent, MaterialType.VisualFilter, ProjectOperStatus.AfterMedisVisualEffectChange),
+                ["MediaEffectApplyAll"] = d => EffectApplyAll((MediaEffectApplyAllEntity)d),
+                ["MedisCropEdit"] = d => Crop(((MedisCropEditEntity)d).ClipContent, ((MedisCropEditEntity)d).DesEditProperties),
+                ["MedisCropDelete"] = d => Crop((AddClipContent)d, null),
+                ["AudioTrim"] = d => AudioTrim((AudioTrimEntity)d),
+                ["AudioMove"] = d => AudioMove((AudioMoveEntity)d),
+                ["SetAudioSpeedReverse"] = d => AudioSpeed((AudioSpeedReverseEntity)d),
+                ["TextTrim"] = d => TextTrim((AnimationTextTrimEntity)d),
+                ["AnimationTrim"] = d => TextTrim((AnimationTextTrimEntity)d),
+                ["TextMove"] = d => TextMove((AnimationTextMoveEntity)d),
+                ["AnimationMove"] = d => TextMove((AnimationTextMoveEntity)d),
+                ["TransitionMove"] = d => TransitionMove((TransitionMoveEntity)d),
+                ["TransitionApplyAll"] = d => TransitionApplyAll((TransitionApplyAllEntity)d),
+                ["AddEmptyTrack"] = d => m_data.Tracks.Count < MAX_TEXT_TRACK && NewTrack() != null,
+                ["DeleteEmptyTrack"] = d => DeleteEmptyTrack(),
+            };
+        }
+
+        /// <summary>Project length L in frames (0 when empty); kept up to date by Commit.</summary>
+        public int Length { get; private set; }
+
+        private List<AddClipContent> Clips => m_data.Clips;
+
+        private static int MinLen => Math.Max(TimeConverter.GetMinFPS(), 1);
+
+        public ResponseEntity Handle(string method, RequestEntity request)
+        {
+            object data = request.Data;
+            switch (method)
+            {
+                case "SetProjectOperEvent":
+                    m_subscribers.Add(((ProjectOperEventEntity)data).OnProjectOperEvent);
+                    return Reply(null);
+                case "GetProjectTotalTime":
+                    return Reply(Length > 0 ? TimeConverter.GetOut(Length) : 0);
+                case "IsNewProject":
+                    return Reply(m_path == null);
+                case "ProjectChanged":
+                    return Reply(m_changed);
+                case "CanUndo":
+                    return Reply(m_undo.Count > 0);
+                case "CanRedo":
+                    return Reply(m_redo.Count > 0);
+                case "Undo":
+                    Step(m_undo, m_redo);
+                    return Reply(null);
+                case "Redo":
+                    Step(m_redo, m_undo);
+                    return Reply(null);
+                case "SaveProject":
+                    return Reply(Save(data as string));
+                case "CreateProject":
+                    Load(new ProjectData { AspectRatio = (AspectRatioModel)data }, null, false);
+                    Post(ProjectOperStatus.CleanStoryTimeline);
+                    Post(ProjectOperStatus.AfterChangeAspectRatio).AspectRatio = m_data.AspectRatio;
+                    Post(ProjectOperStatus.AfterCreateProject);
+                    Flush();
+                    return Reply(true);
+                case "RestoreProject":
+                    return Restore((Tuple<string, bool>)data);
+            }
+            if (!m_ops.TryGetValue(method, out var op))
+            {
+                return new ResponseEntity { Code = 0, Msg = "Unknown path Project." + method };
+            }
+            string before = Snapshot();
+            m_events = new List<ProjectOperEntity>();
+            if (op(data))
+            {
+                Commit();
+                m_undo.Push(before);
+                m_redo.Clear();
+                m_changed = true;
+                Flush();
+            }
+            return Reply(null);
+        }
+
+        #region Events
+        private static ResponseEntity Reply(object data)
+        {
+            return new ResponseEntity { Code = 1, Data = data };
+        }
+
+        private static ProjectOperEntity Make(ProjectOperStatus status, AddClipContent clip = null, object tag = null)
+        {
+            return new ProjectOperEntity { Status = status, ClipContent = clip, Tag = tag };
+        }
+
+        private ProjectOperEntity Post(ProjectOperStatus status, AddClipContent clip = null, object tag = null)
+        {
+            var e = Make(status, clip, tag);
+            e.SeekTime = SEEK_PH;
+            m_events.Add(e);
+            return e;
+        }
+
+        private void PostAudio(ProjectOperStatus status, AudioClipContent audio)
+        {
+            Post(status).AudioClipContent = audio;
+        }
+
+        private static ProjectOperEntity MakeTransAdd(ProjectOperStatus status, AddTransitionContent t)
+        {
+            string thumb = t.RawModel?.ThumImagePath;
+            var e = Make(status, null, string.IsNullOrEmpty(thumb) ? "transition" : thumb);
+            e.TransitionContent = t;
+            return e;
+        }
+
+        private void PostTransAdd(AddTransitionContent t)
+        {
+            if (t != null)
+            {
+                var e = MakeTransAdd(ProjectOperStatus.TransitionAdd, t);
+                e.SeekTime = SEEK_PH;
+                m_events.Add(e);
+            }
+        }
+
+        /// <summary>BREAK: the timeline un-shrinks the clips of each removed transition and empties its slot.</summary>
+        private void Break(IEnumerable<AddTransitionContent> removed)
+        {
+            foreach (var t in removed)
+            {
+                Post(ProjectOperStatus.TransitionDelete).TransitionContent = t;
+            }
+        }
+
+        /// <summary>Raises the posted events, after the model is updated, with the play head and the length filled in.</summary>
+        private void Flush()
+        {
+            var events = m_events;
+            m_events = new List<ProjectOperEntity>();
+            foreach (var e in events)
+            {
+                if (e.SeekTime == SEEK_PH)
+                {
+                    e.SeekTime = m_preview.Frame;
+                }
+                e.TotalTime = Length;
+                foreach (var subscriber in m_subscribers.ToList())
+                {
+                    subscriber(e);
+                }
+            }
+        }
+        #endregion
+
+        #region Model helpers
+        private static int N(string value) => int.Parse(value);
+
+        private static string S(int value) => value.ToString();
+
+        private static string NewId() => Guid.NewGuid().ToString();
+
+        private static T Copy<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
+
+        private static int Len(AddClipContent c) => TimeConverter.GetFPSLength(N(c.Out) - N(c.In));
+
+        private static bool IsPicture(AddClipContent c) => c.RawModel?.Category == MediaType.Pictures;
+
+        private static bool IsAnimation(AddClipContent c) => c.RawModel?._Type == MaterialType.FrameAnimation;
+
+        private static void Place(AddClipContent c, int begin, int length)
+        {
+            c.BeginTime = begin;
+            c.Duration = length;
+            c.EndTime = begin + TimeConverter.GetOut(length);
+            c.BlankLength = S(begin);
+        }
+
+        private static T Live<T>(List<T> list, Func<T, string> id, T item) where T : class
+        {
+            return item == null ? null : list.FirstOrDefault(x => id(x) == id(item));
+        }
+
+        private AddClipContent LiveClip(AddClipContent c) => Live(Clips, x => x.ID, c);
+
+        private AudioClipContent LiveAudio(AudioClipContent a) => Live(m_data.Audios, x => x.ClipData?.ID, a);
+
+        private AddClipContent LiveText(AddClipContent c) => Live(m_data.Texts, x => x.ID, c);
+
+        private AddTransitionContent TransAfter(AddClipContent a) => m_data.Transitions.FirstOrDefault(t => t.ClipAID == a.ID);
+
+        /// <summary>Renumbers the clips, lays out the main track, sorts the audio, and updates L and the play head.</summary>
+        private void Commit()
+        {
+            int time = 0;
+            for (int i = 0; i < Clips.Count; i++)
+            {
+                int length = Len(Clips[i]);
+                Clips[i].Index = i;
+                Place(Clips[i], time, length);
+                time += length;
+            }
+            int end = time;
+            m_data.Audios = m_data.Audios.OrderBy(a => a.ClipData.BeginTime).ToList();
+            for (int i = 0; i < m_data.Audios.Count; i++)
+            {
+                var c = m_data.Audios[i].ClipData;
+                c.Index = i;
+                Place(c, c.BeginTime, Len(c));
+                end = Math.Max(end, c.BeginTime + c.Duration);
+            }
+            foreach (var c in m_data.Texts)
+            {
+                c.In = "0";
+                c.Out = S(TimeConverter.GetOut(c.Duration));
+                Place(c, c.BeginTime, c.Duration);
+                end = Math.Max(end, c.BeginTime + c.Duration);
+            }
+            Length = end;
+            m_preview.Frame = Math.Max(0, Math.Min(m_preview.Frame, end - 1));
+        }
+
+        private static AddClipContent NewClip(MaterialModel material)
+        {
+            var raw = Copy(material);
+            bool video = raw.Category != MediaType.Pictures && string.IsNullOrEmpty(raw.TextType) && raw.FpsLength > 0;
+            int clipIn = video ? raw.In : 0;
+            int length = video ? raw.FpsLength - raw.In
+                : Math.Min(raw.FpsLength > 0 ? raw.FpsLength : TimeConverter.ConverterToFrame(5), MAX_PICTURE_LENGTH);
+            return new AddClipContent
+            {
+                ID = NewId(),
+                RawModel = raw,
+                In = S(clipIn),
+                Out = S(clipIn + length - 1),
+                BlankLength = "0",
+                Resource = string.IsNullOrEmpty(raw.SourceFileAddress) ? raw.PreviewPath ?? string.Empty : raw.SourceFileAddress,
+                MltService = "avformat",
+                Type = string.Empty,
+                TrackID = string.Empty,
+            };
+        }
+
+        private static bool Overlaps(IEnumerable<AddClipContent> clips, int begin, int length, string exceptId)
+        {
+            return clips.Any(x => x.ID != exceptId && begin < x.BeginTime + x.Duration && x.BeginTime < begin + length);
+        }
+
+        private bool TextOverlaps(string trackId, int begin, int length, string exceptId)
+        {
+            return Overlaps(m_data.Texts.Where(x => x.TrackID == trackId), begin, length, exceptId);
+        }
+
+        private IEnumerable<AddClipContent> AudioClips => m_data.Audios.Select(a => a.ClipData);
+
+        /// <summary>Places an audio clip at cursor or after the clip covering it, cut at the next clip's start (§1.4).</summary>
+        private bool PlaceAudio(AddClipContent c, ref int cursor)
+        {
+            int start = Math.Max(0, cursor);
+            AddClipContent cover;
+            while ((cover = AudioClips.FirstOrDefault(x => x.BeginTime <= start && start < x.BeginTime + x.Duration)) != null)
+            {
+                start = cover.BeginTime + cover.Duration;
+            }
+            int next = AudioClips.Select(x => x.BeginTime).Where(b => b > start).DefaultIfEmpty(int.MaxValue).Min();
+            int length = Math.Min(Len(c), next - start);
+            if (length <= MinLen)
+            {
+                return false;
+            }
+            c.Out = S(N(c.In) + length - 1);
+            Place(c, start, length);
+            cursor = start + length;
+            return true;
+        }
+
+        private AddTrackContent NewTrack()
+        {
+            var track = new AddTrackContent { ID = "Track" + (++m_data.TrackCounter) };
+            m_data.Tracks.Add(track);
+            Post(ProjectOperStatus.TrackAdd).TrackContent = track;
+            Post(ProjectOperStatus.AfterTrackAdd);
+            return track;
+        }
+
+        private static void CopyHtml(string sourceId, string copyId)
+        {
+            foreach (string suffix in new[] { ".HTML", "_fullscreen.HTML" })
+            {
+                string source = Path.Combine(PathUtils.TempFilesCachPath, sourceId + suffix);
+                if (File.Exists(source))
+                {
+                    File.Copy(source, Path.Combine(PathUtils.TempFilesCachPath, copyId + suffix), true);
+                }
+            }
+        }
+        #endregion
+
+        #region Transitions, speed, effects
+        /// <summary>Frames of a clip still free for transitions: its length - m - the transitions on it (except one).</summary>
+        private int Room(AddClipContent c, AddTransitionContent except)
+        {
+            int used = m_data.Transitions.Where(t => t != except && t.ClipBID == c.ID).Sum(t => N(t.Out))
+                + m_data.Transitions.Where(t => t != except && t.ClipAID == c.ID).Sum(t => N(t.In));
+            return Len(c) - MinLen - used;
+        }
+
+        /// <summary>Removes the transitions whose clips are gone, no longer neighbours, or too short for them.</summary>
+        private List<AddTransitionContent> Prune()
+        {
+            var removed = new List<AddTransitionContent>();
+            foreach (var t in m_data.Transitions.ToList())
+            {
+                int a = Clips.FindIndex(c => c.ID == t.ClipAID);
+                if (a < 0 || a + 1 >= Clips.Count || Clips[a + 1].ID != t.ClipBID
+                    || N(t.In) > Room(Clips[a], t) || N(t.Out) > Room(Clips[a + 1], t))
+                {
+                    m_data.Transitions.Remove(t);
+                    removed.Add(t);
+                }
+            }
+            return removed;
+        }
+
+        /// <summary>Creates a transition between a and b, shortened to fit (§1.3); null if nothing fits.</summary>
+        private AddTransitionContent MakeTrans(MaterialModel raw, TransitionType type, AddClipContent a, AddClipContent b, int transIn, int transOut)
+        {
+            transIn = Math.Min(transIn, Room(a, null));
+            transOut = Math.Min(transOut, Room(b, null));
+            if (transIn < 0 || transOut < 0 || transIn + transOut <= 0)
+            {
+                return null;
+            }
+            var t = new AddTransitionContent
+            {
+                ID = NewId(),
+                RawModel = Copy(raw),
+                ClipAID = a.ID,
+                ClipBID = b.ID,
+                In = S(transIn),
+                Out = S(transOut),
+                TransitionType = type,
+                Duration = TimeConverter.ConverterToTime(transIn + transOut),
+            };
+            m_data.Transitions.Add(t);
+            return t;
+        }
+
+        private AddTransitionContent NewTrans(MaterialModel material, AddClipContent a, AddClipContent b)
+        {
+            int length = material.FpsLength > 0 ? material.FpsLength : TimeConverter.ConverterToFrame(1);
+            return MakeTrans(material, TransitionType.Between, a, b, length / 2, length - length / 2);
+        }
+
+        /// <summary>Re-creates a broken transition on a new pair, if it was broken and the pair exists.</summary>
+        private void Remake(AddTransitionContent old, List<AddTransitionContent> broken, AddClipContent a, AddClipContent b)
+        {
+            if (old != null && b != null && broken.Contains(old))
+            {
+                PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, a, b, N(old.In), N(old.Out)));
+            }
+        }
+
+        /// <summary>Reads "[-]speed:path" (§1.6).</summary>
+        private static double SpeedOf(AddClipContent c, out bool reverse, out string path)
+        {
+            path = c.Resource ?? string.Empty;
+            reverse = false;
+            int colon = path.IndexOf(':');
+            if (c.MltService != "timewarp" || colon < 0)
+            {
+                return 1;
+            }
+            string head = path.Substring(0, colon);
+            path = path.Substring(colon + 1);
+            reverse = head.StartsWith("-");
+            return double.Parse(head.TrimStart('-'));
+        }
+
+        /// <summary>Warped source length at the given speed.</summary>
+        private static int SourceLength(AddClipContent c, double speed)
+        {
+            return c.RawModel.FpsLength > 0 ? (int)Math.Floor(c.RawModel.FpsLength / speed) : int.MaxValue / 2;
+        }
+
+        /// <summary>Applies a speed and reverse state (§1.6); maxLength caps the length. False if nothing changes, the source length is unknown, or it does not fit.</summary>
+        private static bool SetSpeed(AddClipContent c, double speed, bool reverse, int maxLength)
+        {
+            double oldSpeed = SpeedOf(c, out bool oldReverse, out string path);
+            if ((speed == oldSpeed && reverse == oldReverse) || c.RawModel.FpsLength <= 0)
+            {
+                return false;
+            }
+            int sourceLength = SourceLength(c, speed);
+            int clipIn = N(c.In);
+            int length = Len(c);
+            if (speed != oldSpeed)
+            {
+                clipIn = (int)Math.Floor(clipIn * oldSpeed / speed);
+                length = Math.Max((int)Math.Round(length * oldSpeed / speed), MinLen + 1);
+            }
+            length = Math.Min(Math.Min(length, sourceLength), maxLength);
+            if (length <= MinLen)
+            {
+                return false;
+            }
+            clipIn = Math.Max(0, Math.Min(clipIn, sourceLength - length));
+            int clipOut = clipIn + length - 1;
+            if (reverse != oldReverse)
+            {
+                int mirroredIn = sourceLength - 1 - clipOut;
+                clipOut = sourceLength - 1 - clipIn;
+                clipIn = mirroredIn;
+            }
+            bool warp = speed != 1 || reverse;
+            c.In = S(clipIn);
+            c.Out = S(clipOut);
+            c.MltService = warp ? "timewarp" : "avformat";
+            c.Resource = warp ? (reverse ? "-" : string.Empty) + speed + ":" + path : path;
+            return true;
+        }
+
+        /// <summary>Adds or replaces the clip's effect of one kind (§1.7) and posts the badge event.</summary>
+        private AddClipContent SetEffect(MaterialModel material, int index, MaterialType kind, ProjectOperStatus status)
+        {
+            if (material == null || index < 0 || index >= Clips.Count)
+            {
+                return null;
+            }
+            var clip = Clips[index];
+            var raw = Copy(material);
+            raw._Type = kind;
+            clip.EffectIds.RemoveAll(f => f.RawModel?._Type == kind);
+            clip.EffectIds.Add(new AddFilterContent { ID = NewId(), RawModel = raw });
+            Post(status, clip, status == ProjectOperStatus.AfterMedisVisualEffectChange ? null : (object)true);
+            return clip;
+        }
+        #endregion
+
+        #region Adding, pasting, deleting
+        private bool AddMaterials(BatchMaterialAddEntity e)
+        {
+            int oldLength = Length;
+            bool added = false;
+            var effectTarget = SetEffect(e.Effect?.Material, e.Effect?.Index ?? -1, MaterialType.FadeTransition, ProjectOperStatus.MedisEffectChange);
+            effectTarget = SetEffect(e.Motion?.Material, e.Motion?.Index ?? -1, MaterialType.Rolling, ProjectOperStatus.MedisMotionChange) ?? effectTarget;
+            effectTarget = SetEffect(e.VisualEffects?.Material, e.VisualEffects?.Index ?? -1, MaterialType.VisualFilter, ProjectOperStatus.AfterMedisVisualEffectChange) ?? effectTarget;
+
+            if (e.Trans?.Material != null && e.Trans.Index >= 0 && e.Trans.Index + 1 < Clips.Count)
+            {
+                var old = TransAfter(Clips[e.Trans.Index]);
+                if (old != null)
+                {
+                    m_data.Transitions.Remove(old);
+                    Break(new[] { old });
+                }
+                var t = NewTrans(e.Trans.Material, Clips[e.Trans.Index], Clips[e.Trans.Index + 1]);
+                PostTransAdd(t);
+                added |= old != null || t != null;
+            }
+
+            if (e.Media?.Materials?.Count > 0)
+            {
+                var inserted = new List<AddClipContent>();
+                for (int j = 0; j < e.Media.Materials.Count; j++)
+                {
+                    var material = e.Media.Materials[j];
+                    int at = string.IsNullOrEmpty(material.TextType) ? e.Media.Index : e.Media.TitleIndex;
+                    var clip = NewClip(material);
+                    Clips.Insert(at < 0 ? Clips.Count : Math.Min(at + j, Clips.Count), clip);
+                    inserted.Add(clip);
+                }
+                PostInserted(inserted);
+                added = true;
+            }
+
+            if (e.Audio?.Materials != null)
+            {
+                int cursor = e.Audio.StartTime;
+                var placed = new List<AudioClipContent>();
+                foreach (var material in e.Audio.Materials)
+                {
+                    var audio = new AudioClipContent { ClipData = NewClip(material) };
+                    if (PlaceAudio(audio.ClipData, ref cursor))
+                    {
+                        m_data.Audios.Add(audio);
+                        placed.Add(audio);
+                    }
+                }
+                placed.OrderBy(a => a.ClipData.BeginTime).ToList().ForEach(a => PostAudio(ProjectOperStatus.AudioAddedEvent, a));
+                added |= placed.Count > 0;
+            }
+
+            if (e.Animation != null)
+            {
+                added |= AddText(e.Animation.Material, e.Animation.StartTime, e.Animation.TrackLevel, e.Animation.Duration, MaterialType.FrameAnimation);
+            }
+            if (e.Text != null)
+            {
+                added |= AddText(e.Text.Material, e.Text.StartTime, e.Text.TrackLevel, e.Text.Duration, MaterialType.AddText);
+            }
+
+            if (!added && effectTarget == null)
+            {
+                return false;
+            }
+            Commit();
+            var close = Post(ProjectOperStatus.AfterBatchMaterialAdd, null, added || Length != oldLength);
+            if (effectTarget != null)
+            {
+                close.RefreshProperty = RefreshUIProperty.Update;
+                close.ClipContent = effectTarget;
+            }
+            return true;
+        }
+
+        /// <summary>After clips were inserted into the main track: BREAK the transitions that no longer fit, then MedisAdd in ascending Index.</summary>
+        private void PostInserted(List<AddClipContent> inserted)
+        {
+            Break(Prune());
+            foreach (var clip in Clips.Where(inserted.Contains))
+            {
+                Post(ProjectOperStatus.MedisAdd, clip);
+            }
+        }
+
+        private bool AddText(MaterialModel material, int start, int trackLevel, int duration, MaterialType kind)
+        {
+            if (material == null || duration <= MinLen || start < 0)
+            {
+                return false;
+            }
+            var track = trackLevel >= 1 && trackLevel <= m_data.Tracks.Count ? m_data.Tracks[trackLevel - 1] : null;
+            if (track == null ? m_data.Tracks.Count >= MAX_TEXT_TRACK : TextOverlaps(track.ID, start, duration, null))
+            {
+                return false;
+            }
+            track = track ?? NewTrack();
+            var clip = NewClip(material);
+            clip.RawModel._Type = kind;
+            clip.TrackID = track.ID;
+            Place(clip, start, duration);
+            m_data.Texts.Add(clip);
+            Post(kind == MaterialType.FrameAnimation ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, clip);
+            return true;
+        }
+
+        private bool Paste(BatchPasteClipEntity e)
+        {
+            var copies = (e.Clips ?? new List<AddClipContent>()).Select(source =>
+            {
+                var copy = Copy(source);
+                copy.ID = NewId();
+                copy.EffectIds.ForEach(f => f.ID = NewId());
+                return Tuple.Create(source, copy);
+            }).ToList();
+
+            int at = e.IndexMedia < 0 ? Clips.Count : Math.Min(e.IndexMedia, Clips.Count);
+            var main = copies.Where(p => string.IsNullOrEmpty(p.Item1.TrackID)).Select(p => p.Item2).ToList();
+            main.ForEach(c => Clips.Insert(at++, c));
+            PostInserted(main);
+            bool pasted = main.Count > 0;
+
+            foreach (var pair in copies.Where(p => !string.IsNullOrEmpty(p.Item1.TrackID)))
+            {
+                var clip = pair.Item2;
+                Func<string, bool> free = id => m_data.Tracks.Any(t => t.ID == id) && !TextOverlaps(id, e.StartTime, clip.Duration, null);
+                string trackId = new[] { e.TextAnimationTrackId, pair.Item1.TrackID }.Concat(m_data.Tracks.Select(t => t.ID)).FirstOrDefault(free);
+                if (trackId == null && m_data.Tracks.Count < MAX_TEXT_TRACK)
+                {
+                    trackId = NewTrack().ID;
+                }
+                if (trackId == null)
+                {
+                    continue;
+                }
+                clip.TrackID = trackId;
+                Place(clip, e.StartTime, clip.Duration);
+                m_data.Texts.Add(clip);
+                CopyHtml(pair.Item1.ID, clip.ID);
+                Post(IsAnimation(clip) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, clip);
+                pasted = true;
+            }
+
+            int cursor = e.StartTime;
+            foreach (var source in e.AudioClips ?? new List<AudioClipContent>())
+            {
+                var audio = Copy(source);
+                audio.ClipData.ID = NewId();
+                if (PlaceAudio(audio.ClipData, ref cursor))
+                {
+                    m_data.Audios.Add(audio);
+                    PostAudio(ProjectOperStatus.AudioAddedEvent, audio);
+                    pasted = true;
+                }
+            }
+
+            if (pasted)
+            {
+                Post(ProjectOperStatus.AfterBatchMaterialAdd, null, true);
+            }
+            return pasted;
+        }
+
+        private bool Delete(MaterialBatchDeleteEntity e)
+        {
+            var clips = (e.Medias ?? new List<AddClipContent>()).Select(LiveClip).Where(c => c != null).Distinct().ToList();
+            var texts = (e.Texts ?? new List<AddClipContent>()).Concat(e.Animations ?? new List<AddClipContent>())
+                .Select(LiveText).Where(c => c != null).Distinct().ToList();
+            var audios = (e.Audios ?? new List<AudioClipContent>()).Select(LiveAudio).Where(a => a != null).Distinct().ToList();
+            var transitions = (e.Transitions ?? new List<AddTransitionContent>())
+                .Select(t => Live(m_data.Transitions, x => x?.ID, t)).Where(t => t != null).Distinct().ToList();
+            if (clips.Count + texts.Count + audios.Count + transitions.Count == 0)
+            {
+                return false;
+            }
+            transitions.ForEach(t => m_data.Transitions.Remove(t));
+            Clips.RemoveAll(clips.Contains);
+            Break(transitions.Concat(Prune()));
+            clips.ForEach(c => Post(ProjectOperStatus.MedisDelete, c));
+            foreach (var c in texts)
+            {
+                m_data.Texts.Remove(c);
+                Post(IsAnimation(c) ? ProjectOperStatus.DeleteTextAnimation : ProjectOperStatus.DeleteText, c);
+            }
+            foreach (var a in audios)
+            {
+                m_data.Audios.Remove(a);
+                PostAudio(ProjectOperStatus.AudioDeleteEvent, a);
+            }
+            Post(ProjectOperStatus.AfterBatchMaterialDelete);
+            return true;
+        }
+        #endregion
+
+        #region Main-track edits
+        private bool FullSplit(MediaFullSplitEntity e)
+        {
+            var clip = LiveClip(e.ClipContent);
+            var segments = (e.SplitTimes ?? new List<Tuple<int, int, string, string>>()).Where(s => s.Item2 - s.Item1 + 1 > MinLen).ToList();
+            if (clip == null || segments.Count == 0)
+            {
+                return false;
+            }
+            int k = Clips.IndexOf(clip);
+            var next = k + 1 < Clips.Count ? Clips[k + 1] : null;
+            var right = TransAfter(clip);
+            var parts = segments.Select((s, i) =>
+            {
+                var part = i == 0 ? clip : Copy(clip);
+                part.ID = i == 0 ? clip.ID : NewId();
+                part.In = S(s.Item1);
+                part.Out = S(s.Item2);
+                return part;
+            }).ToList();
+            Clips.InsertRange(k + 1, parts.Skip(1));
+            var broken = Prune();
+            Break(broken);
+            Post(ProjectOperStatus.MedisTrim, clip);
+            parts.Skip(1).ToList().ForEach(p => Post(ProjectOperStatus.MedisAdd, p));
+            Remake(right, broken, parts.Last(), next);
+            Post(ProjectOperStatus.AfterFullSplit);
+            return true;
+        }
+
+        private bool CanSplit(AddClipContent c, int splitTime, int length)
+        {
+            int offset = splitTime - c.BeginTime;
+            return offset >= MinLen && offset <= length - MinLen;
+        }
+
+        private bool BatchSplit(BatchSplitEntity e)
+        {
+            int time = e.SplitTime;
+            bool split = false;
+            var clip = (e.Medias ?? new List<AddClipContent>()).Select(LiveClip).FirstOrDefault(c => c != null);
+            if (clip != null && CanSplit(clip, time, Len(clip)))
+            {
+                int k = Clips.IndexOf(clip);
+                var next = k + 1 < Clips.Count ? Clips[k + 1] : null;
+                var right = TransAfter(clip);
+                var second = Copy(clip);
+                second.ID = NewId();
+                second.In = S(N(clip.In) + time - clip.BeginTime);
+                clip.Out = S(N(clip.In) + time - clip.BeginTime - 1);
+                Clips.Insert(k + 1, second);
+                var broken = Prune();
+                Break(broken);
+                Post(ProjectOperStatus.MedisTrim, clip);
+                Post(ProjectOperStatus.MedisAdd, second);
+                Remake(right, broken, second, next);
+                split = true;
+            }
+            foreach (var audio in (e.Audios ?? new List<AudioClipContent>()).Select(LiveAudio).Where(a => a != null).Distinct().ToList())
+            {
+                var first = audio.ClipData;
+                int length = Len(first);
+                if (!CanSplit(first, time, length))
+                {
+                    continue;
+                }
+                int offset = time - first.BeginTime;
+                var second = Copy(audio);
+                second.ClipData.ID = NewId();
+                second.ClipData.In = S(N(first.In) + offset);
+                Place(second.ClipData, time, length - offset);
+                first.Out = S(N(first.In) + offset - 1);
+                Place(first, first.BeginTime, offset);
+                m_data.Audios.Add(second);
+                PostAudio(ProjectOperStatus.AudioTrimEvent, audio);
+                PostAudio(ProjectOperStatus.AudioAddedEvent, second);
+                split = true;
+            }
+            var texts = (e.Texts ?? new List<AddClipContent>()).Concat(e.Animations ?? new List<AddClipContent>());
+            foreach (var first in texts.Select(LiveText).Where(c => c != null).Distinct().ToList())
+            {
+                if (!CanSplit(first, time, first.Duration))
+                {
+                    continue;
+                }
+                var second = Copy(first);
+                second.ID = NewId();
+                Place(second, time, first.BeginTime + first.Duration - time);
+                Place(first, first.BeginTime, time - first.BeginTime);
+                m_data.Texts.Add(second);
+                CopyHtml(first.ID, second.ID);
+                Post(ProjectOperStatus.UpdateTextAnimationDuration, first);
+                Post(IsAnimation(second) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, second);
+                split = true;
+            }
+            if (split)
+            {
+                Post(ProjectOperStatus.AfterBatchSplit).SeekTime = time;
+            }
+            return split;
+        }
+
+        private bool Reverse(AddClipContent data)
+        {
+            var clip = LiveClip(data);
+            if (clip == null || IsPicture(clip))
+            {
+                return false;
+            }
+            double speed = SpeedOf(clip, out bool reverse, out _);
+            if (!SetSpeed(clip, speed, !reverse, int.MaxValue))
+            {
+                return false;
+            }
+            Post(ProjectOperStatus.AfterMedisReverse, clip);
+            return true;
+        }
+
+        private bool MediaSpeed(MedisSpeedReverseEntity e)
+        {
+            var clip = LiveClip(e.ClipContent);
+            if (clip == null || IsPicture(clip))
+            {
+                return false;
+            }
+            SpeedOf(clip, out bool reverse, out _);
+            if (!SetSpeed(clip, e.Speed, reverse != e.Reverse, int.MaxValue))
+            {
+                return false;
+            }
+            Break(Prune());
+            Post(ProjectOperStatus.MedisSpeedChange, clip, Tuple.Create(e.Speed, e.Reverse));
+            return true;
+        }
+
+        private bool MediaMove(MediaMoveEntity e)
+        {
+            var clip = LiveClip(e.ClipContent);
+            int from = Clips.IndexOf(clip);
+            int to = Math.Min(e.ToIndex, Clips.Count - 1);
+            if (clip == null || to == from || to < 0)
+            {
+                return false;
+            }
+            Clips.RemoveAt(from);
+            Clips.Insert(to, clip);
+            Break(Prune());
+            Post(ProjectOperStatus.MedisMove, null, Tuple.Create(from, e.ToIndex));
+            Post(ProjectOperStatus.AfterMedisMove, clip);
+            return true;
+        }
+
+        private bool Trim(AddClipContent data, Func<AddClipContent, int> newIn, Func<AddClipContent, int> newOut)
+        {
+            var clip = LiveClip(data);
+            if (clip == null)
+            {
+                return false;
+            }
+            int clipIn = newIn(clip);
+            int clipOut = newOut(clip);
+            if (IsPicture(clip))
+            {
+                clipOut = Math.Min(clipOut - clipIn, MAX_PICTURE_LENGTH - 1);
+                clipIn = 0;
+            }
+            else
+            {
+                clipIn = Math.Max(clipIn, 0);
+                clipOut = Math.Min(clipOut, SourceLength(clip, SpeedOf(clip, out _, out _)) - 1);
+            }
+            if (clipOut - clipIn + 1 <= MinLen || (S(clipIn) == clip.In && S(clipOut) == clip.Out))
+            {
+                return false;
+            }
+            clip.In = S(clipIn);
+            clip.Out = S(clipOut);
+            Break(Prune());
+            Post(ProjectOperStatus.MedisTrim, clip);
+            Post(ProjectOperStatus.AfterMedisTrim, clip);
+            return true;
+        }
+
+        private bool Mute(MedisMuteEntity e)
+        {
+            var clip = LiveClip(e.ClipContent);
+            string type = e.Mute ? ClipType.Reference.ToString() : string.Empty;
+            if (clip == null || clip.Type == type)
+            {
+                return false;
+            }
+            clip.Type = type;
+            Post(ProjectOperStatus.MedisBscAudioChange, clip, e.Mute);
+            return true;
+        }
+
+        private bool RemoveEffect(AddClipContent data, MaterialType kind, ProjectOperStatus status)
+        {
+            var clip = LiveClip(data);
+            if (clip == null || clip.EffectIds.RemoveAll(f => f.RawModel?._Type == kind) == 0)
+            {
+                return false;
+            }
+            Post(status, clip, status == ProjectOperStatus.AfterMedisVisualEffectChange ? null : (object)false);
+            if (kind == MaterialType.Rolling)
+            {
+                Post(ProjectOperStatus.AfterMotionEffectDelete, clip);
+            }
+            return true;
+        }
+
+        private bool EffectApplyAll(MediaEffectApplyAllEntity e)
+        {
+            var ids = e.Medias?.Select(c => c.ID).ToList();
+            var targets = Clips.Where(c => !c.RawModel.IsNotFound && (ids == null || ids.Contains(c.ID))).ToList();
+            if (e.Material == null || targets.Count == 0)
+            {
+                return false;
+            }
+            targets.ForEach(c => SetEffect(e.Material, Clips.IndexOf(c), MaterialType.FadeTransition, ProjectOperStatus.MedisEffectChange));
+            Post(ProjectOperStatus.AfterMediaEffectApplyAll, targets[0]);
+            return true;
+        }
+
+        private bool Crop(AddClipContent data, CropEditModel crop)
+        {
+            var clip = LiveClip(data);
+            if (clip == null || (crop == null && !m_data.Crops.ContainsKey(clip.ID)))
+            {
+                return false;
+            }
+            if (crop == null)
+            {
+                m_data.Crops.Remove(clip.ID);
+            }
+            else
+            {
+                m_data.Crops[clip.ID] = crop;
+            }
+            Post(ProjectOperStatus.AfterMedisCropEdit, clip);
+            return true;
+        }
+        #endregion
+
+        #region Audio, text and transition edits
+        private bool AudioTrim(AudioTrimEntity e)
+        {
+            var audio = LiveAudio(e.AudioClipContent);
+            if (audio == null)
+            {
+                return false;
+            }
+            var c = audio.ClipData;
+            int begin = c.BeginTime + e.LeftChanged;
+            int clipIn = N(c.In) + e.LeftChanged;
+            if (clipIn < 0)
+            {
+                begin -= clipIn;
+                clipIn = 0;
+            }
+            int clipOut = Math.Min(N(c.Out) + e.RightChanged, SourceLength(c, SpeedOf(c, out _, out _)) - 1);
+            int length = clipOut - clipIn + 1;
+            if (begin < 0 || length <= MinLen || Overlaps(AudioClips, begin, length, c.ID))
+            {
+                return false;
+            }
+            c.In = S(clipIn);
+            c.Out = S(clipOut);
+            Place(c, begin, length);
+            PostAudio(ProjectOperStatus.AudioTrimEvent, audio);
+            Post(ProjectOperStatus.AudioAfterTrimEvent, null, true);
+            return true;
+        }
+
+        private bool AudioMove(AudioMoveEntity e)
+        {
+            var audio = LiveAudio(e.AudioClipContent);
+            int begin = Math.Max(0, e.BeginTime);
+            if (audio == null || begin == audio.ClipData.BeginTime || Overlaps(AudioClips, begin, audio.ClipData.Duration, audio.ClipData.ID))
+            {
+                return false;
+            }
+            Place(audio.ClipData, begin, audio.ClipData.Duration);
+            PostAudio(ProjectOperStatus.AudioMovedEvent, audio);
+            Post(ProjectOperStatus.AudioAfterMovedEvent, null, true);
+            return true;
+        }
+
+        private bool AudioSpeed(AudioSpeedReverseEntity e)
+        {
+            var audio = LiveAudio(e.ClipContent);
+            if (audio == null)
+            {
+                return false;
+            }
+            var c = audio.ClipData;
+            int next = AudioClips.Where(x => x.BeginTime > c.BeginTime).Select(x => x.BeginTime).DefaultIfEmpty(int.MaxValue).Min();
+            if (!SetSpeed(c, e.Speed, e.Reverse, next == int.MaxValue ? int.MaxValue : next - c.BeginTime))
+            {
+                return false;
+            }
+            PostAudio(ProjectOperStatus.AudioSpeedEvent, audio);
+            Post(ProjectOperStatus.AudioAfterSpeedEvent, null, true);
+            return true;
+        }
+
+        private bool TextTrim(AnimationTextTrimEntity e)
+        {
+            var clip = LiveText(e.ClipContent);
+            if (clip == null)
+            {
+                return false;
+            }
+            int begin = clip.BeginTime + e.LeftChanged;
+            int duration = clip.Duration + e.RightChanged - e.LeftChanged;
+            if (begin < 0 || duration <= MinLen || TextOverlaps(clip.TrackID, begin, duration, clip.ID))
+            {
+                return false;
+            }
+            int oldLength = Length;
+            Place(clip, begin, duration);
+            Commit();
+            if (Length != oldLength)
+            {
+                Post(ProjectOperStatus.UpdateMediaPanel);
+            }
+            Post(ProjectOperStatus.AfterTextAnimationTrim, clip);
+            return true;
+        }
+
+        private bool TextMove(AnimationTextMoveEntity e)
+        {
+            var clip = LiveText(e.ClipContent);
+            if (clip == null)
+            {
+                return false;
+            }
+            string track = m_data.Tracks.Any(t => t.ID == e.DesTrackId) ? e.DesTrackId : clip.TrackID;
+            int begin = Math.Max(0, e.DestTime);
+            if ((track == clip.TrackID && begin == clip.BeginTime) || TextOverlaps(track, begin, clip.Duration, clip.ID))
+            {
+                return false;
+            }
+            string oldTrack = clip.TrackID;
+            int oldLength = Length;
+            clip.TrackID = track;
+            Place(clip, begin, clip.Duration);
+            Commit();
+            if (Length != oldLength)
+            {
+                Post(ProjectOperStatus.UpdateMediaPanel);
+            }
+            Post(ProjectOperStatus.AfterTextAnimationMove, clip, oldTrack);
+            Post(ProjectOperStatus.AfterAnimationTextOper);
+            return true;
+        }
+
+        private bool TransitionMove(TransitionMoveEntity e)
+        {
+            var old = Live(m_data.Transitions, x => x?.ID, e.TransitionContent);
+            int k = e.ToIndex;
+            if (old == null || k < 0 || k + 1 >= Clips.Count || Clips[k].ID == old.ClipAID)
+            {
+                return false;
+            }
+            var removed = new[] { old, TransAfter(Clips[k]) }.Where(t => t != null).ToList();
+            removed.ForEach(t => m_data.Transitions.Remove(t));
+            Break(removed);
+            PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, Clips[k], Clips[k + 1], N(old.In), N(old.Out)));
+            Post(ProjectOperStatus.AfterTransitionMove);
+            return true;
+        }
+
+        private bool TransitionApplyAll(TransitionApplyAllEntity e)
+        {
+            var ids = e.Medias?.Select(c => c.ID).ToList();
+            var steps = new List<ProjectOperEntity>();
+            for (int k = 0; e.Material != null && k + 1 < Clips.Count; k++)
+            {
+                var a = Clips[k];
+                var b = Clips[k + 1];
+                if (a.RawModel.IsNotFound || b.RawModel.IsNotFound || (ids != null && !ids.Contains(a.ID)))
+                {
+                    continue;
+                }
+                var old = TransAfter(a);
+                if (old != null)
+                {
+                    m_data.Transitions.Remove(old);
+                    var delete = Make(ProjectOperStatus.AfterTransitionDelete);
+                    delete.TransitionContent = old;
+                    steps.Add(delete);
+                }
+                var t = NewTrans(e.Material, a, b);
+                if (t != null)
+                {
+                    steps.Add(MakeTransAdd(ProjectOperStatus.AfterTransitionApply, t));
+                }
+            }
+            if (steps.Count == 0)
+            {
+                return false;
+            }
+            Post(ProjectOperStatus.AfterTransitionApplyAll, null, steps);
+            return true;
+        }
+
+        private bool DeleteEmptyTrack()
+        {
+            var track = m_data.Tracks.LastOrDefault(t => !m_data.Texts.Any(c => c.TrackID == t.ID));
+            if (track == null)
+            {
+                return false;
+            }
+            m_data.Tracks.Remove(track);
+            Post(ProjectOperStatus.TrackDelete).TrackContent = track;
+            Post(ProjectOperStatus.AfterTrackAdd);
+            return true;
+        }
+        #endregion
+
+        #region Files, undo and redo
+        private string Snapshot() => JsonConvert.SerializeObject(m_data);
+
+        private void Load(ProjectData data, string path, bool changed)
+        {
+            m_data = data;
+            m_path = path;
+            m_changed = changed;
+            m_undo.Clear();
+            m_redo.Clear();
+            m_events = new List<ProjectOperEntity>();
+            m_preview.Frame = 0;
+            Commit();
+        }
+
+        private bool Save(string path)
+        {
+            path = string.IsNullOrEmpty(path) ? m_path : path;
+            if (path == null)
+            {
+                return false;
+            }
+            try
+            {
+                File.WriteAllText(path, JsonConvert.SerializeObject(m_data, Formatting.Indented));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            m_path = path;
+            m_changed = false;
+            return true;
+        }
+
+        private ResponseEntity Restore(Tuple<string, bool> file)
+        {
+            ProjectData data;
+            try
+            {
+                data = JsonConvert.DeserializeObject<ProjectData>(File.ReadAllText(file.Item1));
+            }
+            catch (Exception ex)
+            {
+                return new ResponseEntity { Code = 0, Msg = "Cannot open the project " + file.Item1 + ": " + ex.Message };
+            }
+            if (data?.Clips == null)
+            {
+                return new ResponseEntity { Code = 0, Msg = "Not a project file: " + file.Item1 };
+            }
+            Load(data, file.Item2 ? null : file.Item1, file.Item2);
+            Rebuild(true);
+            return Reply(null);
+        }
+
+        private void Step(Stack<string> from, Stack<string> to)
+        {
+            if (from.Count == 0)
+            {
+                return;
+            }
+            string aspect = JsonConvert.SerializeObject(m_data.AspectRatio);
+            to.Push(Snapshot());
+            m_data = JsonConvert.DeserializeObject<ProjectData>(from.Pop());
+            m_changed = true;
+            m_events = new List<ProjectOperEntity>();
+            Commit();
+            Rebuild(JsonConvert.SerializeObject(m_data.AspectRatio) != aspect);
+        }
+
+        /// <summary>REBUILD (§3): clears the timeline and replays the whole model through AfterRestoreProject.</summary>
+        private void Rebuild(bool aspectChanged)
+        {
+            Post(ProjectOperStatus.CleanStoryTimeline);
+            var groups = new List<RestoreProjectEntity>
+            {
+                Group(RestoreEnum.Media, Clips.Select(c => Make(ProjectOperStatus.MedisAdd, c))
+                    .Concat(m_data.Transitions.OrderBy(t => Clips.FindIndex(c => c.ID == t.ClipAID))
+                        .Select(t => MakeTransAdd(ProjectOperStatus.TransitionAdd, t)))),
+                Group(RestoreEnum.TrackVideo, m_data.Tracks.Select(t =>
+                {
+                    var e = Make(ProjectOperStatus.TrackAdd);
+                    e.TrackContent = t;
+                    return e;
+                })),
+                Group(RestoreEnum.Audio, m_data.Audios.Select(a =>
+                {
+                    var e = Make(ProjectOperStatus.AudioAddedEvent);
+                    e.AudioClipContent = a;
+                    return e;
+                })),
+                Group(RestoreEnum.TrackVideoIndex, m_data.Texts.Select(c =>
+                    Make(IsAnimation(c) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, c))),
+            };
+            Post(ProjectOperStatus.AfterRestoreProject, null, groups);
+            foreach (var c in Clips.Where(c => c.EffectIds.Any(f => f.RawModel?._Type == MaterialType.VisualFilter)))
+            {
+                Post(ProjectOperStatus.AfterMedisVisualEffectChange, c);
+            }
+            if (m_data.Tracks.Count > 0)
+            {
+                Post(ProjectOperStatus.AfterTrackAdd);
+            }
+            Post(ProjectOperStatus.AfterAnimationTextOper);
+            if (aspectChanged)
+            {
+                Post(ProjectOperStatus.AfterChangeAspectRatio).AspectRatio = m_data.AspectRatio;
+            }
+            Flush();
+        }
+
+        private static RestoreProjectEntity Group(RestoreEnum type, IEnumerable<ProjectOperEntity> opers)
+        {
+            return new RestoreProjectEntity { Type = type, ProjectOpers = opers.ToList() };
+        }
+        #endregion
+    }
+}
