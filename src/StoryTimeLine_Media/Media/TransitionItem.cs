@@ -1,26 +1,21 @@
 using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Common.DialogService;
 using MovieMaker.Config;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.LogFactory;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
-using MovieMaker.StoryTimeline.TimeLine.Media.Transitions;
 using MovieMaker.Models;
 using MovieMaker.StoryTimeline.TimeLine.Text;
 using MovieMaker.StoryTimeline.TimeLine.Video;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
-using MovieMaker.StoryTimeline.TimeLine.Audio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MovieMaker.Models.Model.Enum;
-using MovieMaker.StoryTimeline.TimeLine.Media.Animation;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Media
 {
@@ -221,7 +216,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                 despIndex = (despIndex - 1) / 2;
 
-                ApiClient.BatchAddMaterial(timeLinePanel, IMaterialModel, insertIndex: despIndex);
+                ApiClient.BatchAddMaterial(timeLinePanel, IMaterialModel, transIndex: despIndex);
                 Keyboard.ClearFocus();
                 Keyboard.Focus(mediaPanel);
                 FocusManager.SetIsFocusScope(mediaPanel, true);

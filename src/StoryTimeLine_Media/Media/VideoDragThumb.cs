@@ -1,20 +1,15 @@
 using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Common.DialogService;
 using MovieMaker.Config;
 using MovieMaker.Models;
-using MovieMaker.Models.Model.Enum;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
-using MovieMaker.StoryTimeline.TimeLine.Infrastructure.FilterProcess;
 using MovieMaker.StoryTimeline.TimeLine.Media;
-using MovieMaker.StoryTimeline.TimeLine.Media.Animation;
 using MovieMaker.StoryTimeline.TimeLine.Text;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using MovieMaker.StoryTimeline.TimeLine.Video.Command;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Video
 {

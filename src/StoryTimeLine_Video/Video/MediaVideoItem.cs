@@ -1,10 +1,8 @@
 using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Common.DialogService;
 using MovieMaker.Config;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Model.Enum;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Cache;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
@@ -12,7 +10,6 @@ using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 using MovieMaker.StoryTimeline.TimeLine.Text;
-using MovieMaker.StoryTimeline.TimeLine.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -78,7 +75,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
         protected override double CalculateWidth()
         {
             double width = 0;
-            int startTimeLenth = StartTime;
+            int startTimeLenth = (int)StartTime;
             width = base.CalculateWidth();
             GetAudioImage();
             return width;

@@ -1,5 +1,4 @@
 using MovieMaker.MVVM;
-using MovieMaker.StoryTimeline.TimeLine.Audio;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Video
 {

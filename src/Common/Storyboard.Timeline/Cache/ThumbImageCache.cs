@@ -7,7 +7,6 @@ using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
-using MovieMaker.MVVM.VM;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -154,7 +153,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
         private Process StartProcess(int start, string outputFile)
         {
             TimeSpan ts = TimeSpan.FromSeconds(TimeConverter.ConverterToTime(start));
-            string time = string.Format("{0}:{1}:{2}.{3}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
+            string time = string.Format("{0}:{1}:{2}.{3:000}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
 
             int widthInit = 90, heightInit = 90;
             string args = string.Format(" -threads 2 -ss {0} -i \"{1}\" -vframes 1 -an -s {2}*{3} -n -f image2 \"{4}\"", time, resourceFile, widthInit, heightInit, outputFile);
@@ -295,7 +294,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                                 times++;
                             }
 
-                            ProccessUtil.KillProccess(p.Handle.ToInt32());
+                            ProccessUtil.KillProccess(p.Id);
 
                             if (!File.Exists(thumbFile))
                             {

@@ -22,9 +22,6 @@ using MovieMaker.StoryTimeline.TimeLine.Cache;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
-using MovieMaker.StoryTimeline.TimeLine.Music;
-using MovieMaker.StoryTimeline.TimeLine.Picture;
-using MovieMaker.StoryTimeline.TimeLine.Rollling;
 using MovieMaker.StoryTimeline.TimeLine.Text;
 using MovieMaker.StoryTimeline.TimeLine.Unitity;
 using MovieMaker.StoryTimeline.TimeLine.Video;
@@ -514,7 +511,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             var minute = int.Parse(nums[2]);
             var frame = int.Parse(nums[3]);
 
-            return (TimeSpan.FromDays(day).TotalSeconds + TimeSpan.FromMinutes(hours).TotalSeconds + minute) * fps + frame;
+            return (TimeSpan.FromHours(day).TotalSeconds + TimeSpan.FromMinutes(hours).TotalSeconds + minute) * fps + frame;
         }
 
         /// <summary>

@@ -2,10 +2,12 @@ using MovieMaker.Bridge;
 using MovieMaker.Common;
 using MovieMaker.Config;
 using MovieMaker.Config.Model;
+using MovieMaker.DependencyInjection;
 using MovieMaker.GAService.ITF;
 using MovieMaker.GAService.Models;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Infrastructure.Interfaces;
+using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models;
 using MovieMaker.Models.Base;
@@ -40,6 +42,7 @@ using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using UserControl = System.Windows.Controls.UserControl;
 using MessengerHelper = MovieMaker.UICommon.MessengerHelper;
+using EnumType = MovieMaker.Models.Model.EnumType;
 
 namespace MovieMaker.StoryTimeline
 {
@@ -379,13 +382,13 @@ namespace MovieMaker.StoryTimeline
             Messenger.Default.Register<string>(this, EnumType.MessageTokenType.SAVEPROJECT_AS, SaveProjectAs);
             Messenger.Default.Register<Tuple<string, bool>>(this, EnumType.MessageTokenType.OPENPROJECT, OpenProject);
 
-            MessengerHelper.Register<Tuple<ITimeLineItem,List<Tuple<int,int,string,string>>>>(this, EnumType.TimeLineTokenType.SAVE_SPLIT, SaveSplit);
-            MessengerHelper.Register<Tuple<ITimeLineItem, string,string>>(this, EnumType.TimeLineTokenType.SAVE_TRIM, SaveTrim);
+            MessengerHelper.Register<Tuple<ITimeLineItem,List<Tuple<int,int,string,string>>>>(this, TimeLineTokenType.SAVE_SPLIT, SaveSplit);
+            MessengerHelper.Register<Tuple<ITimeLineItem, string,string>>(this, TimeLineTokenType.SAVE_TRIM, SaveTrim);
 
-            MessengerHelper.Register<Tuple<ITimeLineItem, object>>(this, EnumType.TimeLineTokenType.OPERATION_SPEED, ExecuteSpeed);
-            MessengerHelper.Register<Tuple<ITimeLineItem, object>>(this, EnumType.TimeLineTokenType.OPERATION_REVERSE, ExecuteReverse);
+            MessengerHelper.Register<Tuple<ITimeLineItem, object>>(this, TimeLineTokenType.OPERATION_SPEED, ExecuteSpeed);
+            MessengerHelper.Register<Tuple<ITimeLineItem, object>>(this, TimeLineTokenType.OPERATION_REVERSE, ExecuteReverse);
 
-            MessengerHelper.Register<bool>(this, EnumType.TimeLineTokenType.UPDATE_TEXTPANEL, (isUpdate) =>
+            MessengerHelper.Register<bool>(this, TimeLineTokenType.UPDATE_TEXTPANEL, (isUpdate) =>
             {
                 RefrshTextPanelVisual();
             });

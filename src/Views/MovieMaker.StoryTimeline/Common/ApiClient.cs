@@ -2,18 +2,10 @@ using MovieMaker.Bridge;
 using MovieMaker.Bridge.Models;
 using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Model.Animation;
-using MovieMaker.Models.Model.AudioEffect;
 using MovieMaker.Models.Model.Crop;
 using MovieMaker.Models.Model.EnumType;
-using MovieMaker.Models.Model.MediaEffect;
-using MovieMaker.Models.Model.Motion;
-using MovieMaker.Models.Model.VisualEffect;
 using MovieMaker.Models.Model.PropertyEditModel;
 using MovieMaker.Models.Model.RatioModel;
-using MovieMaker.Models.Model.Text;
-using MovieMaker.Models.Model.VideoEffect;
-using MovieMaker.Models.RawModels;
 using MovieMaker.StoryTimeline.TimeLine;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 using MovieMaker.StoryTimeline.TimeLine.Text;
@@ -26,15 +18,9 @@ using System.Windows;
 namespace MovieMaker.StoryTimeline
 {
     using MovieMaker.Infrastructure.Helpers;
-    using MovieMaker.Infrastructure.Log;
     using MovieMaker.Models.Interfaces;
     using MovieMaker.Models.JsonModels;
-    using MovieMaker.Models.Model.StickerEffect;
-    using MovieMaker.StoryTimeline.TimeLine.Credits;
     using MovieMaker.StoryTimeline.TimeLine.Interface;
-    using MovieMaker.StoryTimeline.TimeLine.StickerEffect;
-    using MovieMaker.StoryTimeline.TimeLine.Transitions;
-    using MovieMaker.StoryTimeline.TimeLine.VisualEffect;
     using MovieMaker.StoryTimeline.Unitity;
     class ApiClient
     {

@@ -1,5 +1,4 @@
 using Material.Common;
-using MovieMaker.Bll.Business;
 using MovieMaker.Bridge.Models;
 using MovieMaker.Common.Utls;
 using MovieMaker.DependencyInjection;

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using MovieMaker.Models.Model;
 
 using Application = System.Windows.Application;
+using EnumType = MovieMaker.Models.Model.EnumType;
 
 namespace MovieMaker.StoryTimeline.TimeLine.DragDrop
 {

@@ -8,6 +8,7 @@ using MovieMaker.DependencyInjection;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models.Model;
+using EnumType = MovieMaker.Models.Model.EnumType;
 
 namespace MovieMaker.StoryTimeline.TimeLine.DragDrop
 {

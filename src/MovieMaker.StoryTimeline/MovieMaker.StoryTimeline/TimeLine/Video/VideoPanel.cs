@@ -6,10 +6,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DependencyPropertyUpdateSample.Demo.FreezableDemo;
 using MovieMaker.Bll.UndoRedo;
 using MovieMaker.Bridge.Models;
-using MovieMaker.Bridge.Models.Track.TimeLineItem;
 using MovieMaker.Common.Utls;
 using MovieMaker.Communication;
 using MovieMaker.DependencyInjection;
@@ -22,7 +20,6 @@ using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 using MovieMaker.UICommon.EnumType;
-using MovieMaker.Widgets.TrimmerControl;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Video
 {
@@ -286,7 +283,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                     {
                         //! 找出Left前一个Item的index
                         int index = GetItemPanelIndex(left);
-                        Children.Insert(index + 1, itemControl);
+                        Children.Insert(index, itemControl);
                     }
 
                     medisVideo.PlaceOnCanvas();

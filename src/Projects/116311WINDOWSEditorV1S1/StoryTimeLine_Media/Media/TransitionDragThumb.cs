@@ -13,7 +13,6 @@ using MovieMaker.StoryTimeline.TimeLine.Interface;
 using MovieMaker.StoryTimeline.TimeLine.Text;
 using MovieMaker.StoryTimeline.TimeLine.Video;
 using MovieMaker.Models.Model.EnumType;
-using MovieMaker.Common.DialogService;
 using MovieMaker.Config;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Media

@@ -7,18 +7,13 @@ using MovieMaker.Common.Utls;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Infrastructure.Interfaces;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Model.Contents;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
-using MovieMaker.StoryTimeline.SBCommentEditor;
-using MovieMaker.StoryTimeline.SBCommentEditor.ViewModels;
 using MovieMaker.Bll.UndoRedo;
 using System.Windows.Input;
 using System.ComponentModel;
 using MovieMaker.DependencyInjection;
-using MovieMaker.Models.Model.EnumType.RenderModel;
-using MovieMaker.StoryTimeline.Texts;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Text

@@ -17,7 +17,6 @@ using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models;
 using MovieMaker.Models.Interfaces;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Media;
 using MovieMaker.Models.Model;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Helper;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using MovieMaker.Infrastructure.Helpers;
-using MovieMaker.Infrastructure.ServiceCommon;
-using MovieMaker.Infrastructure.Utilitys;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Helper;

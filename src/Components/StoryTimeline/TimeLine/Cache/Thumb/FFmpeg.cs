@@ -37,7 +37,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache.Thumb
             }
 
             TimeSpan ts = TimeSpan.FromSeconds(TimeConverter.ConverterToTime(frame));
-            string time = string.Format("{0}:{1}:{2}.{3}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
+            string time = string.Format("{0}:{1}:{2}.{3:000}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
             string args = string.Format(" -threads 2 -ss {0} -i \"{1}\" -vframes 1 -an -s {2}*{3} -n -f image2 \"{4}\"", time, input, 90, 90, outputFile);
 
             lock (_lockObject)
@@ -48,7 +48,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache.Thumb
 
                 if (ffmpeg != null)
                 {
-                    ProccessUtil.KillProccess(ffmpeg.Handle.ToInt32());
+                    ProccessUtil.KillProccess(ffmpeg.Id);
                 }
             }
         }
