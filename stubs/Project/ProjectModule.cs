@@ -215,6 +215,8 @@ namespace MovieMaker.Stubs.Project
                     subscriber(e);
                 }
             }
+            // The player reports the changed project as the real one does; the play line takes TotalFrame (read by the save prompt) only from another source.
+            m_preview.Handle("SeekMainPreview", new RequestEntity { Data = new PreviewSeekRequestEntity { Source = "Project", Frame = events.Count > 0 ? events[events.Count - 1].SeekTime : m_preview.Frame } });
         }
         #endregion
 
@@ -702,7 +704,8 @@ namespace MovieMaker.Stubs.Project
         private bool FullSplit(MediaFullSplitEntity e)
         {
             var clip = LiveClip(e.ClipContent);
-            var segments = (e.SplitTimes ?? new List<Tuple<int, int, string, string>>()).Where(s => s.Item2 - s.Item1 + 1 > MinLen).ToList();
+            int end = clip == null ? 0 : IsPicture(clip) ? MAX_PICTURE_LENGTH : SourceLength(clip, SpeedOf(clip, out _, out _));
+            var segments = (e.SplitTimes ?? new List<Tuple<int, int, string, string>>()).Where(s => s.Item2 - s.Item1 + 1 > MinLen && s.Item1 >= 0 && s.Item2 < end).ToList();
             if (clip == null || segments.Count == 0)
             {
                 return false;
