@@ -24,7 +24,7 @@ namespace MovieMaker.StoryTimeline
         {
             InitializeComponent();
             timeLineControl.RegisterCommand(typeof(MainWindow));
-            timeLineControl.Loaded += (sender, e) => OpenFiles(args);
+            ContentRendered += (sender, e) => OpenFiles(args);
         }
 
         private void OpenFiles(string[] args)
