@@ -310,7 +310,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             result.IsTextEffect = rawModel._Type == MaterialType.Text;
             result.IsTitleEffect = rawModel.Category == "Title";
             result.ApplyEffect = in_stClipContent.EffectIds.FirstOrDefault(t => t.RawModel._Type == MaterialType.FadeTransition) != null;
-            result.ApplyVisualEffect = in_stClipContent.EffectIds.Any(e => e.RawModel._Type == MaterialType.Effect);
+            result.ApplyVisualEffect = in_stClipContent.EffectIds.Any(e => e.RawModel._Type == MaterialType.VisualFilter);
             result.ApplyPanAndZoomEffect= in_stClipContent.EffectIds.FirstOrDefault(t => t.RawModel._Type == MaterialType.Rolling) != null;
             result.ApplyReverseEffect = in_stClipContent.Resource.StartsWith("-");
             return result;
