@@ -25,6 +25,7 @@ namespace MovieMaker.StoryTimeline
             InitializeComponent();
             timeLineControl.RegisterCommand(typeof(MainWindow));
             ContentRendered += (sender, e) => OpenFiles(args);
+            Closing += (sender, e) => Messenger.Default.Send<object>(e, MessageTokenType.SAVEPROJECT);
         }
 
         private void OpenFiles(string[] args)

@@ -933,6 +933,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             var textPanel = new TextPanel(this)
             {
                 DataContext = lstTrackContent,
+                UnitSize = UnitSize,
                 PasteCommand = new CommandBase(OnPasteClip, OnCanPaste),
             };
             firstElement?.Children.Insert(0, textPanel);
