@@ -1,7 +1,10 @@
 using MovieMaker.Common.Utls;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models;
+using MovieMaker.Models.Interfaces;
 using MovieMaker.Models.Model.EnumType;
+using MovieMaker.StoryTimeline.TimeLine;
+using MovieMaker.UICommon.EnumType;
 using MVVMLight.Messaging;
 using System;
 using System.Collections.Generic;
@@ -9,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace MovieMaker.StoryTimeline
 {
@@ -46,6 +50,28 @@ namespace MovieMaker.StoryTimeline
             if (music.Count > 0)
             {
                 Messenger.Default.Send(music, MessageTokenType.CLICK_ADD_MUSIC_CLIP_TO_STORYBOARD);
+            }
+        }
+
+        private void OnSpeed(object sender, SelectionChangedEventArgs e)
+        {
+            SendToSelected(TimeLineTokenType.OPERATION_SPEED, (speedBox.SelectedItem as ComboBoxItem)?.Content);
+        }
+
+        private void OnReverse(object sender, RoutedEventArgs e)
+        {
+            SendToSelected(TimeLineTokenType.OPERATION_REVERSE, null);
+        }
+
+        /// <summary>
+        /// Sends a speed or reverse operation for the selected clip, as the editor's property panel does.
+        /// </summary>
+        private void SendToSelected(TimeLineTokenType token, object param)
+        {
+            ITimeLineItem item = timeLineControl.timeLinePanel.SelectionService.CurrentSelection.OfType<ITimeLineItem>().FirstOrDefault();
+            if (item != null && (token == TimeLineTokenType.OPERATION_REVERSE || SpeedUtil.CanExecutedSpeed(item, param)))
+            {
+                Messenger.Default.Send(Tuple.Create(item, param), token);
             }
         }
 
