@@ -1,4 +1,4 @@
-// Stand-in for the editor's preview player, the module behind the bridge paths "Preview.*" (/work/shared/ENGINE.md §4):
+// Stand-in for the editor's preview player, the module behind the bridge paths "Preview.*" (the engine notes, shared/ENGINE.md §4):
 // keeps the current frame, the play status and the registered callbacks; renders nothing and does not advance.
 using System;
 using System.Collections.Generic;

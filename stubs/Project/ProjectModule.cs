@@ -1,4 +1,4 @@
-// Stand-in for the editor's project engine, the module behind the bridge paths "Project.*" (/work/shared/ENGINE.md).
+// Stand-in for the editor's project engine, the module behind the bridge paths "Project.*" (the engine notes, shared/ENGINE.md).
 // It holds the project model, carries out each edit the timeline sends through ApiClient, raises the
 // ProjectOperEntity events the timeline applies, keeps undo/redo as whole-model snapshots and saves/restores
 // the project as a JSON file (.mmm). No rendering; no WPF types.
