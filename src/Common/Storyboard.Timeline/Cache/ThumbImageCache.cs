@@ -294,7 +294,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                                 times++;
                             }
 
-                            ProccessUtil.KillProccess(p.Id);
+                            ProccessUtil.KillProccess(p.Handle.ToInt32());
 
                             if (!File.Exists(thumbFile))
                             {

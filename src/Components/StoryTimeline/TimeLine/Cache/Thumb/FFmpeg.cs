@@ -48,7 +48,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache.Thumb
 
                 if (ffmpeg != null)
                 {
-                    ProccessUtil.KillProccess(ffmpeg.Id);
+                    ProccessUtil.KillProccess(ffmpeg.Handle.ToInt32());
                 }
             }
         }
