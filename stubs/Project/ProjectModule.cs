@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MovieMaker.Bridge.Models;
+using MovieMaker.Common.Extensions;
 using MovieMaker.Common.Utls;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models;
@@ -15,6 +16,7 @@ using MovieMaker.Models.Model.Crop;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.Models.Model.RatioModel;
 using MovieMaker.Stubs.Preview;
+using MovieMaker.UICommon.Unitity.Speed;
 using Newtonsoft.Json;
 
 namespace MovieMaker.Stubs.Project
@@ -227,8 +229,6 @@ namespace MovieMaker.Stubs.Project
 
         private static string NewId() => Guid.NewGuid().ToString();
 
-        private static T Copy<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
-
         private static int Len(AddClipContent c) => TimeConverter.GetFPSLength(N(c.Out) - N(c.In));
 
         private static bool IsPicture(AddClipContent c) => c.RawModel?.Category == MediaType.Pictures;
@@ -289,7 +289,7 @@ namespace MovieMaker.Stubs.Project
 
         private static AddClipContent NewClip(MaterialModel material)
         {
-            var raw = Copy(material);
+            var raw = material.DeepCopyByBinary();
             bool video = raw.Category != MediaType.Pictures && string.IsNullOrEmpty(raw.TextType) && raw.FpsLength > 0;
             int clipIn = video ? raw.In : 0;
             int length = video ? raw.FpsLength - raw.In
@@ -401,7 +401,7 @@ namespace MovieMaker.Stubs.Project
             var t = new AddTransitionContent
             {
                 ID = NewId(),
-                RawModel = Copy(raw),
+                RawModel = raw.DeepCopyByBinary(),
                 ClipAID = a.ID,
                 ClipBID = b.ID,
                 In = S(transIn),
@@ -428,20 +428,19 @@ namespace MovieMaker.Stubs.Project
             }
         }
 
-        /// <summary>Reads "[-]speed:path" (§1.6).</summary>
+        /// <summary>Reads "[-]speed:path" (§1.6) as the timeline does.</summary>
         private static double SpeedOf(AddClipContent c, out bool reverse, out string path)
         {
             path = c.Resource ?? string.Empty;
             reverse = false;
-            int colon = path.IndexOf(':');
-            if (c.MltService != "timewarp" || colon < 0)
+            if (c.MltService != "timewarp")
             {
                 return 1;
             }
-            string head = path.Substring(0, colon);
-            path = path.Substring(colon + 1);
-            reverse = head.StartsWith("-");
-            return double.Parse(head.TrimStart('-'));
+            reverse = SpeedUtil.GetIsReverse(path);
+            double speed = SpeedUtil.GetSpeedValue(path);
+            path = path.Substring(path.IndexOf(':') + 1);
+            return speed;
         }
 
         /// <summary>Warped source length at the given speed.</summary>
@@ -495,7 +494,7 @@ namespace MovieMaker.Stubs.Project
                 return null;
             }
             var clip = Clips[index];
-            var raw = Copy(material);
+            var raw = material.DeepCopyByBinary();
             raw._Type = kind;
             clip.EffectIds.RemoveAll(f => f.RawModel?._Type == kind);
             clip.EffectIds.Add(new AddFilterContent { ID = NewId(), RawModel = raw });
@@ -616,7 +615,7 @@ namespace MovieMaker.Stubs.Project
         {
             var copies = (e.Clips ?? new List<AddClipContent>()).Select(source =>
             {
-                var copy = Copy(source);
+                var copy = source.DeepCopyByBinary();
                 copy.ID = NewId();
                 copy.EffectIds.ForEach(f => f.ID = NewId());
                 return Tuple.Create(source, copy);
@@ -652,7 +651,7 @@ namespace MovieMaker.Stubs.Project
             int cursor = e.StartTime;
             foreach (var source in e.AudioClips ?? new List<AudioClipContent>())
             {
-                var audio = Copy(source);
+                var audio = source.DeepCopyByBinary();
                 audio.ClipData.ID = NewId();
                 if (PlaceAudio(audio.ClipData, ref cursor))
                 {
@@ -715,7 +714,7 @@ namespace MovieMaker.Stubs.Project
             var right = TransAfter(clip);
             var parts = segments.Select((s, i) =>
             {
-                var part = i == 0 ? clip : Copy(clip);
+                var part = i == 0 ? clip : clip.DeepCopyByBinary();
                 part.ID = i == 0 ? clip.ID : NewId();
                 part.In = S(s.Item1);
                 part.Out = S(s.Item2);
@@ -747,7 +746,7 @@ namespace MovieMaker.Stubs.Project
                 int k = Clips.IndexOf(clip);
                 var next = k + 1 < Clips.Count ? Clips[k + 1] : null;
                 var right = TransAfter(clip);
-                var second = Copy(clip);
+                var second = clip.DeepCopyByBinary();
                 second.ID = NewId();
                 second.In = S(N(clip.In) + time - clip.BeginTime);
                 clip.Out = S(N(clip.In) + time - clip.BeginTime - 1);
@@ -768,7 +767,7 @@ namespace MovieMaker.Stubs.Project
                     continue;
                 }
                 int offset = time - first.BeginTime;
-                var second = Copy(audio);
+                var second = audio.DeepCopyByBinary();
                 second.ClipData.ID = NewId();
                 second.ClipData.In = S(N(first.In) + offset);
                 Place(second.ClipData, time, length - offset);
@@ -786,7 +785,7 @@ namespace MovieMaker.Stubs.Project
                 {
                     continue;
                 }
-                var second = Copy(first);
+                var second = first.DeepCopyByBinary();
                 second.ID = NewId();
                 Place(second, time, first.BeginTime + first.Duration - time);
                 Place(first, first.BeginTime, time - first.BeginTime);
@@ -1217,10 +1216,6 @@ namespace MovieMaker.Stubs.Project
                     Make(IsAnimation(c) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, c))),
             };
             Post(ProjectOperStatus.AfterRestoreProject, null, groups);
-            foreach (var c in Clips.Where(c => c.EffectIds.Any(f => f.RawModel?._Type == MaterialType.VisualFilter)))
-            {
-                Post(ProjectOperStatus.AfterMedisVisualEffectChange, c);
-            }
             if (m_data.Tracks.Count > 0)
             {
                 Post(ProjectOperStatus.AfterTrackAdd);
