@@ -9,21 +9,15 @@ namespace MovieMaker.Stubs
 {
     public static class EditorModules
     {
-        public static ProjectModule Project { get; private set; }
-
-        public static PreviewModule Preview { get; private set; }
-
-        public static ModulesStatusModule ModulesStatus { get; private set; }
-
-        /// <summary>Creates the three modules (a new, empty project) and registers them with Entry.</summary>
+        /// <summary>
+        /// Creates the three modules (a new, empty project) and registers them with Entry.
+        /// </summary>
         public static void Register()
         {
-            Preview = new PreviewModule();
-            Project = new ProjectModule(Preview);
-            ModulesStatus = new ModulesStatusModule();
-            Entry.Instance.Register("Project", Project.Handle);
-            Entry.Instance.Register("Preview", Preview.Handle);
-            Entry.Instance.Register("ModulesStatus", ModulesStatus.Handle);
+            var preview = new PreviewModule();
+            Entry.Instance.Register("Project", new ProjectModule(preview).Handle);
+            Entry.Instance.Register("Preview", preview.Handle);
+            Entry.Instance.Register("ModulesStatus", new ModulesStatusModule().Handle);
         }
     }
 }

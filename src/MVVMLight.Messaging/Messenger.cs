@@ -18,15 +18,15 @@ namespace MVVMLight.Messaging
             public Action<object> Invoke;
         }
 
-        private readonly List<Registration> m_registrations = new List<Registration>();
+        private readonly List<Registration> registrations = new List<Registration>();
 
         public static Messenger Default { get; } = new Messenger();
 
         public void Register<TMessage>(object recipient, object token, Action<TMessage> action)
         {
-            lock (m_registrations)
+            lock (registrations)
             {
-                m_registrations.Add(new Registration
+                registrations.Add(new Registration
                 {
                     Recipient = recipient,
                     Token = token,
@@ -40,9 +40,9 @@ namespace MVVMLight.Messaging
         public void Send<TMessage>(TMessage message, object token)
         {
             List<Registration> targets;
-            lock (m_registrations)
+            lock (registrations)
             {
-                targets = m_registrations.Where(r => Equals(r.Token, token)
+                targets = registrations.Where(r => Equals(r.Token, token)
                     && (r.MessageType.IsAssignableFrom(typeof(TMessage)) || r.MessageType.IsInstanceOfType(message))).ToList();
             }
             foreach (Registration registration in targets)
@@ -53,9 +53,9 @@ namespace MVVMLight.Messaging
 
         public void Unregister<TMessage>(object recipient, object token, Action<TMessage> action)
         {
-            lock (m_registrations)
+            lock (registrations)
             {
-                m_registrations.RemoveAll(r => r.Recipient == recipient && Equals(r.Token, token)
+                registrations.RemoveAll(r => r.Recipient == recipient && Equals(r.Token, token)
                     && r.MessageType == typeof(TMessage) && (action == null || Equals(r.Action, action)));
             }
         }

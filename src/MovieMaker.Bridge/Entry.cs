@@ -10,7 +10,7 @@ namespace MovieMaker.Bridge
     /// </summary>
     public class Entry
     {
-        private readonly Dictionary<string, Func<string, RequestEntity, ResponseEntity>> m_handlers =
+        private readonly Dictionary<string, Func<string, RequestEntity, ResponseEntity>> handlers =
             new Dictionary<string, Func<string, RequestEntity, ResponseEntity>>();
 
         public static Entry Instance { get; } = new Entry();
@@ -20,7 +20,7 @@ namespace MovieMaker.Bridge
         /// </summary>
         public void Register(string module, Func<string, RequestEntity, ResponseEntity> handler)
         {
-            m_handlers[module] = handler;
+            handlers[module] = handler;
         }
 
         public ResponseEntity CallApi(RequestEntity request)
@@ -29,7 +29,7 @@ namespace MovieMaker.Bridge
             int dot = path.IndexOf('.');
             string module = dot < 0 ? path : path.Substring(0, dot);
             string method = dot < 0 ? string.Empty : path.Substring(dot + 1);
-            if (!m_handlers.TryGetValue(module, out var handler))
+            if (!handlers.TryGetValue(module, out var handler))
             {
                 return new ResponseEntity { Code = 0, Msg = $"No handler registered for module '{module}' (path '{path}')." };
             }

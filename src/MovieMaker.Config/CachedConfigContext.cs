@@ -1,27 +1,20 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using MovieMaker.Common.Utls;
-using Newtonsoft.Json;
 
 namespace MovieMaker.Config
 {
     /// <summary>
-    /// Settings of type T, read once from Config/&lt;T&gt;.json in the program folder if present, else the defaults.
+    /// Settings of type T: one instance of each, with its defaults.
     /// </summary>
     public class CachedConfigContext
     {
-        private readonly ConcurrentDictionary<Type, object> m_configs = new ConcurrentDictionary<Type, object>();
+        private readonly ConcurrentDictionary<Type, object> configs = new ConcurrentDictionary<Type, object>();
 
         public static CachedConfigContext Current { get; } = new CachedConfigContext();
 
         public T Get<T>() where T : class, new()
         {
-            return (T)m_configs.GetOrAdd(typeof(T), type =>
-            {
-                string file = Path.Combine(PathUtils.AppPath, "Config", type.Name + ".json");
-                return (File.Exists(file) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(file)) : null) ?? new T();
-            });
+            return (T)configs.GetOrAdd(typeof(T), type => new T());
         }
     }
 }

@@ -10,13 +10,13 @@ namespace MovieMaker.LogFactory
     /// </summary>
     public class FileLogger : ILog
     {
-        private readonly object m_lock = new object();
+        private readonly object lockObj = new object();
 
         public void Log(LogType type, string message, Exception ex = null)
         {
             DateTime now = DateTime.Now;
             string line = $"{now:yyyy-MM-dd HH:mm:ss.fff} [{type}] {message}{(ex == null ? string.Empty : " " + ex)}{Environment.NewLine}";
-            lock (m_lock)
+            lock (lockObj)
             {
                 try
                 {

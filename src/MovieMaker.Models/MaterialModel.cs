@@ -17,7 +17,9 @@ namespace MovieMaker.Models
         public string PreviewPath { get; set; }
         public string ThumImagePath { get; set; }
         public string BarFile { get; set; }
-        /// <summary>"h:m:s:f"</summary>
+        /// <summary>
+        /// "h:m:s:f"
+        /// </summary>
         public string Duration { get; set; }
         public double Fps { get; set; }
         public int FpsLength { get; set; }

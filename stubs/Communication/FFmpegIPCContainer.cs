@@ -14,7 +14,7 @@ namespace MovieMaker.Communication
 {
     public class FFmpegIPCContainer : IPCContainer
     {
-        private const int SampleRate = 8000;
+        private const int SAMPLE_RATE = 8000;
 
         public bool Start(EPort port)
         {
@@ -56,9 +56,9 @@ namespace MovieMaker.Communication
         /// </summary>
         private static bool WritePcm(Property property, int timeout)
         {
-            int samplesPerFrame = (int)Math.Round(SampleRate * TimeConverter.ConverterToTime(1));
+            int samplesPerFrame = (int)Math.Round(SAMPLE_RATE * TimeConverter.ConverterToTime(1));
             var lines = new List<string>();
-            using (Process process = ProccessUtil.StartFFmpeg($"-v error -nostdin -i \"{property.FileName}\" -vn -ac 1 -ar {SampleRate} -f s16le -"))
+            using (Process process = ProccessUtil.StartFFmpeg($"-v error -nostdin -i \"{property.FileName}\" -vn -ac 1 -ar {SAMPLE_RATE} -f s16le -"))
             {
                 Stream stream = process.StandardOutput.BaseStream;
                 byte[] buffer = new byte[samplesPerFrame * 2];

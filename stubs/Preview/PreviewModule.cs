@@ -1,4 +1,4 @@
-// Stand-in for the editor's preview player, the module behind the bridge paths "Preview.*" (the engine notes, shared/ENGINE.md §4):
+// Stand-in for the editor's preview player, the module behind the bridge paths "Preview.*":
 // keeps the current frame, the play status and the registered callbacks; renders nothing and does not advance.
 using System;
 using System.Collections.Generic;
@@ -10,14 +10,18 @@ namespace MovieMaker.Stubs.Preview
 {
     public class PreviewModule
     {
-        private readonly List<AddPreviewEvent> m_subscribers = new List<AddPreviewEvent>();
+        private readonly List<AddPreviewEvent> subscribers = new List<AddPreviewEvent>();
 
-        /// <summary>Current frame (the play head PH).</summary>
+        /// <summary>
+        /// The current frame: the play head.
+        /// </summary>
         public int Frame { get; set; }
 
         public PlayStatus Status { get; private set; } = PlayStatus.Pause;
 
-        /// <summary>The project length L, given by the project engine.</summary>
+        /// <summary>
+        /// The project length in frames, given by the project engine.
+        /// </summary>
         public Func<int> GetLength { get; set; } = () => 0;
 
         public ResponseEntity Handle(string method, RequestEntity request)
@@ -25,14 +29,14 @@ namespace MovieMaker.Stubs.Preview
             switch (method)
             {
                 case "AddMainPreviewEvent":
-                    m_subscribers.Add((AddPreviewEvent)request.Data);
+                    subscribers.Add((AddPreviewEvent)request.Data);
                     break;
                 case "SeekMainPreview":
                     var seek = (PreviewSeekRequestEntity)request.Data;
                     int length = GetLength();
                     Frame = Math.Max(0, Math.Min(seek.Frame, length - 1));
                     var info = new PlayProgressInfo { Source = seek.Source, CurrentFrameNo = Frame, TotalFrameNo = length };
-                    m_subscribers.ToList().ForEach(s => s.ProgressChanged?.Invoke(info));
+                    subscribers.ToList().ForEach(s => s.ProgressChanged?.Invoke(info));
                     break;
                 case "PauseMainPreview":
                     var pause = (PauseRequestEntity)request.Data;
@@ -56,7 +60,7 @@ namespace MovieMaker.Stubs.Preview
             Status = status;
             if (notify)
             {
-                m_subscribers.ToList().ForEach(s => s.StatusChange?.Invoke(status));
+                subscribers.ToList().ForEach(s => s.StatusChange?.Invoke(status));
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the editor's project engine, the module behind the bridge paths "Project.*" (the engine notes, shared/ENGINE.md).
+// Stand-in for the editor's project engine, the module behind the bridge paths "Project.*".
 // It holds the project model, carries out each edit the timeline sends through ApiClient, raises the
 // ProjectOperEntity events the timeline applies, keeps undo/redo as whole-model snapshots and saves/restores
 // the project as a JSON file (.mmm). No rendering; no WPF types.
@@ -8,11 +8,9 @@ using System.IO;
 using System.Linq;
 using MovieMaker.Bridge.Models;
 using MovieMaker.Common.Extensions;
-using MovieMaker.Common.Utls;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Model.Crop;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.Models.Model.RatioModel;
 using MovieMaker.Stubs.Preview;
@@ -23,40 +21,43 @@ namespace MovieMaker.Stubs.Project
 {
     public class ProjectModule
     {
-        /// <summary>The project as saved to the .mmm file and kept in the undo snapshots.</summary>
+        /// <summary>
+        /// The project as saved to the .mmm file and kept in the undo snapshots.
+        /// </summary>
         public class ProjectData
         {
             public AspectRatioModel AspectRatio { get; set; }
             public List<AddClipContent> Clips { get; set; } = new List<AddClipContent>();
             public List<AddTransitionContent> Transitions { get; set; } = new List<AddTransitionContent>();
             public List<AudioClipContent> Audios { get; set; } = new List<AudioClipContent>();
-            /// <summary>Bottom first; list index i is TrackLevel i+1.</summary>
+            /// <summary>
+            /// Bottom first; list index i is TrackLevel i+1.
+            /// </summary>
             public List<AddTrackContent> Tracks { get; set; } = new List<AddTrackContent>();
             public List<AddClipContent> Texts { get; set; } = new List<AddClipContent>();
-            public Dictionary<string, CropEditModel> Crops { get; set; } = new Dictionary<string, CropEditModel>();
             public int TrackCounter { get; set; }
         }
 
         private const int MAX_TEXT_TRACK = 9;
         private const int MAX_PICTURE_LENGTH = 750;
         // SeekTime of a posted event that is set to the play head when the events are raised
-        private const int SEEK_PH = int.MinValue;
+        private const int SEEK_TO_PLAY_HEAD = int.MinValue;
 
         private readonly PreviewModule m_preview;
-        private readonly Dictionary<string, Func<object, bool>> m_ops;
-        private readonly List<Action<ProjectOperEntity>> m_subscribers = new List<Action<ProjectOperEntity>>();
-        private readonly Stack<string> m_undo = new Stack<string>();
-        private readonly Stack<string> m_redo = new Stack<string>();
-        private List<ProjectOperEntity> m_events = new List<ProjectOperEntity>();
-        private ProjectData m_data = new ProjectData();
-        private string m_path;
-        private bool m_changed;
+        private readonly Dictionary<string, Func<object, bool>> operations;
+        private readonly List<Action<ProjectOperEntity>> subscribers = new List<Action<ProjectOperEntity>>();
+        private readonly Stack<string> undoSnapshots = new Stack<string>();
+        private readonly Stack<string> redoSnapshots = new Stack<string>();
+        private List<ProjectOperEntity> pendingEvents = new List<ProjectOperEntity>();
+        private ProjectData project = new ProjectData();
+        private string projectPath;
+        private bool isChanged;
 
         public ProjectModule(PreviewModule preview)
         {
             m_preview = preview;
             m_preview.GetLength = () => Length;
-            m_ops = new Dictionary<string, Func<object, bool>>
+            operations = new Dictionary<string, Func<object, bool>>
             {
                 ["MaterialAddFromMaterial"] = d => AddMaterials((BatchMaterialAddEntity)d),
                 ["BatchPasteClips"] = d => Paste((BatchPasteClipEntity)d),
@@ -66,15 +67,13 @@ namespace MovieMaker.Stubs.Project
                 ["SwitchMedisReverse"] = d => Reverse((AddClipContent)d),
                 ["SetMedisSpeedReverse"] = d => MediaSpeed((MedisSpeedReverseEntity)d),
                 ["MediaMove"] = d => MediaMove((MediaMoveEntity)d),
-                ["TrimMedia"] = d => Trim(((MedisTrimEntity)d).ClipContent, c => N(c.In) + ((MedisTrimEntity)d).TrimLeft, c => N(c.Out) + ((MedisTrimEntity)d).TrimRight),
+                ["TrimMedia"] = d => Trim(((MedisTrimEntity)d).ClipContent, c => ParseFrame(c.In) + ((MedisTrimEntity)d).TrimLeft, c => ParseFrame(c.Out) + ((MedisTrimEntity)d).TrimRight),
                 ["MediaFullTrim"] = d => Trim(((MediaFullTrimEntity)d).ClipContent, c => ((MediaFullTrimEntity)d).In, c => ((MediaFullTrimEntity)d).Out),
                 ["SetMedisMute"] = d => Mute((MedisMuteEntity)d),
                 ["MedisEffectDelete"] = d => RemoveEffect(((MedisEffectDeleteEntity)d).ClipContent, MaterialType.FadeTransition, ProjectOperStatus.MedisEffectChange),
                 ["MedisMotionDelete"] = d => RemoveEffect(((MedisMotionDeleteEntity)d).ClipContent, MaterialType.Rolling, ProjectOperStatus.MedisMotionChange),
                 ["MedisVisualEffectDelete"] = d => RemoveEffect(((MedisVisualEffectDeleteEntity)d).ClipContent, MaterialType.VisualFilter, ProjectOperStatus.AfterMedisVisualEffectChange),
                 ["MediaEffectApplyAll"] = d => EffectApplyAll((MediaEffectApplyAllEntity)d),
-                ["MedisCropEdit"] = d => Crop(((MedisCropEditEntity)d).ClipContent, ((MedisCropEditEntity)d).DesEditProperties),
-                ["MedisCropDelete"] = d => Crop((AddClipContent)d, null),
                 ["AudioTrim"] = d => AudioTrim((AudioTrimEntity)d),
                 ["AudioMove"] = d => AudioMove((AudioMoveEntity)d),
                 ["SetAudioSpeedReverse"] = d => AudioSpeed((AudioSpeedReverseEntity)d),
@@ -84,17 +83,19 @@ namespace MovieMaker.Stubs.Project
                 ["AnimationMove"] = d => TextMove((AnimationTextMoveEntity)d),
                 ["TransitionMove"] = d => TransitionMove((TransitionMoveEntity)d),
                 ["TransitionApplyAll"] = d => TransitionApplyAll((TransitionApplyAllEntity)d),
-                ["AddEmptyTrack"] = d => m_data.Tracks.Count < MAX_TEXT_TRACK && NewTrack() != null,
+                ["AddEmptyTrack"] = d => project.Tracks.Count < MAX_TEXT_TRACK && NewTrack() != null,
                 ["DeleteEmptyTrack"] = d => DeleteEmptyTrack(),
             };
         }
 
-        /// <summary>Project length L in frames (0 when empty); kept up to date by Commit.</summary>
+        /// <summary>
+        /// The project length in frames (0 when empty); kept up to date by Commit.
+        /// </summary>
         public int Length { get; private set; }
 
-        private List<AddClipContent> Clips => m_data.Clips;
+        private List<AddClipContent> Clips => project.Clips;
 
-        private static int MinLen => Math.Max(TimeConverter.GetMinFPS(), 1);
+        private static int MinClipLength => Math.Max(TimeConverter.GetMinFPS(), 1);
 
         public ResponseEntity Handle(string method, RequestEntity request)
         {
@@ -102,48 +103,48 @@ namespace MovieMaker.Stubs.Project
             switch (method)
             {
                 case "SetProjectOperEvent":
-                    m_subscribers.Add(((ProjectOperEventEntity)data).OnProjectOperEvent);
+                    subscribers.Add(((ProjectOperEventEntity)data).OnProjectOperEvent);
                     return Reply(null);
                 case "GetProjectTotalTime":
                     return Reply(Length > 0 ? TimeConverter.GetOut(Length) : 0);
                 case "IsNewProject":
-                    return Reply(m_path == null);
+                    return Reply(projectPath == null);
                 case "ProjectChanged":
-                    return Reply(m_changed);
+                    return Reply(isChanged);
                 case "CanUndo":
-                    return Reply(m_undo.Count > 0);
+                    return Reply(undoSnapshots.Count > 0);
                 case "CanRedo":
-                    return Reply(m_redo.Count > 0);
+                    return Reply(redoSnapshots.Count > 0);
                 case "Undo":
-                    Step(m_undo, m_redo);
+                    Step(undoSnapshots, redoSnapshots);
                     return Reply(null);
                 case "Redo":
-                    Step(m_redo, m_undo);
+                    Step(redoSnapshots, undoSnapshots);
                     return Reply(null);
                 case "SaveProject":
                     return Reply(Save(data as string));
                 case "CreateProject":
                     Load(new ProjectData { AspectRatio = (AspectRatioModel)data }, null, false);
                     Post(ProjectOperStatus.CleanStoryTimeline);
-                    Post(ProjectOperStatus.AfterChangeAspectRatio).AspectRatio = m_data.AspectRatio;
+                    Post(ProjectOperStatus.AfterChangeAspectRatio).AspectRatio = project.AspectRatio;
                     Post(ProjectOperStatus.AfterCreateProject);
                     Flush();
                     return Reply(true);
                 case "RestoreProject":
                     return Restore((Tuple<string, bool>)data);
             }
-            if (!m_ops.TryGetValue(method, out var op))
+            if (!operations.TryGetValue(method, out var op))
             {
                 return new ResponseEntity { Code = 0, Msg = "Unknown path Project." + method };
             }
             string before = Snapshot();
-            m_events = new List<ProjectOperEntity>();
+            pendingEvents = new List<ProjectOperEntity>();
             if (op(data))
             {
                 Commit();
-                m_undo.Push(before);
-                m_redo.Clear();
-                m_changed = true;
+                undoSnapshots.Push(before);
+                redoSnapshots.Clear();
+                isChanged = true;
                 Flush();
             }
             return Reply(null);
@@ -163,8 +164,8 @@ namespace MovieMaker.Stubs.Project
         private ProjectOperEntity Post(ProjectOperStatus status, AddClipContent clip = null, object tag = null)
         {
             var e = Make(status, clip, tag);
-            e.SeekTime = SEEK_PH;
-            m_events.Add(e);
+            e.SeekTime = SEEK_TO_PLAY_HEAD;
+            pendingEvents.Add(e);
             return e;
         }
 
@@ -186,13 +187,15 @@ namespace MovieMaker.Stubs.Project
             if (t != null)
             {
                 var e = MakeTransAdd(ProjectOperStatus.TransitionAdd, t);
-                e.SeekTime = SEEK_PH;
-                m_events.Add(e);
+                e.SeekTime = SEEK_TO_PLAY_HEAD;
+                pendingEvents.Add(e);
             }
         }
 
-        /// <summary>BREAK: the timeline un-shrinks the clips of each removed transition and empties its slot.</summary>
-        private void Break(IEnumerable<AddTransitionContent> removed)
+        /// <summary>
+        /// Posts TransitionDelete for each removed transition: the timeline gives its frames back to the clips and empties its slot.
+        /// </summary>
+        private void PostTransitionDeletes(IEnumerable<AddTransitionContent> removed)
         {
             foreach (var t in removed)
             {
@@ -200,19 +203,21 @@ namespace MovieMaker.Stubs.Project
             }
         }
 
-        /// <summary>Raises the posted events, after the model is updated, with the play head and the length filled in.</summary>
+        /// <summary>
+        /// Raises the posted events, after the model is updated, with the play head and the length filled in.
+        /// </summary>
         private void Flush()
         {
-            var events = m_events;
-            m_events = new List<ProjectOperEntity>();
+            var events = pendingEvents;
+            pendingEvents = new List<ProjectOperEntity>();
             foreach (var e in events)
             {
-                if (e.SeekTime == SEEK_PH)
+                if (e.SeekTime == SEEK_TO_PLAY_HEAD)
                 {
                     e.SeekTime = m_preview.Frame;
                 }
                 e.TotalTime = Length;
-                foreach (var subscriber in m_subscribers.ToList())
+                foreach (var subscriber in subscribers.ToList())
                 {
                     subscriber(e);
                 }
@@ -223,13 +228,13 @@ namespace MovieMaker.Stubs.Project
         #endregion
 
         #region Model helpers
-        private static int N(string value) => int.Parse(value);
+        private static int ParseFrame(string value) => int.Parse(value);
 
-        private static string S(int value) => value.ToString();
+        private static string FrameText(int value) => value.ToString();
 
         private static string NewId() => Guid.NewGuid().ToString();
 
-        private static int Len(AddClipContent c) => TimeConverter.GetFPSLength(N(c.Out) - N(c.In));
+        private static int ClipLength(AddClipContent c) => TimeConverter.GetFPSLength(ParseFrame(c.Out) - ParseFrame(c.In));
 
         private static bool IsPicture(AddClipContent c) => c.RawModel?.Category == MediaType.Pictures;
 
@@ -240,46 +245,48 @@ namespace MovieMaker.Stubs.Project
             c.BeginTime = begin;
             c.Duration = length;
             c.EndTime = begin + TimeConverter.GetOut(length);
-            c.BlankLength = S(begin);
+            c.BlankLength = FrameText(begin);
         }
 
-        private static T Live<T>(List<T> list, Func<T, string> id, T item) where T : class
+        private static T FindById<T>(List<T> list, Func<T, string> id, T item) where T : class
         {
             return item == null ? null : list.FirstOrDefault(x => id(x) == id(item));
         }
 
-        private AddClipContent LiveClip(AddClipContent c) => Live(Clips, x => x.ID, c);
+        private AddClipContent FindClip(AddClipContent c) => FindById(Clips, x => x.ID, c);
 
-        private AudioClipContent LiveAudio(AudioClipContent a) => Live(m_data.Audios, x => x.ClipData?.ID, a);
+        private AudioClipContent FindAudio(AudioClipContent a) => FindById(project.Audios, x => x.ClipData?.ID, a);
 
-        private AddClipContent LiveText(AddClipContent c) => Live(m_data.Texts, x => x.ID, c);
+        private AddClipContent FindText(AddClipContent c) => FindById(project.Texts, x => x.ID, c);
 
-        private AddTransitionContent TransAfter(AddClipContent a) => m_data.Transitions.FirstOrDefault(t => t.ClipAID == a.ID);
+        private AddTransitionContent TransAfter(AddClipContent a) => project.Transitions.FirstOrDefault(t => t.ClipAID == a.ID);
 
-        /// <summary>Renumbers the clips, lays out the main track, sorts the audio, and updates L and the play head.</summary>
+        /// <summary>
+        /// Renumbers the clips, lays out the main track, sorts the audio, and updates the project length and the play head.
+        /// </summary>
         private void Commit()
         {
             int time = 0;
             for (int i = 0; i < Clips.Count; i++)
             {
-                int length = Len(Clips[i]);
+                int length = ClipLength(Clips[i]);
                 Clips[i].Index = i;
                 Place(Clips[i], time, length);
                 time += length;
             }
             int end = time;
-            m_data.Audios = m_data.Audios.OrderBy(a => a.ClipData.BeginTime).ToList();
-            for (int i = 0; i < m_data.Audios.Count; i++)
+            project.Audios = project.Audios.OrderBy(a => a.ClipData.BeginTime).ToList();
+            for (int i = 0; i < project.Audios.Count; i++)
             {
-                var c = m_data.Audios[i].ClipData;
+                var c = project.Audios[i].ClipData;
                 c.Index = i;
-                Place(c, c.BeginTime, Len(c));
+                Place(c, c.BeginTime, ClipLength(c));
                 end = Math.Max(end, c.BeginTime + c.Duration);
             }
-            foreach (var c in m_data.Texts)
+            foreach (var c in project.Texts)
             {
                 c.In = "0";
-                c.Out = S(TimeConverter.GetOut(c.Duration));
+                c.Out = FrameText(TimeConverter.GetOut(c.Duration));
                 Place(c, c.BeginTime, c.Duration);
                 end = Math.Max(end, c.BeginTime + c.Duration);
             }
@@ -298,8 +305,8 @@ namespace MovieMaker.Stubs.Project
             {
                 ID = NewId(),
                 RawModel = raw,
-                In = S(clipIn),
-                Out = S(clipIn + length - 1),
+                In = FrameText(clipIn),
+                Out = FrameText(clipIn + length - 1),
                 BlankLength = "0",
                 Resource = string.IsNullOrEmpty(raw.SourceFileAddress) ? raw.PreviewPath ?? string.Empty : raw.SourceFileAddress,
                 MltService = "avformat",
@@ -315,12 +322,14 @@ namespace MovieMaker.Stubs.Project
 
         private bool TextOverlaps(string trackId, int begin, int length, string exceptId)
         {
-            return Overlaps(m_data.Texts.Where(x => x.TrackID == trackId), begin, length, exceptId);
+            return Overlaps(project.Texts.Where(x => x.TrackID == trackId), begin, length, exceptId);
         }
 
-        private IEnumerable<AddClipContent> AudioClips => m_data.Audios.Select(a => a.ClipData);
+        private IEnumerable<AddClipContent> AudioClips => project.Audios.Select(a => a.ClipData);
 
-        /// <summary>Places an audio clip at cursor or after the clip covering it, cut at the next clip's start (§1.4).</summary>
+        /// <summary>
+        /// Places an audio clip at cursor or after the clip covering it, cut at the next clip's start.
+        /// </summary>
         private bool PlaceAudio(AddClipContent c, ref int cursor)
         {
             int start = Math.Max(0, cursor);
@@ -330,12 +339,12 @@ namespace MovieMaker.Stubs.Project
                 start = cover.BeginTime + cover.Duration;
             }
             int next = AudioClips.Select(x => x.BeginTime).Where(b => b > start).DefaultIfEmpty(int.MaxValue).Min();
-            int length = Math.Min(Len(c), next - start);
-            if (length <= MinLen)
+            int length = Math.Min(ClipLength(c), next - start);
+            if (length <= MinClipLength)
             {
                 return false;
             }
-            c.Out = S(N(c.In) + length - 1);
+            c.Out = FrameText(ParseFrame(c.In) + length - 1);
             Place(c, start, length);
             cursor = start + length;
             return true;
@@ -343,57 +352,51 @@ namespace MovieMaker.Stubs.Project
 
         private AddTrackContent NewTrack()
         {
-            var track = new AddTrackContent { ID = "Track" + (++m_data.TrackCounter) };
-            m_data.Tracks.Add(track);
+            var track = new AddTrackContent { ID = "Track" + (++project.TrackCounter) };
+            project.Tracks.Add(track);
             Post(ProjectOperStatus.TrackAdd).TrackContent = track;
             Post(ProjectOperStatus.AfterTrackAdd);
             return track;
         }
-
-        private static void CopyHtml(string sourceId, string copyId)
-        {
-            foreach (string suffix in new[] { ".HTML", "_fullscreen.HTML" })
-            {
-                string source = Path.Combine(PathUtils.TempFilesCachPath, sourceId + suffix);
-                if (File.Exists(source))
-                {
-                    File.Copy(source, Path.Combine(PathUtils.TempFilesCachPath, copyId + suffix), true);
-                }
-            }
-        }
         #endregion
 
         #region Transitions, speed, effects
-        /// <summary>Frames of a clip still free for transitions: its length - m - the transitions on it (except one).</summary>
-        private int Room(AddClipContent c, AddTransitionContent except)
+        /// <summary>
+        /// Frames of a clip still free for transitions: its length less the shortest clip length and the transitions on it (except one).
+        /// </summary>
+        private int FreeFrames(AddClipContent c, AddTransitionContent except)
         {
-            int used = m_data.Transitions.Where(t => t != except && t.ClipBID == c.ID).Sum(t => N(t.Out))
-                + m_data.Transitions.Where(t => t != except && t.ClipAID == c.ID).Sum(t => N(t.In));
-            return Len(c) - MinLen - used;
+            int used = project.Transitions.Where(t => t != except && t.ClipBID == c.ID).Sum(t => ParseFrame(t.Out))
+                + project.Transitions.Where(t => t != except && t.ClipAID == c.ID).Sum(t => ParseFrame(t.In));
+            return ClipLength(c) - MinClipLength - used;
         }
 
-        /// <summary>Removes the transitions whose clips are gone, no longer neighbours, or too short for them.</summary>
+        /// <summary>
+        /// Removes the transitions whose clips are gone, no longer neighbours, or too short for them.
+        /// </summary>
         private List<AddTransitionContent> Prune()
         {
             var removed = new List<AddTransitionContent>();
-            foreach (var t in m_data.Transitions.ToList())
+            foreach (var t in project.Transitions.ToList())
             {
                 int a = Clips.FindIndex(c => c.ID == t.ClipAID);
                 if (a < 0 || a + 1 >= Clips.Count || Clips[a + 1].ID != t.ClipBID
-                    || N(t.In) > Room(Clips[a], t) || N(t.Out) > Room(Clips[a + 1], t))
+                    || ParseFrame(t.In) > FreeFrames(Clips[a], t) || ParseFrame(t.Out) > FreeFrames(Clips[a + 1], t))
                 {
-                    m_data.Transitions.Remove(t);
+                    project.Transitions.Remove(t);
                     removed.Add(t);
                 }
             }
             return removed;
         }
 
-        /// <summary>Creates a transition between a and b, shortened to fit (§1.3); null if nothing fits.</summary>
+        /// <summary>
+        /// Creates a transition between a and b, shortened to fit; null if nothing fits.
+        /// </summary>
         private AddTransitionContent MakeTrans(MaterialModel raw, TransitionType type, AddClipContent a, AddClipContent b, int transIn, int transOut)
         {
-            transIn = Math.Min(transIn, Room(a, null));
-            transOut = Math.Min(transOut, Room(b, null));
+            transIn = Math.Min(transIn, FreeFrames(a, null));
+            transOut = Math.Min(transOut, FreeFrames(b, null));
             if (transIn < 0 || transOut < 0 || transIn + transOut <= 0)
             {
                 return null;
@@ -404,12 +407,12 @@ namespace MovieMaker.Stubs.Project
                 RawModel = raw.DeepCopyByBinary(),
                 ClipAID = a.ID,
                 ClipBID = b.ID,
-                In = S(transIn),
-                Out = S(transOut),
+                In = FrameText(transIn),
+                Out = FrameText(transOut),
                 TransitionType = type,
                 Duration = TimeConverter.ConverterToTime(transIn + transOut),
             };
-            m_data.Transitions.Add(t);
+            project.Transitions.Add(t);
             return t;
         }
 
@@ -419,16 +422,20 @@ namespace MovieMaker.Stubs.Project
             return MakeTrans(material, TransitionType.Between, a, b, length / 2, length - length / 2);
         }
 
-        /// <summary>Re-creates a broken transition on a new pair, if it was broken and the pair exists.</summary>
+        /// <summary>
+        /// Re-creates a broken transition on a new pair, if it was broken and the pair exists.
+        /// </summary>
         private void Remake(AddTransitionContent old, List<AddTransitionContent> broken, AddClipContent a, AddClipContent b)
         {
             if (old != null && b != null && broken.Contains(old))
             {
-                PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, a, b, N(old.In), N(old.Out)));
+                PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, a, b, ParseFrame(old.In), ParseFrame(old.Out)));
             }
         }
 
-        /// <summary>Reads "[-]speed:path" (§1.6) as the timeline does.</summary>
+        /// <summary>
+        /// Reads the speed, the reverse flag and the file from a "[-]speed:path" resource, as the timeline does.
+        /// </summary>
         private static double SpeedOf(AddClipContent c, out bool reverse, out string path)
         {
             path = c.Resource ?? string.Empty;
@@ -443,13 +450,17 @@ namespace MovieMaker.Stubs.Project
             return speed;
         }
 
-        /// <summary>Warped source length at the given speed.</summary>
+        /// <summary>
+        /// Warped source length at the given speed.
+        /// </summary>
         private static int SourceLength(AddClipContent c, double speed)
         {
             return c.RawModel.FpsLength > 0 ? (int)Math.Floor(c.RawModel.FpsLength / speed) : int.MaxValue / 2;
         }
 
-        /// <summary>Applies a speed and reverse state (§1.6); maxLength caps the length. False if nothing changes, the source length is unknown, or it does not fit.</summary>
+        /// <summary>
+        /// Applies a speed and reverse state; maxLength caps the length. False if nothing changes, the source length is unknown, or it does not fit.
+        /// </summary>
         private static bool SetSpeed(AddClipContent c, double speed, bool reverse, int maxLength)
         {
             double oldSpeed = SpeedOf(c, out bool oldReverse, out string path);
@@ -458,15 +469,15 @@ namespace MovieMaker.Stubs.Project
                 return false;
             }
             int sourceLength = SourceLength(c, speed);
-            int clipIn = N(c.In);
-            int length = Len(c);
+            int clipIn = ParseFrame(c.In);
+            int length = ClipLength(c);
             if (speed != oldSpeed)
             {
                 clipIn = (int)Math.Floor(clipIn * oldSpeed / speed);
-                length = Math.Max((int)Math.Round(length * oldSpeed / speed), MinLen + 1);
+                length = Math.Max((int)Math.Round(length * oldSpeed / speed), MinClipLength + 1);
             }
             length = Math.Min(Math.Min(length, sourceLength), maxLength);
-            if (length <= MinLen)
+            if (length <= MinClipLength)
             {
                 return false;
             }
@@ -479,14 +490,16 @@ namespace MovieMaker.Stubs.Project
                 clipIn = mirroredIn;
             }
             bool warp = speed != 1 || reverse;
-            c.In = S(clipIn);
-            c.Out = S(clipOut);
+            c.In = FrameText(clipIn);
+            c.Out = FrameText(clipOut);
             c.MltService = warp ? "timewarp" : "avformat";
             c.Resource = warp ? (reverse ? "-" : string.Empty) + speed + ":" + path : path;
             return true;
         }
 
-        /// <summary>Adds or replaces the clip's effect of one kind (§1.7) and posts the badge event.</summary>
+        /// <summary>
+        /// Adds or replaces the clip's effect of one kind and posts the badge event.
+        /// </summary>
         private AddClipContent SetEffect(MaterialModel material, int index, MaterialType kind, ProjectOperStatus status)
         {
             if (material == null || index < 0 || index >= Clips.Count)
@@ -517,8 +530,8 @@ namespace MovieMaker.Stubs.Project
                 var old = TransAfter(Clips[e.Trans.Index]);
                 if (old != null)
                 {
-                    m_data.Transitions.Remove(old);
-                    Break(new[] { old });
+                    project.Transitions.Remove(old);
+                    PostTransitionDeletes(new[] { old });
                 }
                 var t = NewTrans(e.Trans.Material, Clips[e.Trans.Index], Clips[e.Trans.Index + 1]);
                 PostTransAdd(t);
@@ -549,7 +562,7 @@ namespace MovieMaker.Stubs.Project
                     var audio = new AudioClipContent { ClipData = NewClip(material) };
                     if (PlaceAudio(audio.ClipData, ref cursor))
                     {
-                        m_data.Audios.Add(audio);
+                        project.Audios.Add(audio);
                         placed.Add(audio);
                     }
                 }
@@ -580,10 +593,12 @@ namespace MovieMaker.Stubs.Project
             return true;
         }
 
-        /// <summary>After clips were inserted into the main track: BREAK the transitions that no longer fit, then MedisAdd in ascending Index.</summary>
+        /// <summary>
+        /// After clips were inserted into the main track: removes the transitions that no longer fit, then posts MedisAdd in ascending Index.
+        /// </summary>
         private void PostInserted(List<AddClipContent> inserted)
         {
-            Break(Prune());
+            PostTransitionDeletes(Prune());
             foreach (var clip in Clips.Where(inserted.Contains))
             {
                 Post(ProjectOperStatus.MedisAdd, clip);
@@ -592,12 +607,12 @@ namespace MovieMaker.Stubs.Project
 
         private bool AddText(MaterialModel material, int start, int trackLevel, int duration, MaterialType kind)
         {
-            if (material == null || duration <= MinLen || start < 0)
+            if (material == null || duration <= MinClipLength || start < 0)
             {
                 return false;
             }
-            var track = trackLevel >= 1 && trackLevel <= m_data.Tracks.Count ? m_data.Tracks[trackLevel - 1] : null;
-            if (track == null ? m_data.Tracks.Count >= MAX_TEXT_TRACK : TextOverlaps(track.ID, start, duration, null))
+            var track = trackLevel >= 1 && trackLevel <= project.Tracks.Count ? project.Tracks[trackLevel - 1] : null;
+            if (track == null ? project.Tracks.Count >= MAX_TEXT_TRACK : TextOverlaps(track.ID, start, duration, null))
             {
                 return false;
             }
@@ -606,7 +621,7 @@ namespace MovieMaker.Stubs.Project
             clip.RawModel._Type = kind;
             clip.TrackID = track.ID;
             Place(clip, start, duration);
-            m_data.Texts.Add(clip);
+            project.Texts.Add(clip);
             Post(kind == MaterialType.FrameAnimation ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, clip);
             return true;
         }
@@ -630,9 +645,9 @@ namespace MovieMaker.Stubs.Project
             foreach (var pair in copies.Where(p => !string.IsNullOrEmpty(p.Item1.TrackID)))
             {
                 var clip = pair.Item2;
-                Func<string, bool> free = id => m_data.Tracks.Any(t => t.ID == id) && !TextOverlaps(id, e.StartTime, clip.Duration, null);
-                string trackId = new[] { e.TextAnimationTrackId, pair.Item1.TrackID }.Concat(m_data.Tracks.Select(t => t.ID)).FirstOrDefault(free);
-                if (trackId == null && m_data.Tracks.Count < MAX_TEXT_TRACK)
+                Func<string, bool> free = id => project.Tracks.Any(t => t.ID == id) && !TextOverlaps(id, e.StartTime, clip.Duration, null);
+                string trackId = new[] { e.TextAnimationTrackId, pair.Item1.TrackID }.Concat(project.Tracks.Select(t => t.ID)).FirstOrDefault(free);
+                if (trackId == null && project.Tracks.Count < MAX_TEXT_TRACK)
                 {
                     trackId = NewTrack().ID;
                 }
@@ -642,8 +657,7 @@ namespace MovieMaker.Stubs.Project
                 }
                 clip.TrackID = trackId;
                 Place(clip, e.StartTime, clip.Duration);
-                m_data.Texts.Add(clip);
-                CopyHtml(pair.Item1.ID, clip.ID);
+                project.Texts.Add(clip);
                 Post(IsAnimation(clip) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, clip);
                 pasted = true;
             }
@@ -655,7 +669,7 @@ namespace MovieMaker.Stubs.Project
                 audio.ClipData.ID = NewId();
                 if (PlaceAudio(audio.ClipData, ref cursor))
                 {
-                    m_data.Audios.Add(audio);
+                    project.Audios.Add(audio);
                     PostAudio(ProjectOperStatus.AudioAddedEvent, audio);
                     pasted = true;
                 }
@@ -670,28 +684,28 @@ namespace MovieMaker.Stubs.Project
 
         private bool Delete(MaterialBatchDeleteEntity e)
         {
-            var clips = (e.Medias ?? new List<AddClipContent>()).Select(LiveClip).Where(c => c != null).Distinct().ToList();
+            var clips = (e.Medias ?? new List<AddClipContent>()).Select(FindClip).Where(c => c != null).Distinct().ToList();
             var texts = (e.Texts ?? new List<AddClipContent>()).Concat(e.Animations ?? new List<AddClipContent>())
-                .Select(LiveText).Where(c => c != null).Distinct().ToList();
-            var audios = (e.Audios ?? new List<AudioClipContent>()).Select(LiveAudio).Where(a => a != null).Distinct().ToList();
+                .Select(FindText).Where(c => c != null).Distinct().ToList();
+            var audios = (e.Audios ?? new List<AudioClipContent>()).Select(FindAudio).Where(a => a != null).Distinct().ToList();
             var transitions = (e.Transitions ?? new List<AddTransitionContent>())
-                .Select(t => Live(m_data.Transitions, x => x?.ID, t)).Where(t => t != null).Distinct().ToList();
+                .Select(t => FindById(project.Transitions, x => x?.ID, t)).Where(t => t != null).Distinct().ToList();
             if (clips.Count + texts.Count + audios.Count + transitions.Count == 0)
             {
                 return false;
             }
-            transitions.ForEach(t => m_data.Transitions.Remove(t));
+            transitions.ForEach(t => project.Transitions.Remove(t));
             Clips.RemoveAll(clips.Contains);
-            Break(transitions.Concat(Prune()));
+            PostTransitionDeletes(transitions.Concat(Prune()));
             clips.ForEach(c => Post(ProjectOperStatus.MedisDelete, c));
             foreach (var c in texts)
             {
-                m_data.Texts.Remove(c);
+                project.Texts.Remove(c);
                 Post(IsAnimation(c) ? ProjectOperStatus.DeleteTextAnimation : ProjectOperStatus.DeleteText, c);
             }
             foreach (var a in audios)
             {
-                m_data.Audios.Remove(a);
+                project.Audios.Remove(a);
                 PostAudio(ProjectOperStatus.AudioDeleteEvent, a);
             }
             Post(ProjectOperStatus.AfterBatchMaterialDelete);
@@ -702,9 +716,9 @@ namespace MovieMaker.Stubs.Project
         #region Main-track edits
         private bool FullSplit(MediaFullSplitEntity e)
         {
-            var clip = LiveClip(e.ClipContent);
+            var clip = FindClip(e.ClipContent);
             int end = clip == null ? 0 : IsPicture(clip) ? MAX_PICTURE_LENGTH : SourceLength(clip, SpeedOf(clip, out _, out _));
-            var segments = (e.SplitTimes ?? new List<Tuple<int, int, string, string>>()).Where(s => s.Item2 - s.Item1 + 1 > MinLen && s.Item1 >= 0 && s.Item2 < end).ToList();
+            var segments = (e.SplitTimes ?? new List<Tuple<int, int, string, string>>()).Where(s => s.Item2 - s.Item1 + 1 > MinClipLength && s.Item1 >= 0 && s.Item2 < end).ToList();
             if (clip == null || segments.Count == 0)
             {
                 return false;
@@ -716,13 +730,13 @@ namespace MovieMaker.Stubs.Project
             {
                 var part = i == 0 ? clip : clip.DeepCopyByBinary();
                 part.ID = i == 0 ? clip.ID : NewId();
-                part.In = S(s.Item1);
-                part.Out = S(s.Item2);
+                part.In = FrameText(s.Item1);
+                part.Out = FrameText(s.Item2);
                 return part;
             }).ToList();
             Clips.InsertRange(k + 1, parts.Skip(1));
             var broken = Prune();
-            Break(broken);
+            PostTransitionDeletes(broken);
             Post(ProjectOperStatus.MedisTrim, clip);
             parts.Skip(1).ToList().ForEach(p => Post(ProjectOperStatus.MedisAdd, p));
             Remake(right, broken, parts.Last(), next);
@@ -733,35 +747,35 @@ namespace MovieMaker.Stubs.Project
         private bool CanSplit(AddClipContent c, int splitTime, int length)
         {
             int offset = splitTime - c.BeginTime;
-            return offset >= MinLen && offset <= length - MinLen;
+            return offset >= MinClipLength && offset <= length - MinClipLength;
         }
 
         private bool BatchSplit(BatchSplitEntity e)
         {
             int time = e.SplitTime;
             bool split = false;
-            var clip = (e.Medias ?? new List<AddClipContent>()).Select(LiveClip).FirstOrDefault(c => c != null);
-            if (clip != null && CanSplit(clip, time, Len(clip)))
+            var clip = (e.Medias ?? new List<AddClipContent>()).Select(FindClip).FirstOrDefault(c => c != null);
+            if (clip != null && CanSplit(clip, time, ClipLength(clip)))
             {
                 int k = Clips.IndexOf(clip);
                 var next = k + 1 < Clips.Count ? Clips[k + 1] : null;
                 var right = TransAfter(clip);
                 var second = clip.DeepCopyByBinary();
                 second.ID = NewId();
-                second.In = S(N(clip.In) + time - clip.BeginTime);
-                clip.Out = S(N(clip.In) + time - clip.BeginTime - 1);
+                second.In = FrameText(ParseFrame(clip.In) + time - clip.BeginTime);
+                clip.Out = FrameText(ParseFrame(clip.In) + time - clip.BeginTime - 1);
                 Clips.Insert(k + 1, second);
                 var broken = Prune();
-                Break(broken);
+                PostTransitionDeletes(broken);
                 Post(ProjectOperStatus.MedisTrim, clip);
                 Post(ProjectOperStatus.MedisAdd, second);
                 Remake(right, broken, second, next);
                 split = true;
             }
-            foreach (var audio in (e.Audios ?? new List<AudioClipContent>()).Select(LiveAudio).Where(a => a != null).Distinct().ToList())
+            foreach (var audio in (e.Audios ?? new List<AudioClipContent>()).Select(FindAudio).Where(a => a != null).Distinct().ToList())
             {
                 var first = audio.ClipData;
-                int length = Len(first);
+                int length = ClipLength(first);
                 if (!CanSplit(first, time, length))
                 {
                     continue;
@@ -769,17 +783,17 @@ namespace MovieMaker.Stubs.Project
                 int offset = time - first.BeginTime;
                 var second = audio.DeepCopyByBinary();
                 second.ClipData.ID = NewId();
-                second.ClipData.In = S(N(first.In) + offset);
+                second.ClipData.In = FrameText(ParseFrame(first.In) + offset);
                 Place(second.ClipData, time, length - offset);
-                first.Out = S(N(first.In) + offset - 1);
+                first.Out = FrameText(ParseFrame(first.In) + offset - 1);
                 Place(first, first.BeginTime, offset);
-                m_data.Audios.Add(second);
+                project.Audios.Add(second);
                 PostAudio(ProjectOperStatus.AudioTrimEvent, audio);
                 PostAudio(ProjectOperStatus.AudioAddedEvent, second);
                 split = true;
             }
             var texts = (e.Texts ?? new List<AddClipContent>()).Concat(e.Animations ?? new List<AddClipContent>());
-            foreach (var first in texts.Select(LiveText).Where(c => c != null).Distinct().ToList())
+            foreach (var first in texts.Select(FindText).Where(c => c != null).Distinct().ToList())
             {
                 if (!CanSplit(first, time, first.Duration))
                 {
@@ -789,8 +803,7 @@ namespace MovieMaker.Stubs.Project
                 second.ID = NewId();
                 Place(second, time, first.BeginTime + first.Duration - time);
                 Place(first, first.BeginTime, time - first.BeginTime);
-                m_data.Texts.Add(second);
-                CopyHtml(first.ID, second.ID);
+                project.Texts.Add(second);
                 Post(ProjectOperStatus.UpdateTextAnimationDuration, first);
                 Post(IsAnimation(second) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, second);
                 split = true;
@@ -804,7 +817,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool Reverse(AddClipContent data)
         {
-            var clip = LiveClip(data);
+            var clip = FindClip(data);
             if (clip == null || IsPicture(clip))
             {
                 return false;
@@ -820,7 +833,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool MediaSpeed(MedisSpeedReverseEntity e)
         {
-            var clip = LiveClip(e.ClipContent);
+            var clip = FindClip(e.ClipContent);
             if (clip == null || IsPicture(clip))
             {
                 return false;
@@ -830,14 +843,14 @@ namespace MovieMaker.Stubs.Project
             {
                 return false;
             }
-            Break(Prune());
+            PostTransitionDeletes(Prune());
             Post(ProjectOperStatus.MedisSpeedChange, clip, Tuple.Create(e.Speed, e.Reverse));
             return true;
         }
 
         private bool MediaMove(MediaMoveEntity e)
         {
-            var clip = LiveClip(e.ClipContent);
+            var clip = FindClip(e.ClipContent);
             int from = Clips.IndexOf(clip);
             int to = Math.Min(e.ToIndex, Clips.Count - 1);
             if (clip == null || to == from || to < 0)
@@ -846,7 +859,7 @@ namespace MovieMaker.Stubs.Project
             }
             Clips.RemoveAt(from);
             Clips.Insert(to, clip);
-            Break(Prune());
+            PostTransitionDeletes(Prune());
             Post(ProjectOperStatus.MedisMove, null, Tuple.Create(from, e.ToIndex));
             Post(ProjectOperStatus.AfterMedisMove, clip);
             return true;
@@ -854,7 +867,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool Trim(AddClipContent data, Func<AddClipContent, int> newIn, Func<AddClipContent, int> newOut)
         {
-            var clip = LiveClip(data);
+            var clip = FindClip(data);
             if (clip == null)
             {
                 return false;
@@ -871,13 +884,13 @@ namespace MovieMaker.Stubs.Project
                 clipIn = Math.Max(clipIn, 0);
                 clipOut = Math.Min(clipOut, SourceLength(clip, SpeedOf(clip, out _, out _)) - 1);
             }
-            if (clipOut - clipIn + 1 <= MinLen || (S(clipIn) == clip.In && S(clipOut) == clip.Out))
+            if (clipOut - clipIn + 1 <= MinClipLength || (FrameText(clipIn) == clip.In && FrameText(clipOut) == clip.Out))
             {
                 return false;
             }
-            clip.In = S(clipIn);
-            clip.Out = S(clipOut);
-            Break(Prune());
+            clip.In = FrameText(clipIn);
+            clip.Out = FrameText(clipOut);
+            PostTransitionDeletes(Prune());
             Post(ProjectOperStatus.MedisTrim, clip);
             Post(ProjectOperStatus.AfterMedisTrim, clip);
             return true;
@@ -885,7 +898,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool Mute(MedisMuteEntity e)
         {
-            var clip = LiveClip(e.ClipContent);
+            var clip = FindClip(e.ClipContent);
             string type = e.Mute ? ClipType.Reference.ToString() : string.Empty;
             if (clip == null || clip.Type == type)
             {
@@ -898,7 +911,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool RemoveEffect(AddClipContent data, MaterialType kind, ProjectOperStatus status)
         {
-            var clip = LiveClip(data);
+            var clip = FindClip(data);
             if (clip == null || clip.EffectIds.RemoveAll(f => f.RawModel?._Type == kind) == 0)
             {
                 return false;
@@ -923,51 +936,32 @@ namespace MovieMaker.Stubs.Project
             Post(ProjectOperStatus.AfterMediaEffectApplyAll, targets[0]);
             return true;
         }
-
-        private bool Crop(AddClipContent data, CropEditModel crop)
-        {
-            var clip = LiveClip(data);
-            if (clip == null || (crop == null && !m_data.Crops.ContainsKey(clip.ID)))
-            {
-                return false;
-            }
-            if (crop == null)
-            {
-                m_data.Crops.Remove(clip.ID);
-            }
-            else
-            {
-                m_data.Crops[clip.ID] = crop;
-            }
-            Post(ProjectOperStatus.AfterMedisCropEdit, clip);
-            return true;
-        }
         #endregion
 
         #region Audio, text and transition edits
         private bool AudioTrim(AudioTrimEntity e)
         {
-            var audio = LiveAudio(e.AudioClipContent);
+            var audio = FindAudio(e.AudioClipContent);
             if (audio == null)
             {
                 return false;
             }
             var c = audio.ClipData;
             int begin = c.BeginTime + e.LeftChanged;
-            int clipIn = N(c.In) + e.LeftChanged;
+            int clipIn = ParseFrame(c.In) + e.LeftChanged;
             if (clipIn < 0)
             {
                 begin -= clipIn;
                 clipIn = 0;
             }
-            int clipOut = Math.Min(N(c.Out) + e.RightChanged, SourceLength(c, SpeedOf(c, out _, out _)) - 1);
+            int clipOut = Math.Min(ParseFrame(c.Out) + e.RightChanged, SourceLength(c, SpeedOf(c, out _, out _)) - 1);
             int length = clipOut - clipIn + 1;
-            if (begin < 0 || length <= MinLen || Overlaps(AudioClips, begin, length, c.ID))
+            if (begin < 0 || length <= MinClipLength || Overlaps(AudioClips, begin, length, c.ID))
             {
                 return false;
             }
-            c.In = S(clipIn);
-            c.Out = S(clipOut);
+            c.In = FrameText(clipIn);
+            c.Out = FrameText(clipOut);
             Place(c, begin, length);
             PostAudio(ProjectOperStatus.AudioTrimEvent, audio);
             Post(ProjectOperStatus.AudioAfterTrimEvent, null, true);
@@ -976,7 +970,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool AudioMove(AudioMoveEntity e)
         {
-            var audio = LiveAudio(e.AudioClipContent);
+            var audio = FindAudio(e.AudioClipContent);
             int begin = Math.Max(0, e.BeginTime);
             if (audio == null || begin == audio.ClipData.BeginTime || Overlaps(AudioClips, begin, audio.ClipData.Duration, audio.ClipData.ID))
             {
@@ -990,7 +984,7 @@ namespace MovieMaker.Stubs.Project
 
         private bool AudioSpeed(AudioSpeedReverseEntity e)
         {
-            var audio = LiveAudio(e.ClipContent);
+            var audio = FindAudio(e.ClipContent);
             if (audio == null)
             {
                 return false;
@@ -1008,14 +1002,14 @@ namespace MovieMaker.Stubs.Project
 
         private bool TextTrim(AnimationTextTrimEntity e)
         {
-            var clip = LiveText(e.ClipContent);
+            var clip = FindText(e.ClipContent);
             if (clip == null)
             {
                 return false;
             }
             int begin = clip.BeginTime + e.LeftChanged;
             int duration = clip.Duration + e.RightChanged - e.LeftChanged;
-            if (begin < 0 || duration <= MinLen || TextOverlaps(clip.TrackID, begin, duration, clip.ID))
+            if (begin < 0 || duration <= MinClipLength || TextOverlaps(clip.TrackID, begin, duration, clip.ID))
             {
                 return false;
             }
@@ -1032,12 +1026,12 @@ namespace MovieMaker.Stubs.Project
 
         private bool TextMove(AnimationTextMoveEntity e)
         {
-            var clip = LiveText(e.ClipContent);
+            var clip = FindText(e.ClipContent);
             if (clip == null)
             {
                 return false;
             }
-            string track = m_data.Tracks.Any(t => t.ID == e.DesTrackId) ? e.DesTrackId : clip.TrackID;
+            string track = project.Tracks.Any(t => t.ID == e.DesTrackId) ? e.DesTrackId : clip.TrackID;
             int begin = Math.Max(0, e.DestTime);
             if ((track == clip.TrackID && begin == clip.BeginTime) || TextOverlaps(track, begin, clip.Duration, clip.ID))
             {
@@ -1059,16 +1053,16 @@ namespace MovieMaker.Stubs.Project
 
         private bool TransitionMove(TransitionMoveEntity e)
         {
-            var old = Live(m_data.Transitions, x => x?.ID, e.TransitionContent);
+            var old = FindById(project.Transitions, x => x?.ID, e.TransitionContent);
             int k = e.ToIndex;
             if (old == null || k < 0 || k + 1 >= Clips.Count || Clips[k].ID == old.ClipAID)
             {
                 return false;
             }
             var removed = new[] { old, TransAfter(Clips[k]) }.Where(t => t != null).ToList();
-            removed.ForEach(t => m_data.Transitions.Remove(t));
-            Break(removed);
-            PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, Clips[k], Clips[k + 1], N(old.In), N(old.Out)));
+            removed.ForEach(t => project.Transitions.Remove(t));
+            PostTransitionDeletes(removed);
+            PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, Clips[k], Clips[k + 1], ParseFrame(old.In), ParseFrame(old.Out)));
             Post(ProjectOperStatus.AfterTransitionMove);
             return true;
         }
@@ -1088,7 +1082,7 @@ namespace MovieMaker.Stubs.Project
                 var old = TransAfter(a);
                 if (old != null)
                 {
-                    m_data.Transitions.Remove(old);
+                    project.Transitions.Remove(old);
                     var delete = Make(ProjectOperStatus.AfterTransitionDelete);
                     delete.TransitionContent = old;
                     steps.Add(delete);
@@ -1109,12 +1103,12 @@ namespace MovieMaker.Stubs.Project
 
         private bool DeleteEmptyTrack()
         {
-            var track = m_data.Tracks.LastOrDefault(t => !m_data.Texts.Any(c => c.TrackID == t.ID));
+            var track = project.Tracks.LastOrDefault(t => !project.Texts.Any(c => c.TrackID == t.ID));
             if (track == null)
             {
                 return false;
             }
-            m_data.Tracks.Remove(track);
+            project.Tracks.Remove(track);
             Post(ProjectOperStatus.TrackDelete).TrackContent = track;
             Post(ProjectOperStatus.AfterTrackAdd);
             return true;
@@ -1122,37 +1116,37 @@ namespace MovieMaker.Stubs.Project
         #endregion
 
         #region Files, undo and redo
-        private string Snapshot() => JsonConvert.SerializeObject(m_data);
+        private string Snapshot() => JsonConvert.SerializeObject(project);
 
         private void Load(ProjectData data, string path, bool changed)
         {
-            m_data = data;
-            m_path = path;
-            m_changed = changed;
-            m_undo.Clear();
-            m_redo.Clear();
-            m_events = new List<ProjectOperEntity>();
+            project = data;
+            projectPath = path;
+            isChanged = changed;
+            undoSnapshots.Clear();
+            redoSnapshots.Clear();
+            pendingEvents = new List<ProjectOperEntity>();
             m_preview.Frame = 0;
             Commit();
         }
 
         private bool Save(string path)
         {
-            path = string.IsNullOrEmpty(path) ? m_path : path;
+            path = string.IsNullOrEmpty(path) ? projectPath : path;
             if (path == null)
             {
                 return false;
             }
             try
             {
-                File.WriteAllText(path, JsonConvert.SerializeObject(m_data, Formatting.Indented));
+                File.WriteAllText(path, JsonConvert.SerializeObject(project, Formatting.Indented));
             }
             catch (Exception)
             {
                 return false;
             }
-            m_path = path;
-            m_changed = false;
+            projectPath = path;
+            isChanged = false;
             return true;
         }
 
@@ -1182,48 +1176,50 @@ namespace MovieMaker.Stubs.Project
             {
                 return;
             }
-            string aspect = JsonConvert.SerializeObject(m_data.AspectRatio);
+            string aspect = JsonConvert.SerializeObject(project.AspectRatio);
             to.Push(Snapshot());
-            m_data = JsonConvert.DeserializeObject<ProjectData>(from.Pop());
-            m_changed = true;
-            m_events = new List<ProjectOperEntity>();
+            project = JsonConvert.DeserializeObject<ProjectData>(from.Pop());
+            isChanged = true;
+            pendingEvents = new List<ProjectOperEntity>();
             Commit();
-            Rebuild(JsonConvert.SerializeObject(m_data.AspectRatio) != aspect);
+            Rebuild(JsonConvert.SerializeObject(project.AspectRatio) != aspect);
         }
 
-        /// <summary>REBUILD (§3): clears the timeline and replays the whole model through AfterRestoreProject.</summary>
+        /// <summary>
+        /// Clears the timeline and replays the whole model through AfterRestoreProject.
+        /// </summary>
         private void Rebuild(bool aspectChanged)
         {
             Post(ProjectOperStatus.CleanStoryTimeline);
             var groups = new List<RestoreProjectEntity>
             {
                 Group(RestoreEnum.Media, Clips.Select(c => Make(ProjectOperStatus.MedisAdd, c))
-                    .Concat(m_data.Transitions.OrderBy(t => Clips.FindIndex(c => c.ID == t.ClipAID))
+                    .Concat(project.Transitions.OrderBy(t => Clips.FindIndex(c => c.ID == t.ClipAID))
                         .Select(t => MakeTransAdd(ProjectOperStatus.TransitionAdd, t)))),
-                Group(RestoreEnum.TrackVideo, m_data.Tracks.Select(t =>
+                Group(RestoreEnum.TrackVideo, project.Tracks.Select(t =>
                 {
                     var e = Make(ProjectOperStatus.TrackAdd);
                     e.TrackContent = t;
                     return e;
                 })),
-                Group(RestoreEnum.Audio, m_data.Audios.Select(a =>
+                Group(RestoreEnum.Audio, project.Audios.Select(a =>
                 {
                     var e = Make(ProjectOperStatus.AudioAddedEvent);
                     e.AudioClipContent = a;
                     return e;
                 })),
-                Group(RestoreEnum.TrackVideoIndex, m_data.Texts.Select(c =>
+                Group(RestoreEnum.TrackVideoIndex, project.Texts.Select(c =>
                     Make(IsAnimation(c) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, c))),
             };
             Post(ProjectOperStatus.AfterRestoreProject, null, groups);
-            if (m_data.Tracks.Count > 0)
+            if (project.Tracks.Count > 0)
             {
                 Post(ProjectOperStatus.AfterTrackAdd);
             }
             Post(ProjectOperStatus.AfterAnimationTextOper);
             if (aspectChanged)
             {
-                Post(ProjectOperStatus.AfterChangeAspectRatio).AspectRatio = m_data.AspectRatio;
+                Post(ProjectOperStatus.AfterChangeAspectRatio).AspectRatio = project.AspectRatio;
             }
             Flush();
         }

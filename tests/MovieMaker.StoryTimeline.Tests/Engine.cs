@@ -9,13 +9,17 @@ using Xunit;
 
 namespace MovieMaker.StoryTimeline.Tests
 {
-    /// <summary>Entry and the modules are static singletons: every test that uses them runs in this collection, one at a time.</summary>
+    /// <summary>
+    /// Entry and the modules are static singletons: every test that uses them runs in this collection, one at a time.
+    /// </summary>
     [CollectionDefinition("Engine", DisableParallelization = true)]
     public class EngineCollection
     {
     }
 
-    /// <summary>A fresh empty project, registered as the program does, and the events the engine raises.</summary>
+    /// <summary>
+    /// A fresh empty project, registered as the program does, and the events the engine raises.
+    /// </summary>
     public class Engine
     {
         public Engine()
@@ -32,7 +36,9 @@ namespace MovieMaker.StoryTimeline.Tests
 
         public ProjectOperStatus[] Statuses => Events.Select(e => e.Status).ToArray();
 
-        /// <summary>Setup: appends video clips of the given lengths with the payload ApiClient.PackMedia sends; returns the live clips.</summary>
+        /// <summary>
+        /// Setup: appends video clips of the given lengths with the payload ApiClient.PackMedia sends; returns the live clips.
+        /// </summary>
         public List<AddClipContent> AddClips(params int[] lengths)
         {
             var materials = lengths.Select(n => new MaterialModel
@@ -52,20 +58,6 @@ namespace MovieMaker.StoryTimeline.Tests
             return clips;
         }
 
-        /// <summary>Setup: a text clip on a new track, as PackText sends it when no track has room.</summary>
-        public void AddText(int start, int duration)
-        {
-            Entry.Instance.CallApi(new RequestEntity
-            {
-                Path = "Project.MaterialAddFromMaterial",
-                Data = new BatchMaterialAddEntity
-                {
-                    Text = new BatchTextAddEntity { Material = new MaterialModel { _Type = MaterialType.Text }, StartTime = start, TrackLevel = -1, Duration = duration }
-                }
-            });
-            Events.Clear();
-        }
-
         /// <summary>
         /// ApiClient.AddEmptyTrack/DeleteEmptyTrack as written: the same call inside Pause's ExecFinish. (Calling them
         /// loads ApiClient's shared lambda cache, whose other fields are typed with WPF controls, which Mono cannot load.)
@@ -74,7 +66,9 @@ namespace MovieMaker.StoryTimeline.Tests
 
         public void DeleteEmptyTrack() => ApiClient.Pause(true, () => Entry.Instance.CallApi(new RequestEntity { Path = "Project.DeleteEmptyTrack" }));
 
-        /// <summary>The operations of one group of the last AfterRestoreProject event.</summary>
+        /// <summary>
+        /// The operations of one group of the last AfterRestoreProject event.
+        /// </summary>
         public List<ProjectOperEntity> Restored(RestoreEnum group)
         {
             var restore = Events.Last(e => e.Status == ProjectOperStatus.AfterRestoreProject);

@@ -16,22 +16,24 @@ using SpeedUtil = MovieMaker.StoryTimeline.TimeLine.SpeedUtil;
 
 namespace MovieMaker.StoryTimeline.Tests
 {
-    /// <summary>One test a job, through ApiClient as the timeline calls it; the result read from the events and replies.</summary>
+    /// <summary>
+    /// One test a job, through ApiClient as the timeline calls it; the result read from the events and replies.
+    /// </summary>
     [Collection("Engine")]
     public class JobTests
     {
-        private readonly Engine m_engine = new Engine();
+        private readonly Engine engine = new Engine();
 
         [Fact]
         public void SplitTrimsTheClipToTheFirstSegmentAndAddsTheRest()
         {
-            var clip = m_engine.AddClips(100)[0];
+            var clip = engine.AddClips(100)[0];
 
             ApiClient.MediaFullSplit(clip, new List<Tuple<int, int, string, string>> { Tuple.Create(0, 39, "", ""), Tuple.Create(40, 99, "", "") });
 
-            Assert.Equal(new[] { MedisTrim, MedisAdd, AfterFullSplit }, m_engine.Statuses);
-            Assert.Equal((clip.ID, "0", "39"), (m_engine.Events[0].ClipContent.ID, m_engine.Events[0].ClipContent.In, m_engine.Events[0].ClipContent.Out));
-            var second = m_engine.Events[1].ClipContent;
+            Assert.Equal(new[] { MedisTrim, MedisAdd, AfterFullSplit }, engine.Statuses);
+            Assert.Equal((clip.ID, "0", "39"), (engine.Events[0].ClipContent.ID, engine.Events[0].ClipContent.In, engine.Events[0].ClipContent.Out));
+            var second = engine.Events[1].ClipContent;
             Assert.NotEqual(clip.ID, second.ID);
             Assert.Equal(("40", "99", 40), (second.In, second.Out, second.BeginTime));
             Assert.Equal(99, ApiClient.GetProjectTotalTime());
@@ -40,12 +42,12 @@ namespace MovieMaker.StoryTimeline.Tests
         [Fact]
         public void SpeedAndReverseRewriteTheResourceAndTheLength()
         {
-            var clip = m_engine.AddClips(100)[0];
+            var clip = engine.AddClips(100)[0];
             var src = new SpeedEditPropertiesModel { MediaIsReverse = SpeedUtil.GetIsReverse(clip.Resource), MediaSpeed = SpeedUtil.GetSpeedValue(clip.Resource) };
 
             ApiClient.SetMedisSpeedReverse(clip, src, new SpeedEditPropertiesModel { MediaSpeed = 2, MediaIsReverse = true });
 
-            var e = Assert.Single(m_engine.Events);
+            var e = Assert.Single(engine.Events);
             Assert.Equal(MedisSpeedChange, e.Status);
             Assert.Equal(Tuple.Create(2.0, true), (Tuple<double, bool>)(object)e.Tag);
             Assert.Equal("-2:/media/a.mp4", e.ClipContent.Resource);
@@ -56,27 +58,27 @@ namespace MovieMaker.StoryTimeline.Tests
         [Fact]
         public void AddThenDeleteAnEmptyTextTrack()
         {
-            m_engine.AddEmptyTrack();
-            Assert.Equal(new[] { TrackAdd, AfterTrackAdd }, m_engine.Statuses);
-            string id = m_engine.Events[0].TrackContent.ID;
-            m_engine.Events.Clear();
+            engine.AddEmptyTrack();
+            Assert.Equal(new[] { TrackAdd, AfterTrackAdd }, engine.Statuses);
+            string id = engine.Events[0].TrackContent.ID;
+            engine.Events.Clear();
 
-            m_engine.DeleteEmptyTrack();
+            engine.DeleteEmptyTrack();
 
-            Assert.Equal(new[] { TrackDelete, AfterTrackAdd }, m_engine.Statuses);
-            Assert.Equal(id, m_engine.Events[0].TrackContent.ID);
+            Assert.Equal(new[] { TrackDelete, AfterTrackAdd }, engine.Statuses);
+            Assert.Equal(id, engine.Events[0].TrackContent.ID);
         }
 
         [Fact]
         public void NewProjectClearsTheTimelineAndTheHistory()
         {
-            m_engine.AddClips(100);
+            engine.AddClips(100);
             var ratio = new AspectRatioModel();
 
             Assert.True(ApiClient.CreateProject(ratio));
 
-            Assert.Equal(new[] { CleanStoryTimeline, AfterChangeAspectRatio, AfterCreateProject }, m_engine.Statuses);
-            Assert.Same(ratio, m_engine.Events[1].AspectRatio);
+            Assert.Equal(new[] { CleanStoryTimeline, AfterChangeAspectRatio, AfterCreateProject }, engine.Statuses);
+            Assert.Same(ratio, engine.Events[1].AspectRatio);
             Assert.Equal(0, ApiClient.GetProjectTotalTime());
             Assert.True(ApiClient.IsNewProject());
             Assert.False(ApiClient.ProjectChanged());
@@ -93,9 +95,9 @@ namespace MovieMaker.StoryTimeline.Tests
             File.Delete(file);
 
             Assert.Equal(1, reply.Code);
-            Assert.Equal(new[] { CleanStoryTimeline, AfterRestoreProject }, m_engine.Statuses.Take(2).ToArray());
-            Assert.Equal(80, m_engine.Events[1].TotalTime);
-            var add = Assert.Single(m_engine.Restored(RestoreEnum.Media));
+            Assert.Equal(new[] { CleanStoryTimeline, AfterRestoreProject }, engine.Statuses.Take(2).ToArray());
+            Assert.Equal(80, engine.Events[1].TotalTime);
+            var add = Assert.Single(engine.Restored(RestoreEnum.Media));
             Assert.Equal((MedisAdd, "c1"), (add.Status, add.ClipContent.ID));
             Assert.Equal(79, ApiClient.GetProjectTotalTime());
             Assert.False(ApiClient.IsNewProject());
@@ -105,7 +107,7 @@ namespace MovieMaker.StoryTimeline.Tests
         [Fact]
         public void SaveWritesTheProjectFileAndClearsTheChangedFlag()
         {
-            var clip = m_engine.AddClips(100)[0];
+            var clip = engine.AddClips(100)[0];
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mmm");
 
             Assert.True(ApiClient.SaveProject(file));
@@ -121,19 +123,19 @@ namespace MovieMaker.StoryTimeline.Tests
         [Fact]
         public void UndoTakesTheEditBackAndRedoRestoresIt()
         {
-            var clip = m_engine.AddClips(100)[0];
+            var clip = engine.AddClips(100)[0];
             Assert.True(ApiClient.CanUndo());
 
             ApiClient.Undo();
 
-            Assert.Empty(m_engine.Restored(RestoreEnum.Media));
+            Assert.Empty(engine.Restored(RestoreEnum.Media));
             Assert.Equal(0, ApiClient.GetProjectTotalTime());
             Assert.Equal((false, true), (ApiClient.CanUndo(), ApiClient.CanRedo()));
-            m_engine.Events.Clear();
+            engine.Events.Clear();
 
             ApiClient.Redo();
 
-            Assert.Equal(clip.ID, Assert.Single(m_engine.Restored(RestoreEnum.Media)).ClipContent.ID);
+            Assert.Equal(clip.ID, Assert.Single(engine.Restored(RestoreEnum.Media)).ClipContent.ID);
             Assert.Equal(99, ApiClient.GetProjectTotalTime());
             Assert.Equal((true, false), (ApiClient.CanUndo(), ApiClient.CanRedo()));
         }
@@ -141,7 +143,7 @@ namespace MovieMaker.StoryTimeline.Tests
         [Fact]
         public void SeekPlayAndPauseReachThePreviewAndItsListeners()
         {
-            m_engine.AddClips(100);
+            engine.AddClips(100);
             var progress = new List<PlayProgressInfo>();
             var states = new List<PlayStatus>();
             Entry.Instance.CallApi(new RequestEntity
@@ -164,14 +166,14 @@ namespace MovieMaker.StoryTimeline.Tests
         [Fact]
         public void CopyThenPasteAddsANewClipAtThePlayHead()
         {
-            var clip = m_engine.AddClips(100)[0];
+            var clip = engine.AddClips(100)[0];
             ClipboardHelper.Instance.SetData(clip as object);
 
             var data = ClipboardHelper.Instance.GetData() as AddClipContent;
             ApiClient.BatchPasteClips(100, new List<AddClipContent> { data }, new List<AudioClipContent>(), -1, "");
 
-            Assert.Equal(new[] { MedisAdd, AfterBatchMaterialAdd }, m_engine.Statuses);
-            var pasted = m_engine.Events[0].ClipContent;
+            Assert.Equal(new[] { MedisAdd, AfterBatchMaterialAdd }, engine.Statuses);
+            var pasted = engine.Events[0].ClipContent;
             Assert.NotEqual(clip.ID, pasted.ID);
             Assert.Equal((clip.Resource, "0", "99", 100), (pasted.Resource, pasted.In, pasted.Out, pasted.BeginTime));
             Assert.Equal(199, ApiClient.GetProjectTotalTime());

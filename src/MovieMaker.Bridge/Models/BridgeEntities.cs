@@ -8,7 +8,9 @@ namespace MovieMaker.Bridge.Models
 {
     public class RequestEntity
     {
-        /// <summary>"Module.Method"</summary>
+        /// <summary>
+        /// "Module.Method"
+        /// </summary>
         public string Path { get; set; }
         public object Data { get; set; }
         public bool IsSaveAs { get; set; }
@@ -16,7 +18,9 @@ namespace MovieMaker.Bridge.Models
 
     public class ResponseEntity
     {
-        /// <summary>1 = success.</summary>
+        /// <summary>
+        /// 1 = success.
+        /// </summary>
         public int Code { get; set; }
         public string Msg { get; set; }
         public object Data { get; set; }
@@ -32,9 +36,13 @@ namespace MovieMaker.Bridge.Models
         public AudioClipContent AudioClipContent { get; set; }
         public AddTransitionContent TransitionContent { get; set; }
         public AddTrackContent TrackContent { get; set; }
-        /// <summary>Its runtime type depends on <see cref="Status"/> (bool, path, lists, tuples...).</summary>
+        /// <summary>
+        /// Its runtime type depends on <see cref="Status"/> (bool, path, lists, tuples...).
+        /// </summary>
         public dynamic Tag { get; set; }
-        /// <summary>Frame for the play head; below 0 = leave it.</summary>
+        /// <summary>
+        /// Frame for the play head; below 0 = leave it.
+        /// </summary>
         public int SeekTime { get; set; } = -1;
         public int TotalTime { get; set; }
         public RefreshUIProperty RefreshProperty { get; set; }
@@ -160,7 +168,9 @@ namespace MovieMaker.Bridge.Models
     public class PauseRequestEntity
     {
         public bool NotifyStatus { get; set; }
-        /// <summary>Called by the receiver once the pause is done.</summary>
+        /// <summary>
+        /// Called by the receiver once the pause is done.
+        /// </summary>
         public Action ExecFinish { get; set; }
     }
 

@@ -57,7 +57,9 @@ namespace MovieMaker.Bridge.Models
     public class BatchTransAddEntity
     {
         public MaterialModel Material { get; set; }
-        /// <summary>Left clip of the pair; -1 = none.</summary>
+        /// <summary>
+        /// Left clip of the pair; -1 = none.
+        /// </summary>
         public int Index { get; set; }
     }
 
@@ -65,7 +67,9 @@ namespace MovieMaker.Bridge.Models
     {
         public MaterialModel Material { get; set; }
         public int StartTime { get; set; }
-        /// <summary>Text track i+1; -1 = a new track.</summary>
+        /// <summary>
+        /// Text track i+1; -1 = a new track.
+        /// </summary>
         public int TrackLevel { get; set; }
         public int Duration { get; set; }
     }
@@ -156,7 +160,9 @@ namespace MovieMaker.Bridge.Models
     public class MediaEffectApplyAllEntity
     {
         public MaterialModel Material { get; set; }
-        /// <summary>null = all clips.</summary>
+        /// <summary>
+        /// null = all clips.
+        /// </summary>
         public List<AddClipContent> Medias { get; set; }
     }
 
@@ -220,7 +226,9 @@ namespace MovieMaker.Bridge.Models
     public class TransitionApplyAllEntity
     {
         public MaterialModel Material { get; set; }
-        /// <summary>null = all clips.</summary>
+        /// <summary>
+        /// null = all clips.
+        /// </summary>
         public List<AddClipContent> Medias { get; set; }
     }
 

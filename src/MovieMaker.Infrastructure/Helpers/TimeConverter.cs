@@ -3,24 +3,24 @@ using System;
 namespace MovieMaker.Infrastructure.Helpers
 {
     /// <summary>
-    /// Times are integer frames at Fps frames per second. On the timeline UnitSize pixels show
-    /// MinTick frames (one second), so pixels = frames × UnitSize / MinTick.
+    /// Times are integer frames at FPS frames per second. On the timeline UnitSize pixels show
+    /// MIN_TICK frames (one second), so pixels = frames × UnitSize / MIN_TICK.
     /// Lengths: GetFPSLength(Out - In) = Out - In + 1 (Out inclusive); GetOut(length) = length - 1.
     /// </summary>
     public static class TimeConverter
     {
-        private const int Fps = 25;
-        private const int MinTick = Fps;
-        private const int MinFps = 5;
+        private const int FPS = 25;
+        private const int MIN_TICK = FPS;
+        private const int MIN_FPS = 5;
 
         public static double ConvertToDistance(double time, double unitSize)
         {
-            return time * unitSize / MinTick;
+            return time * unitSize / MIN_TICK;
         }
 
         public static double ConvertFromDistance(double distance, double unitSize)
         {
-            return distance * MinTick / unitSize;
+            return distance * MIN_TICK / unitSize;
         }
 
         /// <summary>
@@ -29,18 +29,18 @@ namespace MovieMaker.Infrastructure.Helpers
         public static string ConvertToString(double frames)
         {
             int total = (int)Math.Round(frames);
-            TimeSpan time = TimeSpan.FromSeconds(total / Fps);
-            return $"{(int)time.TotalHours:00}:{time.Minutes:00}:{time.Seconds:00}:{total % Fps:00}";
+            TimeSpan time = TimeSpan.FromSeconds(total / FPS);
+            return $"{(int)time.TotalHours:00}:{time.Minutes:00}:{time.Seconds:00}:{total % FPS:00}";
         }
 
         public static int ConverterToFrame(double seconds)
         {
-            return (int)Math.Round(seconds * Fps);
+            return (int)Math.Round(seconds * FPS);
         }
 
         public static double ConverterToTime(int frame)
         {
-            return (double)frame / Fps;
+            return (double)frame / FPS;
         }
 
         public static int GetFPSLength(int frames)
@@ -58,7 +58,7 @@ namespace MovieMaker.Infrastructure.Helpers
         /// </summary>
         public static int GetMinFPS()
         {
-            return MinFps;
+            return MIN_FPS;
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace MovieMaker.Infrastructure.Helpers
         /// </summary>
         public static int GetMinTick()
         {
-            return MinTick;
+            return MIN_TICK;
         }
     }
 }

@@ -5,13 +5,13 @@ namespace MovieMaker.Models.Base
 {
     public class CommandBase : ICommand
     {
-        private readonly Action<object> m_execute;
-        private readonly Func<object, bool> m_canExecute;
+        private readonly Action<object> execute;
+        private readonly Func<object, bool> canExecute;
 
         public CommandBase(Action<object> execute, Func<object, bool> canExecute = null)
         {
-            m_execute = execute;
-            m_canExecute = canExecute;
+            this.execute = execute;
+            this.canExecute = canExecute;
         }
 
         public event EventHandler CanExecuteChanged
@@ -22,12 +22,12 @@ namespace MovieMaker.Models.Base
 
         public bool CanExecute(object parameter)
         {
-            return m_canExecute == null || m_canExecute(parameter);
+            return canExecute == null || canExecute(parameter);
         }
 
         public void Execute(object parameter)
         {
-            m_execute(parameter);
+            execute(parameter);
         }
     }
 }

@@ -24,14 +24,18 @@ namespace MovieMaker.Models.JsonModels
     {
         public int Index { get; set; }
         public string TrackID { get; set; }
-        /// <summary>Frames as int strings; Out is inclusive.</summary>
+        /// <summary>
+        /// Frames as int strings; Out is inclusive.
+        /// </summary>
         public string In { get; set; }
         public string Out { get; set; }
         public int BeginTime { get; set; }
         public int EndTime { get; set; }
         public int Duration { get; set; }
         public string BlankLength { get; set; }
-        /// <summary>"[-]speed:path" or the path.</summary>
+        /// <summary>
+        /// "[-]speed:path" or the path.
+        /// </summary>
         public string Resource { get; set; }
         public string MltService { get; set; }
         public string Type { get; set; }
@@ -56,11 +60,15 @@ namespace MovieMaker.Models.JsonModels
     {
         public string ClipAID { get; set; }
         public string ClipBID { get; set; }
-        /// <summary>Frames (int strings) taken from the end of clip A and the start of clip B.</summary>
+        /// <summary>
+        /// Frames (int strings) taken from the end of clip A and the start of clip B.
+        /// </summary>
         public string In { get; set; }
         public string Out { get; set; }
         public TransitionType TransitionType { get; set; }
-        /// <summary>Seconds.</summary>
+        /// <summary>
+        /// Seconds.
+        /// </summary>
         public double Duration { get; set; }
     }
 

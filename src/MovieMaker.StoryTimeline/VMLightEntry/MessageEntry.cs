@@ -6,8 +6,5 @@ namespace MovieMaker.StoryTimeline.VMLightEntry
     /// </summary>
     public class MessageEntry
     {
-        public MessageEntry()
-        {
-        }
     }
 }
