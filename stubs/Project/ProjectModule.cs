@@ -52,6 +52,8 @@ namespace MovieMaker.Stubs.Project
         private ProjectData project = new ProjectData();
         private string projectPath;
         private bool isChanged;
+        // The timeline's selection at the end of the batch, set when an item leaves the screen; null leaves the selection as it is
+        private ProjectOperSelection selectionAfter;
 
         public ProjectModule(PreviewModule preview)
         {
@@ -139,8 +141,13 @@ namespace MovieMaker.Stubs.Project
             }
             string before = Snapshot();
             pendingEvents = new List<ProjectOperEntity>();
+            selectionAfter = null;
             if (op(data))
             {
+                if (selectionAfter != null)
+                {
+                    Post(ProjectOperStatus.SetSelection).Selection = selectionAfter;
+                }
                 Commit();
                 undoSnapshots.Push(before);
                 redoSnapshots.Clear();
@@ -200,7 +207,16 @@ namespace MovieMaker.Stubs.Project
             foreach (var t in removed)
             {
                 Post(ProjectOperStatus.TransitionDelete).TransitionContent = t;
+                Reselect();
             }
+        }
+
+        /// <summary>
+        /// The selection the timeline is given at the end of the batch, so that no item that left the screen stays selected.
+        /// </summary>
+        private ProjectOperSelection Reselect()
+        {
+            return selectionAfter = selectionAfter ?? new ProjectOperSelection { UpdateSelectionEdit = true };
         }
 
         /// <summary>
@@ -709,6 +725,7 @@ namespace MovieMaker.Stubs.Project
                 PostAudio(ProjectOperStatus.AudioDeleteEvent, a);
             }
             Post(ProjectOperStatus.AfterBatchMaterialDelete);
+            Reselect();
             return true;
         }
         #endregion
@@ -844,6 +861,7 @@ namespace MovieMaker.Stubs.Project
                 return false;
             }
             PostTransitionDeletes(Prune());
+            selectionAfter?.AddClips.Add(clip);
             Post(ProjectOperStatus.MedisSpeedChange, clip, Tuple.Create(e.Speed, e.Reverse));
             return true;
         }
@@ -860,6 +878,7 @@ namespace MovieMaker.Stubs.Project
             Clips.RemoveAt(from);
             Clips.Insert(to, clip);
             PostTransitionDeletes(Prune());
+            selectionAfter?.AddClips.Add(clip);
             Post(ProjectOperStatus.MedisMove, null, Tuple.Create(from, e.ToIndex));
             Post(ProjectOperStatus.AfterMedisMove, clip);
             return true;
@@ -891,6 +910,7 @@ namespace MovieMaker.Stubs.Project
             clip.In = FrameText(clipIn);
             clip.Out = FrameText(clipOut);
             PostTransitionDeletes(Prune());
+            selectionAfter?.AddClips.Add(clip);
             Post(ProjectOperStatus.MedisTrim, clip);
             Post(ProjectOperStatus.AfterMedisTrim, clip);
             return true;
@@ -1048,6 +1068,10 @@ namespace MovieMaker.Stubs.Project
             }
             Post(ProjectOperStatus.AfterTextAnimationMove, clip, oldTrack);
             Post(ProjectOperStatus.AfterAnimationTextOper);
+            if (track != oldTrack)
+            {
+                Reselect().TextAnimationClips.Add(clip);
+            }
             return true;
         }
 
@@ -1062,8 +1086,13 @@ namespace MovieMaker.Stubs.Project
             var removed = new[] { old, TransAfter(Clips[k]) }.Where(t => t != null).ToList();
             removed.ForEach(t => project.Transitions.Remove(t));
             PostTransitionDeletes(removed);
-            PostTransAdd(MakeTrans(old.RawModel, old.TransitionType, Clips[k], Clips[k + 1], ParseFrame(old.In), ParseFrame(old.Out)));
+            var moved = MakeTrans(old.RawModel, old.TransitionType, Clips[k], Clips[k + 1], ParseFrame(old.In), ParseFrame(old.Out));
+            PostTransAdd(moved);
             Post(ProjectOperStatus.AfterTransitionMove);
+            if (moved != null)
+            {
+                Reselect().AddTransitions.Add(moved);
+            }
             return true;
         }
 
@@ -1086,6 +1115,7 @@ namespace MovieMaker.Stubs.Project
                     var delete = Make(ProjectOperStatus.AfterTransitionDelete);
                     delete.TransitionContent = old;
                     steps.Add(delete);
+                    Reselect();
                 }
                 var t = NewTrans(e.Material, a, b);
                 if (t != null)

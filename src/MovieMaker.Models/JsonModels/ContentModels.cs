@@ -8,7 +8,10 @@ namespace MovieMaker.Models.JsonModels
     public class ContentBase
     {
         public string ID { get; set; }
-        public MaterialModel RawModel { get; set; }
+        /// <summary>
+        /// An empty material until one is set, as on the main track's empty slots.
+        /// </summary>
+        public MaterialModel RawModel { get; set; } = new MaterialModel();
     }
 
     /// <summary>

@@ -22,6 +22,11 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
         public void GenerateBackgroundImage(AddClipContent clipContent, Action<List<ThumbImage>> initAction, Action<List<ThumbImage>> imageAction, int startTick, int duration, double width, double speed, bool reverse)
         {
             ThumbImageCache cache;
+            if (clipContent.ID == null)
+            {
+                //没有ID的空位没有缩略图
+                return;
+            }
             lock (lockObj)
             {
                 caches.TryGetValue(clipContent.ID, out cache);
@@ -53,7 +58,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             ThumbImageCache cache;
             lock (lockObj)
             {
-                if (!caches.TryGetValue(clipContent.ID, out cache))
+                if (clipContent.ID == null || !caches.TryGetValue(clipContent.ID, out cache))
                 {
                     return;
                 }
