@@ -2126,7 +2126,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 }
             }
             size.Width = Math.Max(size.Width, eleWidth);
-            size.Height = Math.Max(size.Height, eleHeight);
+            size.Height += eleHeight; // the panel stacks its children, so their heights add up
         }
         #endregion
         #region 事件
