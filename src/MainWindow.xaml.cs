@@ -28,6 +28,7 @@ namespace MovieMaker.StoryTimeline
         {
             InitializeComponent();
             timeLineControl.RegisterCommand(typeof(MainWindow));
+            Messenger.Default.Register<bool>(this, TimeLineTokenType.RefreshControllerSize, isUpdate => Messenger.Default.Send(isUpdate, TimeLineTokenType.UPDATE_TEXTPANEL));
             ContentRendered += (sender, e) => OpenFiles(args);
             Closing += (sender, e) => Messenger.Default.Send<object>(e, MessageTokenType.SAVEPROJECT);
         }
