@@ -13,9 +13,12 @@ namespace MovieMaker.Infrastructure.Helpers
         private const int MIN_TICK = FPS;
         private const int MIN_FPS = 5;
 
+        /// <summary>
+        /// An unbounded time (double.MaxValue) gives the largest finite distance, never infinity.
+        /// </summary>
         public static double ConvertToDistance(double time, double unitSize)
         {
-            return time * unitSize / MIN_TICK;
+            return Math.Min(time * unitSize / MIN_TICK, double.MaxValue);
         }
 
         public static double ConvertFromDistance(double distance, double unitSize)
