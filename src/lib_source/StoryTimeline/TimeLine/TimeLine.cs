@@ -644,7 +644,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             var listTextPanel = GetTextPanel();
             int? trackIndex = null;
             TextPanel panel = null;
-            var position = e.GetPosition(this);
+            var position = e.GetPosition(GetMediaPanel());
             double startTime = 0;
             CalcuateStartTime(position.X, ref startTime);
             int iStartTime = (int)(startTime);
@@ -2126,7 +2126,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 }
             }
             size.Width = Math.Max(size.Width, eleWidth);
-            size.Height += eleHeight; // the panel stacks its children, so their heights add up
+            size.Height += eleHeight;//子元素自上而下排列，高度累加
         }
         #endregion
         #region 事件
