@@ -254,6 +254,11 @@ namespace MovieMaker.Stubs.Project
 
         private static bool IsPicture(AddClipContent c) => c.RawModel?.Category == MediaType.Pictures;
 
+        /// <summary>
+        /// A clip is sized and warped as a video only when its source is a video of known length, not a picture or a title.
+        /// </summary>
+        private static bool IsVideo(MaterialModel raw) => raw.Category != MediaType.Pictures && string.IsNullOrEmpty(raw.TextType) && raw.FpsLength > 0;
+
         private static bool IsAnimation(AddClipContent c) => c.RawModel?._Type == MaterialType.FrameAnimation;
 
         private static void Place(AddClipContent c, int begin, int length)
@@ -313,7 +318,7 @@ namespace MovieMaker.Stubs.Project
         private static AddClipContent NewClip(MaterialModel material)
         {
             var raw = material.DeepCopyByBinary();
-            bool video = raw.Category != MediaType.Pictures && string.IsNullOrEmpty(raw.TextType) && raw.FpsLength > 0;
+            bool video = IsVideo(raw);
             int clipIn = video ? raw.In : 0;
             int length = video ? raw.FpsLength - raw.In
                 : Math.Min(raw.FpsLength > 0 ? raw.FpsLength : TimeConverter.ConverterToFrame(5), MAX_PICTURE_LENGTH);
@@ -754,6 +759,7 @@ namespace MovieMaker.Stubs.Project
             Clips.InsertRange(k + 1, parts.Skip(1));
             var broken = Prune();
             PostTransitionDeletes(broken);
+            selectionAfter?.AddClips.Add(clip);
             Post(ProjectOperStatus.MedisTrim, clip);
             parts.Skip(1).ToList().ForEach(p => Post(ProjectOperStatus.MedisAdd, p));
             Remake(right, broken, parts.Last(), next);
@@ -784,6 +790,7 @@ namespace MovieMaker.Stubs.Project
                 Clips.Insert(k + 1, second);
                 var broken = Prune();
                 PostTransitionDeletes(broken);
+                selectionAfter?.AddClips.Add(clip);
                 Post(ProjectOperStatus.MedisTrim, clip);
                 Post(ProjectOperStatus.MedisAdd, second);
                 Remake(right, broken, second, next);
@@ -821,6 +828,7 @@ namespace MovieMaker.Stubs.Project
                 Place(second, time, first.BeginTime + first.Duration - time);
                 Place(first, first.BeginTime, time - first.BeginTime);
                 project.Texts.Add(second);
+                selectionAfter?.TextAnimationClips.Add(first);
                 Post(ProjectOperStatus.UpdateTextAnimationDuration, first);
                 Post(IsAnimation(second) ? ProjectOperStatus.AddTextAnimation : ProjectOperStatus.AddText, second);
                 split = true;
@@ -835,7 +843,7 @@ namespace MovieMaker.Stubs.Project
         private bool Reverse(AddClipContent data)
         {
             var clip = FindClip(data);
-            if (clip == null || IsPicture(clip))
+            if (clip == null || !IsVideo(clip.RawModel))
             {
                 return false;
             }
@@ -851,7 +859,7 @@ namespace MovieMaker.Stubs.Project
         private bool MediaSpeed(MedisSpeedReverseEntity e)
         {
             var clip = FindClip(e.ClipContent);
-            if (clip == null || IsPicture(clip))
+            if (clip == null || !IsVideo(clip.RawModel))
             {
                 return false;
             }
@@ -1127,6 +1135,7 @@ namespace MovieMaker.Stubs.Project
             {
                 return false;
             }
+            selectionAfter?.AddClips.AddRange(Clips.Where(c => ids?.Contains(c.ID) == true));
             Post(ProjectOperStatus.AfterTransitionApplyAll, null, steps);
             return true;
         }
