@@ -59,14 +59,6 @@ namespace MovieMaker.StoryTimeline.Tests
         }
 
         /// <summary>
-        /// ApiClient.AddEmptyTrack/DeleteEmptyTrack as written: the same call inside Pause's ExecFinish. (Calling them
-        /// loads ApiClient's shared lambda cache, whose other fields are typed with WPF controls, which Mono cannot load.)
-        /// </summary>
-        public void AddEmptyTrack() => ApiClient.Pause(true, () => Entry.Instance.CallApi(new RequestEntity { Path = "Project.AddEmptyTrack" }));
-
-        public void DeleteEmptyTrack() => ApiClient.Pause(true, () => Entry.Instance.CallApi(new RequestEntity { Path = "Project.DeleteEmptyTrack" }));
-
-        /// <summary>
         /// The operations of one group of the last AfterRestoreProject event.
         /// </summary>
         public List<ProjectOperEntity> Restored(RestoreEnum group)

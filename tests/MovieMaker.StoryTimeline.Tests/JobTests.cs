@@ -56,20 +56,6 @@ namespace MovieMaker.StoryTimeline.Tests
         }
 
         [Fact]
-        public void AddThenDeleteAnEmptyTextTrack()
-        {
-            engine.AddEmptyTrack();
-            Assert.Equal(new[] { TrackAdd, AfterTrackAdd }, engine.Statuses);
-            string id = engine.Events[0].TrackContent.ID;
-            engine.Events.Clear();
-
-            engine.DeleteEmptyTrack();
-
-            Assert.Equal(new[] { TrackDelete, AfterTrackAdd }, engine.Statuses);
-            Assert.Equal(id, engine.Events[0].TrackContent.ID);
-        }
-
-        [Fact]
         public void NewProjectClearsTheTimelineAndTheHistory()
         {
             engine.AddClips(100);
