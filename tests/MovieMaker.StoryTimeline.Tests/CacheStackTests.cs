@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using MovieMaker.StoryTimeline.TimeLine.Cache;
@@ -19,6 +20,17 @@ namespace MovieMaker.StoryTimeline.Tests
             Assert.True(done.Wait(5000));
             Thread.Sleep(500);
             lock (seen) Assert.Equal(new[] { 2.0 }, seen);
+        }
+
+        [Fact]
+        public void AValueIsStillHandedOnAfterTheActionThrew()
+        {
+            var done = new ManualResetEventSlim();
+            var stack = new CacheStack<double>(v => { if (v == 1.0) throw new InvalidOperationException(); done.Set(); }, 50);
+            stack.Push(1.0);
+            Thread.Sleep(300);
+            stack.Push(2.0);
+            Assert.True(done.Wait(5000));
         }
     }
 }

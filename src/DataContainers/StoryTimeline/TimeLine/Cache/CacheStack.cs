@@ -13,7 +13,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
         {
 
         }
-        bool isComplete = true;
+        volatile bool isComplete = true;
         public CacheStack(Action<T> action, double sleep)
         {
             this.action = action;
@@ -27,22 +27,35 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             T item = default(T);
-            if (isComplete && cache.TryPeek(out item))
+            lock (cache)
             {
+                if (!isComplete || !cache.TryPeek(out item))
+                {
+                    return;
+                }
                 cache.Clear();
+                isComplete = false;
+            }
+            try
+            {
                 if (action != null)
                 {
-                    isComplete = false;
                     action.Invoke(item);
-                    isComplete = true;
                 }
+            }
+            finally
+            {
+                isComplete = true;
             }
         }
 
         public void Push(T item)
         {
-            cache.Clear();
-            cache.Push(item);
+            lock (cache)
+            {
+                cache.Clear();
+                cache.Push(item);
+            }
         }
     }
 }
