@@ -3,8 +3,11 @@ using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models.JsonModels;
+using System;
 using System.Drawing;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows;
 using System.Windows.Media;
 
@@ -39,7 +42,12 @@ namespace MovieMaker.StoryTimeline.TimeLine.Helper
             if (!File.Exists(imgPath))
                 return string.Empty;
             string imgName = Path.GetFileName(imgPath);
-            string tempPath = MovieMaker.Common.Utls.PathUtils.MediaCachePath;
+            string folder;
+            using (SHA256 sha = new SHA256CryptoServiceProvider())
+            {
+                folder = BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(Path.GetDirectoryName(Path.GetFullPath(imgPath))))).Replace("-", "");
+            }
+            string tempPath = Path.Combine(MovieMaker.Common.Utls.PathUtils.MediaCachePath, folder);
             if (!Directory.Exists(tempPath))
                 Directory.CreateDirectory(tempPath);
             string newFileName = Path.Combine(tempPath, imgName);
@@ -49,14 +57,16 @@ namespace MovieMaker.StoryTimeline.TimeLine.Helper
                 {
                     using (Bitmap image = (Bitmap)System.Drawing.Image.FromFile(imgPath))
                     {
-                        Image tempImage;
-                        tempImage = image.GetThumbnailImage(THUM_IMAGE_WIDTH, THUM_IMAGE_HEIGHT, null, System.IntPtr.Zero);
-                        tempImage.Save(newFileName);
+                        using (Image tempImage = image.GetThumbnailImage(THUM_IMAGE_WIDTH, THUM_IMAGE_HEIGHT, null, System.IntPtr.Zero))
+                        {
+                            tempImage.Save(newFileName);
+                        }
                     }
                 }
                 catch (System.Exception ex)
                 {
                     Application.Current.GetService<ILog>().Log(LogType.Error, "get thumb(" + imgPath + ") fail", ex);
+                    return string.Empty;
                 }
             }
             return newFileName;
