@@ -235,6 +235,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
 
             //开始解图
             tokenSource = new CancellationTokenSource();
+            CancellationToken token = tokenSource.Token;
             task = Task.Factory.StartNew(() =>
             {
                 m_logger.Log(LogType.Info, $"clip {this.clipContent.ID} thumb count {count}");
@@ -246,7 +247,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                     {
                         FileName = clipContent.RawModel.SourceFileAddress,
                         OutFile = Path.Combine(outputDir, "0.png"),
-                        Position = (duration - startFPS) / 2 + startFPS,
+                        Position = duration / 2 + startFPS,
                         Profile = "hdv_720_25p"
                     };
 
@@ -257,7 +258,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 //只循环处理图片意外的数据,等待FFMPEG生成的数据发送到界面
                 for (int i = 0; i < count; i++)
                 {
-                    if (tokenSource == null || tokenSource.IsCancellationRequested)
+                    if (token.IsCancellationRequested)
                     {
                         break;
                     }
@@ -266,7 +267,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                     bool isEnterItemRead = EnterReadLock();
                     try
                     {
-                        dataInfo = imageCache[i];
+                        dataInfo = i < imageCache.Count ? imageCache[i] : null;
                     }
                     finally
                     {
@@ -281,7 +282,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                             Process p = StartProcess(dataInfo.FPS, thumbFile);
                             int times = 0;
                             while (p != null && (p.HasExited == false)
-                                && (tokenSource != null && (tokenSource != null && (!tokenSource.IsCancellationRequested && !File.Exists(thumbFile)))))
+                                && !token.IsCancellationRequested && !File.Exists(thumbFile))
                             {
 
                                 Task.Delay(100).Wait();
@@ -295,6 +296,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                             }
 
                             ProccessUtil.KillProccess(p.Handle.ToInt32());
+                            p.Dispose();
 
                             if (!File.Exists(thumbFile))
                             {
@@ -302,13 +304,22 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
 
                                 if (i - 1 >= 0)
                                 {
-                                    if (imageCache?.Count >= i)
+                                    ThumbImage fixItem = null;
+                                    bool isEnterFixRead = EnterReadLock();
+                                    try
                                     {
-                                        ThumbImage fixItem = imageCache[i - 1];
-                                        if (fixItem != null && File.Exists(fixItem.ThumbFile))
+                                        if (imageCache?.Count >= i)
                                         {
-                                            File.Copy(fixItem.ThumbFile, thumbFile, true);
+                                            fixItem = imageCache[i - 1];
                                         }
+                                    }
+                                    finally
+                                    {
+                                        ExitRead(isEnterFixRead);
+                                    }
+                                    if (fixItem != null && File.Exists(fixItem.ThumbFile))
+                                    {
+                                        File.Copy(fixItem.ThumbFile, thumbFile, true);
                                     }
 
                                 }
@@ -343,7 +354,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                         //发送图片太频繁,每5s播放有略顿感
                         int time = 0, max = 10;
                         //控制发送的速度.量大的时候.一次性发送太多,界面会处理不过来.
-                        while (tokenSource != null && !tokenSource.IsCancellationRequested)
+                        while (!token.IsCancellationRequested)
                         {
                             System.Threading.Thread.Sleep(10);
                             if (time >= max)
@@ -355,9 +366,20 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                     }
                 }
 
-                IsComplete = CheckComplete();
-                IsRun = false;
+                if (!token.IsCancellationRequested)
+                {
+                    IsComplete = CheckComplete();
+                    IsRun = false;
+                }
             });
+            task.ContinueWith(t =>
+            {
+                m_logger.Log(LogType.Error, $"clip {this.clipContent.ID} thumb decode exception.", t.Exception);
+                if (!token.IsCancellationRequested)
+                {
+                    IsRun = false;
+                }
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -635,7 +657,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             double imgWidth = 90; //图片宽度
             double count = ((double)width / imgWidth) + 1;
             double startFPS2 = ((double)startTick) * ((double)speed);
-            double duration2 = ((double)duration) * ((double)speed);
 
             //每帧间隔时间   
             int inscrement = (int)(duration / count);
@@ -648,6 +669,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             {
                 duration = inscrement + 1;
             }
+            double duration2 = ((double)duration) * ((double)speed);
 
             isReverse = reverse;
 

@@ -49,6 +49,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache.Thumb
                 if (ffmpeg != null)
                 {
                     ProccessUtil.KillProccess(ffmpeg.Handle.ToInt32());
+                    ffmpeg.Dispose();
                 }
             }
         }
