@@ -171,13 +171,20 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                             {
                                 DrawMusicPic(inputFile, outFile, audioData.Start, audioData.End, lineColor);
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                m_logger.Log(LogType.Error, $"draw {outFile} audio image fail.", ex);
                             }
                             if (File.Exists(outFile))
                             {
                                 AcquireWriterLock(rwTimeout);
                                 audioData.ImageFile = outFile;
+                                ReleaseWriterLock();
+                            }
+                            else if (File.Exists(inputFile))
+                            {
+                                AcquireWriterLock(rwTimeout);
+                                audioData.Num++;
                                 ReleaseWriterLock();
                             }
                         }
@@ -189,6 +196,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 }
                 catch (Exception ex)
                 {
+                    m_logger.Log(LogType.Error, "audio image task exception.", ex);
                 }
                 try
                 {
@@ -203,7 +211,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
         private string GetAduioFile(string inputFile, string dataID)
         {
             string audioFile = Path.Combine(audioCacheDir, dataID + ".txt");
-            if (audioFileCache.FirstOrDefault(t => t.AudioFile == audioFile) == null || !File.Exists(audioFile))
+            AcquireReaderLock(rwTimeout);
+            AudioData cached = audioFileCache.FirstOrDefault(t => t.AudioFile == audioFile);
+            ReleaseReaderLock();
+            if (cached == null || !File.Exists(audioFile))
             {
                 bool result = false;
                 try
@@ -264,6 +275,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 end = strList.Length;
 
             int temp = end - start;
+            if (temp <= 0)
+            {
+                return;
+            }
             float width = 10000;
             float scale = 1f;
 
@@ -294,7 +309,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 }
             }
             maxHeight += 10;
-            Pen myPen = new Pen(System.Drawing.ColorTranslator.FromHtml(lineColor), 1);
+            using (Pen myPen = new Pen(System.Drawing.ColorTranslator.FromHtml(lineColor), 1))
             using (Bitmap outputImage = new Bitmap((int)width, maxHeight))
             {
                 using (Graphics g = Graphics.FromImage(outputImage))
@@ -378,6 +393,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                     return;
                 }
             }
+            AcquireWriterLock(rwTimeout);
             var temp = audioFileCache.FirstOrDefault(t => t.DataID == dataID);
             if (temp != null)
             {
@@ -385,10 +401,9 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 desc.SrcDataID = dataID;
                 desc.DataID = descDataID;
                 desc.AudioFile = descValue;
-                AcquireWriterLock(rwTimeout);
                 audioFileCache.Add(desc);
-                ReleaseWriterLock();
             }
+            ReleaseWriterLock();
         }
 
         public void Remove(string clipID)
