@@ -649,7 +649,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
                     transitionItem.RightParentID = id;
                 }
             }
-            else if (index < panel.Children.Count - 1)
+            if (index < panel.Children.Count - 1)
             {
                 var transitionItem = panel.Children[index + 1] as TransitionItem;
                 if (transitionItem != null)

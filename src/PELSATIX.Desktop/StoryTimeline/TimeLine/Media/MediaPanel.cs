@@ -915,7 +915,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
                     MediaItem mediaItem = CreateEmptyMediaItem();
 
                     transitionItem.LeftParentID = lastItem.ID;
-                    transitionItem.RightParentID = lastItem.ID;
+                    transitionItem.RightParentID = mediaItem.ID;
                     transitionItem.Left = lastItem.Left + lastItem.Width;
                     Children.Add(transitionItem);
 
@@ -988,8 +988,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                         //插入转场
                         TransitionItem transitionItem = CreateEmptyTransitionItem();
-                        transitionItem.LeftParentID = mItem.ID;
-                        transitionItem.RightParentID = itemControl.ID;
+                        transitionItem.LeftParentID = itemControl.ID;
+                        transitionItem.RightParentID = mItem.ID;
                         this.Children.Insert(index + 1, transitionItem);
                     }
                 }
@@ -1040,8 +1040,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                         //添加转场
                         var transitionItem = this.CreateEmptyTransitionItem();
-                        transitionItem.LeftParentID = mItem.ID;
-                        transitionItem.RightParentID = (itemControl as MediaItem).ID;
+                        transitionItem.LeftParentID = (itemControl as MediaItem).ID;
+                        transitionItem.RightParentID = mItem.ID;
                         this.Children.Insert(index + 1, transitionItem);
                     }
                 }
@@ -1189,7 +1189,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                 Remove(rightItem);
 
-                Children.Remove(rightItem);
+                Children.RemoveAt(index);
 
                 if (Children.Count < minNum)
                 {
@@ -1426,7 +1426,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             MediaItem mediaItem = CreateEmptyMediaItem();
 
             transitionItem.LeftParentID = lastItem.ID;
-            transitionItem.RightParentID = lastItem.ID;
+            transitionItem.RightParentID = mediaItem.ID;
             transitionItem.Left = lastItem.Left + lastItem.Width;
             Children.Add(transitionItem);
 
