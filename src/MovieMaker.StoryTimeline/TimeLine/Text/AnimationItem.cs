@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -235,7 +236,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
             double pleft = left;
             MediaPanel media = timeLinePanel.GetMediaPanel();
 
-            foreach (object item in media.Children)
+            foreach (object item in media.Children.Cast<object>().Reverse())
             {
                 if (item is MediaItem mediaItem && mediaItem.ContainElement && mediaItem.IsTextEffect)
                 {
@@ -316,7 +317,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
 
             var effectPanel = VisualHelper.FindVisualParent<TextPanel>(this);
             int index = effectPanel.Children.IndexOf(this);
-            for (int i = 0; i < index; i++)
+            for (int i = index - 1; i >= 0; i--)
             {
                 TimeLineItemControl itemControl = effectPanel.Children[i] as TimeLineItemControl;
                 if (itemControl != null)

@@ -444,7 +444,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text {
                         }
                         var startTime = mediaItem.StartTime + item.Offset;
                         item.SetValue(TimeLineItemControl.StartTimeProperty, startTime);
-                        var moveDistance = TimeConverter.ConvertToDistance(startTime, UnitSize);
+                        var moveDistance = TimeConverter.ConvertToDistance(item.Offset, UnitSize);
                         item.Left = left + moveDistance;
                     }
                 }

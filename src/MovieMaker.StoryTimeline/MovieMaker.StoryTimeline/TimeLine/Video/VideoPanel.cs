@@ -473,7 +473,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
 
             double left = mItem.Left;
             IEnumerable<TimeLineItemControl> tempChildren = Children.OfType<TimeLineItemControl>();
-            IEnumerable<TimeLineItemControl> tempItems = tempChildren.Where((t) => t.ParentID == mItem.ID);
+            IEnumerable<TimeLineItemControl> tempItems = tempChildren.Where((t) => t.ParentID == mItem.ID).ToList();
 
             if (tempItems != null)
             {

@@ -144,7 +144,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                     }
                 }
             }
-            TransitionItem rightTransition = parentPanel.Children[index + 1] as TransitionItem;
+            TransitionItem rightTransition = index + 1 < parentPanel.Children.Count ? parentPanel.Children[index + 1] as TransitionItem : null;
             if (rightTransition != null && rightTransition.ContainElement)
             {
                 AddTransitionContent rightContent = rightTransition.Tag as AddTransitionContent;
