@@ -552,7 +552,7 @@ namespace MovieMaker.StoryTimeline
 
         private void OnSave(object sender, ExecutedRoutedEventArgs e)
         {
-            SaveProject(new RoutedEventArgs());
+            SaveProject(null);
         }
 
         private void SaveSplit(Tuple<ITimeLineItem,List<Tuple<int,int,string,string>>> tuple)
@@ -727,7 +727,6 @@ namespace MovieMaker.StoryTimeline
             }
             else if (_retryCount > RetryMaxCount)
             {
-                _retryCount = 0;
                 m_logger.Log(LogType.Info, $"save project retry count:{_retryCount} is more than max:{RetryMaxCount}");
                 DialogOptions dialogOption = new()
                 {
@@ -738,6 +737,7 @@ namespace MovieMaker.StoryTimeline
                 _DialogService?.ShowMessageDialog(dialogOption);
 
                 m_logger.Log(LogType.Info, $"save project retry count:{_retryCount} is more than max:{RetryMaxCount},app close");
+                _retryCount = 0;
 
                 Application.Current.Shutdown();
             }
@@ -750,7 +750,7 @@ namespace MovieMaker.StoryTimeline
                     DialogMessage = "The project file could not be saved, please try again."
                 };
                 var dialogResult = _DialogService?.ShowMessageDialog(dialogOption);
-                if (dialogResult.HasValue)
+                if (dialogResult == true)
                 {
                     SaveProjectByRetry(fileName, isSaveAs);
                     return;
