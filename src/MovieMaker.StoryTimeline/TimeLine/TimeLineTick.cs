@@ -240,7 +240,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
                             offsetX.Add(lastEffectItemTimePositionX);
                             var formattedTextInLast = new FormattedText(TimeConverter.ConvertToString(lastEffectItemTime), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, fontTypeface, fontSize, TickTextBrush);
-                            lastEffectItemTimePositionX = lastEffectItemTimePositionX - formattedTextIn.Width / 2;
+                            lastEffectItemTimePositionX = lastEffectItemTimePositionX - formattedTextInLast.Width / 2;
                             double textPointLeft = posX + formattedTextIn.Width / 2;
                             double textPointRight = lineEndPosX - formattedTextOut.Width - formattedTextInLast.Width / 2;
 

@@ -23,14 +23,14 @@ namespace MovieMaker.StoryTimeline.TimeLine
         {
             get
             {
-                return base.VisualChildrenCount;
+                return base.VisualChildrenCount + 1;
             }
         }
 
         protected override Visual GetVisualChild(int index)
         {
             if (index == 0) return drawingVisual;
-            return base.GetVisualChild(index);
+            return base.GetVisualChild(index - 1);
         }
 
         protected override Size MeasureOverride(Size constraint)

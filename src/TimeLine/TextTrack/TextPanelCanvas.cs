@@ -80,7 +80,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             this.AddVisualChild(drawingVisual);
         }
 
-        protected override int VisualChildrenCount => base.VisualChildrenCount;
+        protected override int VisualChildrenCount => base.VisualChildrenCount + 1;
 
         protected override Visual GetVisualChild(int index)
         {
@@ -90,7 +90,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 return drawingVisual;
             }
 
-            return base.GetVisualChild(index);
+            return base.GetVisualChild(index - 1);
         }
 
         protected override Size MeasureOverride(Size constraint)
@@ -137,7 +137,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             double height = ActualHeight;
             double width = ActualWidth;
 
-            if (!double.IsNaN(height) && height != 0 && !double.IsNaN(width) && width != 0)
+            if (!double.IsNaN(height) && height != 0 && !double.IsNaN(width) && width != 0 && RowHeight > 0)
             {
                 //绘制背景
                 DrawBackground(dc, myPen, width, height);

@@ -87,8 +87,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.DragDrop
 				var    val   = (double.IsNaN(obj.Left) ? 0 : obj.Left) + delta;
 				val = Math.Max(val, min);
 				startTime = obj.Move(val, true);
+				tick.InvalidateMeasure();
 			}
-			tick.InvalidateMeasure();
 			e.Handled = true;
 		}
 	}

@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using MovieMaker.DependencyInjection;
+using MovieMaker.LogFactory;
+using MovieMaker.LogFactory.ITF;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 
@@ -259,9 +262,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 {
                     child.Measure(constraint);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Application.Current.GetService<ILog>().Log(LogType.Error, "measure timeline item fail.", ex);
                 }
 
 

@@ -26,9 +26,10 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 else
                 {
                     RemoveInternalChildRange(i, 1);
+                    i--;
                 }
             }
-            return base.ArrangeOverride(arrangeSize);
+            return arrangeSize;
         }
 
 
