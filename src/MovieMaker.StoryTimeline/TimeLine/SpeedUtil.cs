@@ -2,8 +2,6 @@ using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models.Interfaces;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 using MovieMaker.StoryTimeline.TimeLine.Video;
-using MovieMaker.UICommon.Unitity.Speed;
-using System;
 using System.Collections.Generic;
 
 namespace MovieMaker.StoryTimeline.TimeLine

@@ -11,7 +11,6 @@ using MovieMaker.Models;
 using MovieMaker.Models.Base;
 using MovieMaker.Models.Interfaces;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Model;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.Models.Model.RatioModel;
 using MovieMaker.StoryTimeline.TimeLine.Helper;

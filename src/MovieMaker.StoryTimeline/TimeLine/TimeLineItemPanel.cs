@@ -6,7 +6,6 @@ using MovieMaker.DependencyInjection;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.Infrastructure.Helpers;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 
 namespace MovieMaker.StoryTimeline.TimeLine
 {

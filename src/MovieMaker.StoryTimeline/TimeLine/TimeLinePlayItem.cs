@@ -17,9 +17,7 @@ using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models;
 using MovieMaker.Models.Interfaces;
 using MovieMaker.Models.JsonModels;
-using MovieMaker.Models.Model;
 using MovieMaker.Models.Model.EnumType;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.UICommon.EnumType;
 
 namespace MovieMaker.StoryTimeline.TimeLine

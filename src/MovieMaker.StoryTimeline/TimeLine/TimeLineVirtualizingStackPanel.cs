@@ -1,8 +1,5 @@
-using MovieMaker.StoryTimeline.TimeLine.Media;
-using System;
 using System.Windows;
 using System.Windows.Controls;
-using VSP = System.Windows.Controls.VirtualizingStackPanel;
 
 namespace MovieMaker.StoryTimeline.TimeLine
 {

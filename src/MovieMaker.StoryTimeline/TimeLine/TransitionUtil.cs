@@ -5,7 +5,6 @@ using System.Windows;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Model.EnumType;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 
 namespace MovieMaker.StoryTimeline.TimeLine
