@@ -10,7 +10,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
         protected override Size ArrangeOverride(Size arrangeSize)
         {
             UIElementCollection children = InternalChildren;
-            ScrollViewer viewer = ScrollOwner;
             ItemsControl itemsControl = ItemsControl.GetItemsOwner(this);
             for (int i = 0; i < children.Count; i++)
             {
