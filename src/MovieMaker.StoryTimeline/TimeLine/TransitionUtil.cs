@@ -23,28 +23,22 @@ namespace MovieMaker.StoryTimeline.TimeLine
             {
                 case TransitionType.In:
                     int moveLeft = transIn;
-                    double inDis = TimeConverter.ConvertToDistance(moveLeft, leftControl.UnitSize);
                     leftControl.EndTick = leftControl.EndTick - moveLeft;
                     leftControl.Duration = leftControl.EndTick - leftControl.StartTick;
                     mPanel.Update(index - 1, index + 1, itemsList);
                     break;
                 case TransitionType.Between:
-                    int moveLeft2 = transIn;
-                    double inDis2 = TimeConverter.ConvertToDistance(moveLeft2, leftControl.UnitSize);
-                    leftControl.EndTick = leftControl.EndTick - moveLeft2;
+                    leftControl.EndTick = leftControl.EndTick - transIn;
                     leftControl.Duration = leftControl.EndTick - leftControl.StartTick;
                     mPanel.Update(index - 1, index + 1, itemsList);
                     int moveRight = transOut;
-                    double outDis = TimeConverter.ConvertToDistance(moveRight, rightControl.UnitSize);
                     rightControl.StartTick = rightControl.StartTick + moveRight;
                     rightControl.Duration = rightControl.EndTick - rightControl.StartTick;
                     mPanel.Update(index - 1, index + 1, itemsList);
                     UpdateText(rightControl.ID, itemsList, -transOut);
                     break;
                 case TransitionType.Out:
-                    int moveRight2 = transOut;
-                    double outDis2 = TimeConverter.ConvertToDistance(moveRight2, leftControl.UnitSize);
-                    rightControl.StartTick = rightControl.StartTick + moveRight2;
+                    rightControl.StartTick = rightControl.StartTick + transOut;
                     rightControl.Duration = rightControl.EndTick - rightControl.StartTick;
                     mPanel.Update(index - 1, index + 1, itemsList);
                     UpdateText(rightControl.ID, itemsList, -transOut);
