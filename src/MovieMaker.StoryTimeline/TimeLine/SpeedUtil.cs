@@ -141,8 +141,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
             double dstTick = dstTickCount * currentSpeedValue;
 
-            double maximum = item.Maximum;
-
             if (((dstTick - srcTick) / itemSpeed) >= (clipIn + clipOut + TimeConverter.GetMinFPS()))
             {
                 canExec = true;
