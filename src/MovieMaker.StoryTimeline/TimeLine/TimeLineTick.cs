@@ -16,7 +16,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
         private Typeface fontTypeface;
         private double fontSize;
         private double left = 6.0;
-        private double top = 37.0;
         private DrawingVisual drawingVisual;
         private TimeLinePlayItem playItem;
 
@@ -230,10 +229,10 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
                         // 每10秒绘制时间刻度线的临界值
                         int intervalTime = 10;
-                        var intervalTime2 = lastEffectItemTime - item.StartTime;
+                        var lastEffectItemOffset = lastEffectItemTime - item.StartTime;
                         if ((item.StartTime + intervalTime < lastEffectItemTime && lastEffectItemTime < endTime - intervalTime))
                         {
-                            var lastEffectItemTimePositionX = posX + TimeConverter.ConvertToDistance(intervalTime2, item.UnitSize);
+                            var lastEffectItemTimePositionX = posX + TimeConverter.ConvertToDistance(lastEffectItemOffset, item.UnitSize);
 
                             // 绘制时间刻度线
                             dcTickLine?.DrawLine(pen, new Point(lastEffectItemTimePositionX, 0), new Point(lastEffectItemTimePositionX, GetTickLineHeight()));
