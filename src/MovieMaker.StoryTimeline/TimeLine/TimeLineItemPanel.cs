@@ -28,11 +28,11 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
         private static void OnUnitSizeValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TimeLineItemPanel itemControl = d as TimeLineItemPanel;
-            if (itemControl != null)
+            TimeLineItemPanel panel = d as TimeLineItemPanel;
+            if (panel != null)
             {
-                double unitSize = (double)itemControl.GetValue(UnitSizeProperty);
-                itemControl.SetUnitSize(unitSize);
+                double unitSize = (double)panel.GetValue(UnitSizeProperty);
+                panel.SetUnitSize(unitSize);
             }
         }
 
@@ -141,11 +141,11 @@ namespace MovieMaker.StoryTimeline.TimeLine
             if (index < 0) return;
             for (int i = index + 1; i < this.Children.Count; i++)
             {
-                TimeLineItemControl data1 = this.Children[i - 1] as TimeLineItemControl;
-                double left = data1.Left;
-                var data2 = this.Children[i] as TimeLineItemControl;
-                data2.StartTime = data1.StartTime + data1.Duration;
-                data2.Left = left + data1.Width;
+                TimeLineItemControl previous = this.Children[i - 1] as TimeLineItemControl;
+                double left = previous.Left;
+                var current = this.Children[i] as TimeLineItemControl;
+                current.StartTime = previous.StartTime + previous.Duration;
+                current.Left = left + previous.Width;
             }
         }
 
