@@ -38,13 +38,13 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
         private static void OnStartTimeValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TimeLinePlayItem itemControl = d as TimeLinePlayItem;
-            if (itemControl != null)
+            TimeLinePlayItem playItem = d as TimeLinePlayItem;
+            if (playItem != null)
             {
-                double startTime = (double)itemControl.GetValue(StartTimeProperty);
-                itemControl.Dispatcher.BeginInvoke(new Action(() =>
+                double startTime = (double)playItem.GetValue(StartTimeProperty);
+                playItem.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    itemControl.CalcuatePlayLine(startTime);
+                    playItem.CalcuatePlayLine(startTime);
                 }));
             }
         }
@@ -64,8 +64,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             get { return Canvas.GetLeft(this); }
             private set
             {
-                double v = value + OffsetX;
-                Canvas.SetLeft(this, v);
+                Canvas.SetLeft(this, value + OffsetX);
             }
         }
 
@@ -200,8 +199,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
         private void OnCanSplit(object sender, CanExecuteRoutedEventArgs e)
         {
-            var isCanExecute = isPause && IsSplit && SplitItems != null && SplitItems.Count() > 0;
-            e.CanExecute = isCanExecute;
+            e.CanExecute = isPause && IsSplit && SplitItems != null && SplitItems.Count() > 0;
         }
 
         private void BatchSplit(int splitTime)
@@ -322,13 +320,13 @@ namespace MovieMaker.StoryTimeline.TimeLine
         internal void CalcuatePlayLine(double startTime)
         {
             //播放器进度给进度条位置
-            DependencyObject attackObj = Mouse.DirectlyOver is DependencyObject ? Mouse.DirectlyOver as DependencyObject : null;
+            DependencyObject directlyOver = Mouse.DirectlyOver as DependencyObject;
 
-            if (attackObj != null)
+            if (directlyOver != null)
             {
-                var timeline = attackObj.FindVisualParent<TimeLinePlayItem>();
+                var playItem = directlyOver.FindVisualParent<TimeLinePlayItem>();
 
-                if (timeline!=null && Mouse.LeftButton == MouseButtonState.Pressed)
+                if (playItem!=null && Mouse.LeftButton == MouseButtonState.Pressed)
                 {
                     return;
                 }
