@@ -71,9 +71,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
             }
             if (timeLineItem != null)
             {
-                object var = ClipboardHelper.Instance.SetData(timeLineItem.ContentData as object);
-                AddClipContent addClipContent = var as AddClipContent;
-                if ((var is AddClipContent) && addClipContent is AddClipContent && addClipContent.RawModel._Type == MaterialType.Title)
+                object clipboardCopy = ClipboardHelper.Instance.SetData(timeLineItem.ContentData);
+                AddClipContent addClipContent = clipboardCopy as AddClipContent;
+                if (addClipContent != null && addClipContent.RawModel._Type == MaterialType.Title)
                 {
                     var clipId = StringExtension.GetGUID("");
                     CopyHtml(addClipContent.ID, clipId);
