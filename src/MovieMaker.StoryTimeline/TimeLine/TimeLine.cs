@@ -320,11 +320,11 @@ namespace MovieMaker.StoryTimeline.TimeLine
                         }
                         double startPos = scroll.HorizontalOffset;
                         Point offsetPoint = new Point(startPos, 0);
-                        Point sRTPis = timeLinePanel.TimeLineTick.PlayLine.TransformToVisual(scroll).Transform(offsetPoint);
+                        Point playLinePoint = timeLinePanel.TimeLineTick.PlayLine.TransformToVisual(scroll).Transform(offsetPoint);
                         //并不在可视区内跳转指定进度
-                        if (sRTPis.X > scroll.ActualWidth + startPos || sRTPis.X < startPos)
+                        if (playLinePoint.X > scroll.ActualWidth + startPos || playLinePoint.X < startPos)
                         {
-                            scroll.ScrollToHorizontalOffset(sRTPis.X);
+                            scroll.ScrollToHorizontalOffset(playLinePoint.X);
                         }
                     }), System.Windows.Threading.DispatcherPriority.Background);
                 }
@@ -1058,11 +1058,11 @@ namespace MovieMaker.StoryTimeline.TimeLine
             AddTransitionContent transition = medisStatusEntity.TransitionContent;
             if (transition != null)
             {
-                MediaItem a = mediaPanel.FindMediaItem(transition.ClipAID);
-                MediaItem b = mediaPanel.FindMediaItem(transition.ClipBID);
-                if (a != null && b != null)
+                MediaItem clipA = mediaPanel.FindMediaItem(transition.ClipAID);
+                MediaItem clipB = mediaPanel.FindMediaItem(transition.ClipBID);
+                if (clipA != null && clipB != null)
                 {
-                    int itemIndex = mediaPanel.Children.IndexOf(a);
+                    int itemIndex = mediaPanel.Children.IndexOf(clipA);
                     itemIndex++;
                     var item = mediaPanel.Children[itemIndex] as TransitionItem;
                     if (item != null)
@@ -1087,11 +1087,11 @@ namespace MovieMaker.StoryTimeline.TimeLine
             AddTransitionContent transition = projectOperEntity.TransitionContent;
             if (transition != null)
             {
-                MediaItem a = mediaPanel.FindMediaItem(transition.ClipAID);
-                MediaItem b = mediaPanel.FindMediaItem(transition.ClipBID);
-                if (a != null && b != null)
+                MediaItem clipA = mediaPanel.FindMediaItem(transition.ClipAID);
+                MediaItem clipB = mediaPanel.FindMediaItem(transition.ClipBID);
+                if (clipA != null && clipB != null)
                 {
-                    int itemIndex = mediaPanel.Children.IndexOf(a);
+                    int itemIndex = mediaPanel.Children.IndexOf(clipA);
                     itemIndex++;
                     var item = mediaPanel.Children[itemIndex] as TransitionItem;
                     if (item != null)
@@ -1178,11 +1178,11 @@ namespace MovieMaker.StoryTimeline.TimeLine
         {
             List<TextPanel> listTextPanel = GetTextPanel();
             SelectionService.EndDragSelection();
-            foreach (var t in listTextPanel)
+            foreach (var textPanel in listTextPanel)
             {
-                foreach (var c in t.Children)
+                foreach (var child in textPanel.Children)
                 {
-                    SelectionService.AddToSelection(c as ISelectable);
+                    SelectionService.AddToSelection(child as ISelectable);
                 }
             }
             //mediaPanel
@@ -2063,9 +2063,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
                     Adorner[] playerAdorners = layer.GetAdorners(this);
                     if (playerAdorners != null && playerAdorners.Length > 0)
                     {
-                        foreach (Adorner a in playerAdorners)
+                        foreach (Adorner adorner in playerAdorners)
                         {
-                            layer.Remove(a);
+                            layer.Remove(adorner);
                         }
                     }
                 }
