@@ -1044,7 +1044,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                     {
                         //删除转场
                         TransitionUtil.ChangedDuration(mediaPanel, mediaItem, textBlocks);
-                        ((TimeLineItemPanel)mediaPanel).Remove(mediaItem);
+                        mediaPanel.Remove(mediaItem);
                         //将containElement设置为false
                         mediaItem.ContainElement = false;
                     }
@@ -1369,8 +1369,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
         /// <returns></returns>
         internal List<TimeLineItemPanel> GetAllTimeLineItemPanel()
         {
-            List<TimeLineItemPanel> itemPanelList = VisualHelper.FindVisualChild<TimeLineItemPanel>(this);
-            return itemPanelList;
+            return VisualHelper.FindVisualChild<TimeLineItemPanel>(this);
         }
         /// <summary>
         /// 获取轨道索引
@@ -1468,8 +1467,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             var lastBorder = Children.OfType<Border>()?.LastOrDefault();
             if (lastBorder != null)
             {
-                var video = lastBorder.Child as VideoPanel;
-                return video;
+                return lastBorder.Child as VideoPanel;
             }
             return null;
         }
@@ -1496,7 +1494,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                     var mediaItems = mediaPanel.Children.OfType<TimeLineItemControl>().Where(t => t.ContainTime);
                     if (mediaItems.Count() > 0)
                     {
-                        var lastItem = mediaItems.OfType<TimeLineItemControl>().FirstOrDefault(t => startTime >= (int)t.StartTime && startTime < (int)(t.StartTime + t.Duration));
+                        var lastItem = mediaItems.FirstOrDefault(t => startTime >= (int)t.StartTime && startTime < (int)(t.StartTime + t.Duration));
                         if (lastItem != null)
                         {
                             double leftLast = lastItem.Left;
@@ -1555,7 +1553,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                         });
                         if (firstMediaItem != null)
                         {
-                            if (firstMediaItem is IContainElement c && firstMediaItem.ContainTime)
+                            if (firstMediaItem is IContainElement && firstMediaItem.ContainTime)
                             {
                                 double sTime = firstMediaItem.StartTime;
                                 var tempStartTime = (int)TimeConverter.ConvertFromDistance(left - firstMediaItem.Left, firstMediaItem.UnitSize);
@@ -1620,8 +1618,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 double time = TimeConverter.ConvertFromDistance(left - mediaItem.Left, mediaItem.UnitSize);
                 startTime = mediaItem.StartTime + time;
             }
-            var str = startTime.ToString("#0");
-            startTime = int.Parse(str);
+            startTime = int.Parse(startTime.ToString("#0"));
         }
 
         internal double CalcuateWidth(double startTime, double duration)
