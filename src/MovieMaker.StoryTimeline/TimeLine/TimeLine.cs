@@ -92,7 +92,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
             if (items.Count != 1)
             {
-                result = false;
                 return;
             }
             else
@@ -960,7 +959,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
             {
                 stackPanel?.Children.Remove(textPanel);
                 textPanel.Dispose();
-                textPanel = null;
             }
 
         }
@@ -1312,7 +1310,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
         /// </summary>
         internal TextPanel AutoAddTextPanel()
         {
-            VisualHelper.FindVisualChild<TextPanel>(this);
             TextPanel textPanel = null;
             var firstElement = VisualHelper.FindVisualChild<StackPanel>(this)?.FirstOrDefault();
 
@@ -1536,7 +1533,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
                     double maxTime = GetMaxTime() - lastMediaItem.StartTime;
                     double maxWidth = TimeConverter.ConvertToDistance(maxTime, lastMediaItem.UnitSize);
                     endWidth = lastMediaItem.Left + maxWidth;
-                    double startWidth = lastMediaItem.Left;
                     if (realLeft > endWidth)
                     {
                         startTime = lastMediaItem.StartTime + lastMediaItem.Duration - 1;
@@ -1833,7 +1829,6 @@ namespace MovieMaker.StoryTimeline.TimeLine
                 if (lastMediaItem != null)
                 {
                     double endTime = lastMediaItem.StartTime + lastMediaItem.Duration;//结束时间
-                    double endWidth = lastMediaItem.Left;
                     if (currentTime < endTime)
                     {
                         var mediaItems = mediaPanel.Children.OfType<IContainElement>().Where(t => t.ContainElement);
