@@ -110,9 +110,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
 
             if (sender is VideoItem)
             {
-                AudioClipContent aClipContent = (sender as TimeLineItemControl).ContentData as AudioClipContent;
+                AudioClipContent audioClipContent = (sender as TimeLineItemControl).ContentData as AudioClipContent;
 
-                if (aClipContent == null || aClipContent.ClipData.RawModel.IsNotFound)
+                if (audioClipContent == null || audioClipContent.ClipData.RawModel.IsNotFound)
                 {
                     return false;
                 }
@@ -207,9 +207,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
             }
 
             var audioClipContents = new List<AudioClipContent>();
-            if (addClip is AudioClipContent aClip)
+            if (addClip is AudioClipContent audioClip)
             {
-                audioClipContents.Add(aClip);
+                audioClipContents.Add(audioClip);
             }
             ApiClient.BatchPasteClips(startTime, mediaItems, audioClipContents, mediaIndex, newMedisId);
         }
@@ -220,14 +220,14 @@ namespace MovieMaker.StoryTimeline.TimeLine
             if (addClip == null)
                 return false;
 
-            if (addClip is AddClipContent aClip)
+            if (addClip is AddClipContent clip)
             {
-                var materialType = aClip.RawModel._Type;
+                var materialType = clip.RawModel._Type;
                 if (materialType == MaterialType.Title || materialType == MaterialType.Text)
                 {
                     int startTime = (int)GetPlayLine().StartTime;
-                    var textEffectItem = GetTextAndElements(startTime).Any(s => s.TimeLineItemType == TimeLineItemType.Text && (s as TextItem).IsTextEffect);// 判断当前指针下，是否有文字特效
-                    if (textEffectItem)
+                    var hasTextEffect = GetTextAndElements(startTime).Any(s => s.TimeLineItemType == TimeLineItemType.Text && (s as TextItem).IsTextEffect);// 判断当前指针下，是否有文字特效
+                    if (hasTextEffect)
                         return false;
                 }
             }
@@ -535,9 +535,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
                     ITextEffect textEffect = item as ITextEffect;
                     if (item.TimeLineItemType == TimeLineItemType.Media && textEffect != null && textEffect.IsTextEffect)
                     {
-                        var tlItemA = item as TimeLineItemControl;
-                        var tlItemMain = listTimeLeneItem.FirstOrDefault(t => t.ParentID == tlItemA.ID);
-                        listsItems.Add(tlItemMain);
+                        var mediaControl = item as TimeLineItemControl;
+                        var textControl = listTimeLeneItem.FirstOrDefault(t => t.ParentID == mediaControl.ID);
+                        listsItems.Add(textControl);
                     }
                     else
                     {
