@@ -1552,9 +1552,9 @@ namespace MovieMaker.StoryTimeline.TimeLine
                             if (firstMediaItem is IContainElement && firstMediaItem.ContainTime)
                             {
                                 double sTime = firstMediaItem.StartTime;
-                                var tempStartTime = (int)TimeConverter.ConvertFromDistance(left - firstMediaItem.Left, firstMediaItem.UnitSize);
-                                startTime = sTime + tempStartTime;
-                                realLeft = firstMediaItem.Left + TimeConverter.ConvertToDistance(tempStartTime, firstMediaItem.UnitSize);
+                                var offsetTime = (int)TimeConverter.ConvertFromDistance(left - firstMediaItem.Left, firstMediaItem.UnitSize);
+                                startTime = sTime + offsetTime;
+                                realLeft = firstMediaItem.Left + TimeConverter.ConvertToDistance(offsetTime, firstMediaItem.UnitSize);
                             }
                             else
                             {

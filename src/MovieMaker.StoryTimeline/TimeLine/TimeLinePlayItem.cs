@@ -357,8 +357,8 @@ namespace MovieMaker.StoryTimeline.TimeLine
             var timeLineItem = TimeLineTick.TimeLinePanel.GetMediaPanel().Children.OfType<TimeLineItemControl>().FirstOrDefault(t => left >= Canvas.GetLeft(t) && left < Canvas.GetLeft(t) + t.Width);
             if (timeLineItem != null)
             {
-                double t = TimeConverter.ConvertFromDistance(left - Canvas.GetLeft(timeLineItem), timeLineItem.UnitSize);
-                this.SetValue(StartTimeProperty, timeLineItem.StartTime + t);
+                double offsetTime = TimeConverter.ConvertFromDistance(left - Canvas.GetLeft(timeLineItem), timeLineItem.UnitSize);
+                this.SetValue(StartTimeProperty, timeLineItem.StartTime + offsetTime);
                 this.Left = left;
             }
         }
