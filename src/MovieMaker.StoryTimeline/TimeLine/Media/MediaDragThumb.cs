@@ -1,14 +1,9 @@
 using System.Windows;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using MovieMaker.Bll.UndoRedo;
-using MovieMaker.GAService;
-using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Infrastructure.Interfaces;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
-using System;
 using System.ComponentModel;
 using MovieMaker.DependencyInjection;
 

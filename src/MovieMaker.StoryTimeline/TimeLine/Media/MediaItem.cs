@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using MovieMaker.Bll;
 using MovieMaker.Bll.Services;
 using MovieMaker.Bll.UndoRedo;
 using MovieMaker.Common.Base;
@@ -24,7 +21,6 @@ using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
 using MovieMaker.StoryTimeline.TimeLine.Text;
 using MovieMaker.StoryTimeline.TimeLine.Unitity;
-using MovieMaker.StoryTimeline.TimeLine.Video;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Media
 {

@@ -1,5 +1,3 @@
-using System.Linq.Expressions;
-using System.Windows;
 using MovieMaker.MVVM;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Media

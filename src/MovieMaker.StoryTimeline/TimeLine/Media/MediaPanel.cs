@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Threading.Tasks;
 using MovieMaker.Bridge.Models;
 using MovieMaker.Models;
@@ -13,11 +11,8 @@ using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Interfaces;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
-using MovieMaker.StoryTimeline.TimeLine.Text;
-using MovieMaker.StoryTimeline.TimeLine.Video;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Common.Utls;
-using MovieMaker.UICommon;
 using MovieMaker.UICommon.EnumType;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Media

@@ -1,19 +1,8 @@
-using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Models;
-using MovieMaker.StoryTimeline.TimeLine;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
-using MovieMaker.StoryTimeline.TimeLine.Interface;
-using MovieMaker.StoryTimeline.TimeLine.Text;
-using MovieMaker.StoryTimeline.TimeLine.Video;
-using MovieMaker.Models.Model.EnumType;
-using MovieMaker.Config;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Media
 {

@@ -1,15 +1,10 @@
 using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Config;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.LogFactory;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
 using MovieMaker.Models;
-using MovieMaker.StoryTimeline.TimeLine.Text;
-using MovieMaker.StoryTimeline.TimeLine.Video;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
-using MovieMaker.StoryTimeline.TimeLine.DragDrop;
 using System;
 using System.Collections.Generic;
 using System.Linq;
