@@ -1229,8 +1229,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             double startTime = item.StartTime;
             double left = item.Left;
 
-            var timeLinePanel = this.GetTimeLinePanel();
-
             //Element.element 改变时间，在list里循环一遍,最后start
             for (int i = startIndex; i <= endIndex; i++)
             {
@@ -1273,7 +1271,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
             var textItems = GetAllText(timeLinePanel);//文字
             int index = 0;
-            var items = this.Children.OfType<MediaItem>();
             while (time < maxTime || maxTime == 0)
             {
                 if (index >= this.Children.Count)
@@ -1454,17 +1451,15 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             item.Duration = TimeConverter.ConvertFromDistance(item.Width, item.UnitSize);
             item.ContainTime = containTime;
 
-            AddClipContent contnet = new AddClipContent()
+            AddClipContent currentContent = new AddClipContent()
             {
                 BeginTime = (int)startTime
             };
 
-            AddClipContent currentContent = contnet;
-
             currentContent.PlaceholderMedia = true; //没有素材的placeholder
 
             startTime += item.Duration;//缩略状态下的index
-            currentContent.EndTime = currentContent.BeginTime + (int)TimeConverter.GetOut((int)item.Duration);
+            currentContent.EndTime = currentContent.BeginTime + TimeConverter.GetOut((int)item.Duration);
 
             item.Tag = currentContent;
             item.PlaceholderMedia = currentContent.PlaceholderMedia;
