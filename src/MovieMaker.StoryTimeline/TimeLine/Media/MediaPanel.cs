@@ -1013,7 +1013,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                 if (index == defaultItemIndex)
                 {
-                    AddItem(itemControl as MediaItem);
+                    AddItem(itemControl);
                 }
                 else
                 {
@@ -1035,7 +1035,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                         //添加转场
                         var transitionItem = this.CreateEmptyTransitionItem();
-                        transitionItem.LeftParentID = (itemControl as MediaItem).ID;
+                        transitionItem.LeftParentID = itemControl.ID;
                         transitionItem.RightParentID = mItem.ID;
                         this.Children.Insert(index + 1, transitionItem);
                     }
@@ -1096,8 +1096,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             }
             else if (itemControl is MediaItem)
             {
-                var item = itemControl as MediaItem;
-                DeleteItem(item);
+                DeleteItem(itemControl as MediaItem);
             }
         }
 
@@ -1129,8 +1128,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
                     }
                     else if (itemControl is MediaItem)
                     {
-                        var item = itemControl as MediaItem;
-                        DeleteItem(item);
+                        DeleteItem(itemControl as MediaItem);
                     }
                 }
             }
