@@ -455,14 +455,14 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
             if (transitionContent != null)
             {
-                var medisItem = FindMediaItem(transitionContent.ClipAID);
+                var medisItemA = FindMediaItem(transitionContent.ClipAID);
 
-                var medisItem2 = FindMediaItem(transitionContent.ClipBID);
+                var medisItemB = FindMediaItem(transitionContent.ClipBID);
 
-                if (medisItem != null && medisItem2 != null)
+                if (medisItemA != null && medisItemB != null)
                 {
                     //素材1
-                    index = Children.IndexOf(medisItem);
+                    index = Children.IndexOf(medisItemA);
 
                     //第一个素材后面的转场
                     index = index + 1;
@@ -510,13 +510,13 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             int targetIndex = tag.Item2 * 2;
 
             var item = this.Children[sourceIndex] as MediaItem;
-            var itemTemp = this.Children[targetIndex] as MediaItem;
+            var targetItem = this.Children[targetIndex] as MediaItem;
 
             Children.RemoveAt(sourceIndex);
             Children.RemoveAt(sourceIndex);
 
 
-            if (itemTemp.DefaultFirst)
+            if (targetItem.DefaultFirst)
             {
                 InsertItem(targetIndex - 2, item);
             }
@@ -1231,12 +1231,12 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             for (int i = startIndex; i <= endIndex; i++)
             {
                 var currentItem = this.Children[i] as TimeLineItemControl;
-                var diff = currentItem.StartTime;
+                var oldStartTime = currentItem.StartTime;
                 currentItem.StartTime = startTime;
 
                 if ((currentItem as IContainElement).ContainElement)
                 {
-                    RefreshReleation(currentItem.ID, startTime - diff, textItems);
+                    RefreshReleation(currentItem.ID, startTime - oldStartTime, textItems);
 
                     double width = TimeConverter.ConvertToDistance(currentItem.Duration, currentItem.UnitSize);
                     currentItem.Width = Math.Max(width, 1);
@@ -1530,8 +1530,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             TimeLinePanel timeLinePanel = this.GetTimeLinePanel();
             if (textItemsList.Count > 0)
             {
-                var foo = textItemsList.Where(t => t.ParentID == mItemID);
-                foreach (TimeLineItemControl item in foo)
+                var textItems = textItemsList.Where(t => t.ParentID == mItemID);
+                foreach (TimeLineItemControl item in textItems)
                 {
                     if (item != null && item.ParentID == mItemID)
                     {
@@ -1611,11 +1611,11 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
         public TimeLineItemControl GetMediaPanelItem(double time)
         {
             TimeLineItemControl subControl = null;
-            foreach (var obj in this.Children)
+            foreach (var child in this.Children)
             {
-                if (obj is MediaItem)
+                if (child is MediaItem)
                 {
-                    MediaItem item = obj as MediaItem;
+                    MediaItem item = child as MediaItem;
 
                     if (item != null && item.ContainElement && item.StartTime <= time && (item.StartTime + item.Duration - 1) > time)
                     {
@@ -1623,9 +1623,9 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
                         break;
                     }
                 }
-                else if (obj is TransitionItem)
+                else if (child is TransitionItem)
                 {
-                    TransitionItem item = obj as TransitionItem;
+                    TransitionItem item = child as TransitionItem;
 
                     if (item != null && item.ContainElement && item.StartTime <= time && (item.StartTime + item.Duration) > time)
                     {
