@@ -502,12 +502,12 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
         private double GetSourceLength(string duration, double fps)
         {
             var nums = duration.Split(':');
-            var day = int.Parse(nums[0]);
-            var hours = int.Parse(nums[1]);
-            var minute = int.Parse(nums[2]);
+            var hours = int.Parse(nums[0]);
+            var minutes = int.Parse(nums[1]);
+            var seconds = int.Parse(nums[2]);
             var frame = int.Parse(nums[3]);
 
-            return (TimeSpan.FromHours(day).TotalSeconds + TimeSpan.FromMinutes(hours).TotalSeconds + minute) * fps + frame;
+            return (TimeSpan.FromHours(hours).TotalSeconds + TimeSpan.FromMinutes(minutes).TotalSeconds + seconds) * fps + frame;
         }
 
         /// <summary>
