@@ -459,10 +459,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             {
                 TransitionUtil.GetTransitionFrame(this, ref preFrameValue, ref rightValue);
             }
-            double startTickValue = int.Parse(clipContent.In) + preFrameValue;
-            StartTick = startTickValue;
-            double endTickValue = int.Parse(clipContent.Out) - rightValue + 1;
-            EndTick = endTickValue;
+            StartTick = int.Parse(clipContent.In) + preFrameValue;
+            EndTick = int.Parse(clipContent.Out) - rightValue + 1;
             Duration = EndTick - StartTick;
         }
 
