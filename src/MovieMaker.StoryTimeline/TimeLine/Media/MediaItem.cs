@@ -478,14 +478,14 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             var endValue=  endTick * speedValue;
             double mediaDuration = endValue - startValue;
             //设置剪辑初始输出区间和剪辑宽度 
-            var width2 = Math.Max(TimeConverter.ConvertToDistance(Duration, UnitSize), 1);
+            var clipWidth = Math.Max(TimeConverter.ConvertToDistance(Duration, UnitSize), 1);
             if (mediaDuration > 0 && ContainElement)
             {
                 if (ApplyReverseEffect)
                 {
                     startValue = GetSourceLength(clipContent.RawModel.Duration, clipContent.RawModel.Fps) - endValue;
                 }
-                RefreshBackgroundImage(clipContent, (int)startValue, (int)mediaDuration, width2, 1, ApplyReverseEffect);
+                RefreshBackgroundImage(clipContent, (int)startValue, (int)mediaDuration, clipWidth, 1, ApplyReverseEffect);
             }
         }
 
