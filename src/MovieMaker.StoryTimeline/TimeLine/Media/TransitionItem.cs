@@ -91,11 +91,11 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
         /// </summary>
         private static void OnImagePathValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TransitionItem menudTransition = d as TransitionItem;
-            if(menudTransition != null)
+            TransitionItem transitionItem = d as TransitionItem;
+            if(transitionItem != null)
             {
-                string newValue = menudTransition.GetValue(ImagePathProperty) as string;
-                menudTransition.SetValue(TransitionItem.ContainElementProperty, !string.IsNullOrEmpty(newValue));
+                string newValue = transitionItem.GetValue(ImagePathProperty) as string;
+                transitionItem.SetValue(TransitionItem.ContainElementProperty, !string.IsNullOrEmpty(newValue));
             }
         }
         #endregion
@@ -185,8 +185,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
             base.OnPreviewDrop(e);
             m_logger.Log(LogType.MethodInfo, $"execute transitionitem previewdrop event.");
             m_logger.Log(LogType.MethodInfo, $"drag add material to transitionitem");
-            List<MaterialModel> IMaterialModel = e.Data.GetData(typeof(List<MaterialModel>)) as List<MaterialModel>;
-            if (IMaterialModel != null)
+            List<MaterialModel> materialList = e.Data.GetData(typeof(List<MaterialModel>)) as List<MaterialModel>;
+            if (materialList != null)
             {
                 MediaPanel mediaPanel = this.FindVisualParent<MediaPanel>();
                 if (mediaPanel == null)
@@ -211,7 +211,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Media
 
                 despIndex = (despIndex - 1) / 2;
 
-                ApiClient.BatchAddMaterial(timeLinePanel, IMaterialModel, transIndex: despIndex);
+                ApiClient.BatchAddMaterial(timeLinePanel, materialList, transIndex: despIndex);
                 Keyboard.ClearFocus();
                 Keyboard.Focus(mediaPanel);
                 FocusManager.SetIsFocusScope(mediaPanel, true);
