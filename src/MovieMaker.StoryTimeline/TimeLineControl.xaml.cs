@@ -37,7 +37,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Point = System.Windows.Point;
 using UserControl = System.Windows.Controls.UserControl;
-using MessengerHelper = MovieMaker.UICommon.MessengerHelper;
 using EnumType = MovieMaker.Models.Model.EnumType;
 
 namespace MovieMaker.StoryTimeline
