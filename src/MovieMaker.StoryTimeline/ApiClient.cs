@@ -19,7 +19,6 @@ namespace MovieMaker.StoryTimeline
 {
     using MovieMaker.Infrastructure.Helpers;
     using MovieMaker.Models.Interfaces;
-    using MovieMaker.Models.JsonModels;
     using MovieMaker.StoryTimeline.TimeLine.Interface;
     using MovieMaker.StoryTimeline.Unitity;
     class ApiClient
