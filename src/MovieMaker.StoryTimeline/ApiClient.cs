@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows;
 
 namespace MovieMaker.StoryTimeline
 {
@@ -641,7 +640,7 @@ namespace MovieMaker.StoryTimeline
             foreach (var item in timeLinePanel.SelectionService.CurrentSelection)
             {
                 TimeLineItemControl panel = item as TimeLineItemControl;
-                AddClipContent addClip = (panel as FrameworkElement).Tag as AddClipContent;
+                AddClipContent addClip = panel.Tag as AddClipContent;
                 if (addClip != null)
                 {
                     var clipLevel = AddClipContentExt.GetTrackLevel(addClip);
@@ -719,7 +718,7 @@ namespace MovieMaker.StoryTimeline
             var medias = new List<AddClipContent>();
             ltlPanel.Where(item => item is MediaItem).Select(item =>
             {
-                return (item as FrameworkElement).Tag as AddClipContent;
+                return item.Tag as AddClipContent;
             }).ToList().ForEach((t) =>
             {
                 if (t != null)
@@ -732,7 +731,7 @@ namespace MovieMaker.StoryTimeline
             ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Text
                 &&(!(item is ITextEffect) || !(item as ITextEffect).IsTextEffect)).Select(item =>
                {
-                   return (item as FrameworkElement).Tag as AddClipContent;
+                   return item.Tag as AddClipContent;
                }).ToList().ForEach((t) =>
                {
                    if (t != null)
@@ -744,7 +743,7 @@ namespace MovieMaker.StoryTimeline
             var animationItems = new List<AddClipContent>();
             ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Animaiton).Select(item =>
             {
-                return (item as FrameworkElement).Tag as AddClipContent;
+                return item.Tag as AddClipContent;
             }).ToList().ForEach((t) =>
             {
                 if (t != null)
@@ -756,7 +755,7 @@ namespace MovieMaker.StoryTimeline
             var lstSelectTransition = new List<AddTransitionContent>();
             ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Trans).Select(item =>
             {
-                return (item as FrameworkElement).Tag as AddTransitionContent;
+                return item.Tag as AddTransitionContent;
             }).ToList().ForEach((t) =>
             {
                 lstSelectTransition.Add(t);
@@ -764,7 +763,7 @@ namespace MovieMaker.StoryTimeline
             var lstSelectAudio = new List<AudioClipContent>();
             ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Audio).Select(item =>
             {
-                return (item as FrameworkElement).Tag as AudioClipContent;
+                return item.Tag as AudioClipContent;
             }).ToList().ForEach((t) =>
             {
                 lstSelectAudio.Add(t);
@@ -823,22 +822,22 @@ namespace MovieMaker.StoryTimeline
             {
                 if (timeLineItem.TimeLineItemType == TimeLineItemType.Media)
                 {
-                    AddClipContent splitItem = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+                    AddClipContent splitItem = timeLineItem.Tag as AddClipContent;
                     medias.Add(splitItem);
                 }
                 else if (timeLineItem.TimeLineItemType == TimeLineItemType.Audio)
                 {
-                    AudioClipContent splitItem = (timeLineItem as FrameworkElement).Tag as AudioClipContent;
+                    AudioClipContent splitItem = timeLineItem.Tag as AudioClipContent;
                     audios.Add(splitItem);
                 }
                 else if (timeLineItem.TimeLineItemType == TimeLineItemType.Text)
                 {
-                    AddClipContent splitItem = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+                    AddClipContent splitItem = timeLineItem.Tag as AddClipContent;
                     texts.Add(splitItem);
                 }
                 else if (timeLineItem.TimeLineItemType == TimeLineItemType.Animaiton)
                 {
-                    AddClipContent splitItem = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+                    AddClipContent splitItem = timeLineItem.Tag as AddClipContent;
                     animations.Add(splitItem);
                 }
             }
@@ -863,7 +862,7 @@ namespace MovieMaker.StoryTimeline
         public static void SwitchMainClipReverse(MediaItem mediaItem)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             if (item == null)
             {
                 return;
@@ -902,7 +901,7 @@ namespace MovieMaker.StoryTimeline
         public static void MediaMove(TimeLineItemControl mediaItem, int toIndex)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MediaMove",
@@ -923,7 +922,7 @@ namespace MovieMaker.StoryTimeline
         public static void MediaFullTrim(MediaItem mediaItem, int newIn, int newOut)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MediaFullTrim",
@@ -939,7 +938,7 @@ namespace MovieMaker.StoryTimeline
         public static void TrimMedia(MediaItem mediaItem, int trimLeft, int trimRight)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.TrimMedia",
@@ -959,7 +958,7 @@ namespace MovieMaker.StoryTimeline
         public static void ChangeMesiaMute(MediaItem mediaItem, bool mute)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             if (item != null && item.RawModel.IsNotFound)
             {
                 return;
@@ -981,7 +980,7 @@ namespace MovieMaker.StoryTimeline
         public static void MedisVisualEffectDelete(MediaItem mediaItem)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MedisVisualEffectDelete",
@@ -1013,7 +1012,7 @@ namespace MovieMaker.StoryTimeline
                     }
                     if (mediaItem.IsSelected)
                     {
-                        var media = (mediaItem as FrameworkElement).Tag as AddClipContent;
+                        var media = mediaItem.Tag as AddClipContent;
                         if (media != null && !media.RawModel.IsNotFound)
                         {
                             lstMedia.Add(media);
@@ -1043,7 +1042,7 @@ namespace MovieMaker.StoryTimeline
         public static void MedisEffectDelete(MediaItem mediaItem)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MedisEffectDelete",
@@ -1061,7 +1060,7 @@ namespace MovieMaker.StoryTimeline
         public static void MedisMotionDelete(MediaItem mediaItem)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MedisMotionDelete",
@@ -1081,7 +1080,7 @@ namespace MovieMaker.StoryTimeline
         public static void MedisCropEdit(MediaItem mediaItem, CropEditModel srcEditProperties, CropEditModel desEditProperties)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MedisCropEdit",
@@ -1101,7 +1100,7 @@ namespace MovieMaker.StoryTimeline
         public static void MedisCropDelete(MediaItem mediaItem)
         {
             Pause();
-            var item = (mediaItem as FrameworkElement).Tag as AddClipContent;
+            var item = mediaItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.MedisCropDelete",
@@ -1114,7 +1113,7 @@ namespace MovieMaker.StoryTimeline
         public static void AudioTrim(TimeLineItemControl timeLineItem,int trimLeft,int trimRight)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AudioClipContent;
+            var item = timeLineItem.Tag as AudioClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.AudioTrim",
@@ -1131,7 +1130,7 @@ namespace MovieMaker.StoryTimeline
         public static void AudioMove(TimeLineItemControl timeLineItem, int toTime)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AudioClipContent;
+            var item = timeLineItem.Tag as AudioClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.AudioMove",
@@ -1146,7 +1145,7 @@ namespace MovieMaker.StoryTimeline
         public static void SetAudioSpeedReverse(TimeLineItemControl vItem, double speed, bool reverse = false)
         {
             Pause();
-            var item = (vItem as FrameworkElement).Tag as AudioClipContent;
+            var item = vItem.Tag as AudioClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.SetAudioSpeedReverse",
@@ -1164,7 +1163,7 @@ namespace MovieMaker.StoryTimeline
         public static void AnimationTrim(TimeLineItemControl timeLineItem, int trimLeft, int trimRight)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+            var item = timeLineItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.AnimationTrim",
@@ -1181,7 +1180,7 @@ namespace MovieMaker.StoryTimeline
         public static void AnimationMove(TimeLineItemControl timeLineItem, int toTime, string trackId)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+            var item = timeLineItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.AnimationMove",
@@ -1199,7 +1198,7 @@ namespace MovieMaker.StoryTimeline
         public static void TextTrim(TimeLineItemControl timeLineItem, int trimLeft, int trimRight)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+            var item = timeLineItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.TextTrim",
@@ -1215,7 +1214,7 @@ namespace MovieMaker.StoryTimeline
         public static void TextMove(TimeLineItemControl timeLineItem, int toTime, string trackId)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AddClipContent;
+            var item = timeLineItem.Tag as AddClipContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.TextMove",
@@ -1233,7 +1232,7 @@ namespace MovieMaker.StoryTimeline
         public static void TransitionMove(TimeLineItemControl timeLineItem, int toIndex)
         {
             Pause();
-            var item = (timeLineItem as FrameworkElement).Tag as AddTransitionContent;
+            var item = timeLineItem.Tag as AddTransitionContent;
             Entry.Instance.CallApi(new RequestEntity
             {
                 Path = "Project.TransitionMove",
@@ -1265,7 +1264,7 @@ namespace MovieMaker.StoryTimeline
                     }
                     if (mediaItem.IsSelected)
                     {
-                        var media = (mediaItem as FrameworkElement).Tag as AddClipContent;
+                        var media = mediaItem.Tag as AddClipContent;
                         if (media != null && !media.RawModel.IsNotFound)
                         {
                             lstMedia.Add(media);
