@@ -176,13 +176,12 @@ namespace MovieMaker.StoryTimeline
                 index = GetMediaAddIndex(mediaPanel);
             }
             int titleIndex = GetTitleCerditsAddIndex(mediaPanel, mediaIndex);
-            var BatchAddMediaEntity = new BatchMediaAddEntity
+            return new BatchMediaAddEntity
             {
                 Materials = listMaterial,
                 Index = index,
                 TitleIndex = titleIndex,
             };
-            return BatchAddMediaEntity;
         }
         private static BatchAudioAddEntity PackAudio(TimeLinePanel timeLinePanel, List<MaterialModel> lstMaterial, int? index, int? beginTime = null)
         {
@@ -206,13 +205,12 @@ namespace MovieMaker.StoryTimeline
             {
                 audioIndex = GetAudioAddIndex(timeLinePanel);
             }
-            var entity = new BatchAudioAddEntity
+            return new BatchAudioAddEntity
             {
                 Materials = listAudio,
                 Index = audioIndex,
                 StartTime = startTime
             };
-            return entity;
         }
 
         private static BatchBatchEffectAddEntity PackEffect(MediaPanel mediaPanel, List<MaterialModel> lstMaterial, int? mediaIndex = null)
@@ -232,12 +230,11 @@ namespace MovieMaker.StoryTimeline
                 index = GetEffectAddIndex(mediaPanel);
             }
             index = SetNotFoundEffectIndex(mediaPanel, index);
-            var entity = new BatchBatchEffectAddEntity
+            return new BatchBatchEffectAddEntity
             {
                 Material = materialModel,
                 Index = index,
             };
-            return entity;
         }
         private static int SetNotFoundEffectIndex(MediaPanel mediaPanel, int indexEffect)
         {
@@ -280,12 +277,11 @@ namespace MovieMaker.StoryTimeline
                 index = GetEffectAddIndex(mediaPanel);
             }
             index = SetNotFoundEffectIndex(mediaPanel, index);
-            var entity = new BatchMotionAddEntity
+            return new BatchMotionAddEntity
             {
                 Material = materialModel,
                 Index = index,
             };
-            return entity;
         }
 
         /// <summary>
@@ -343,14 +339,13 @@ namespace MovieMaker.StoryTimeline
                 trackLevel = lstTextPanel.IndexOf(textPanel) + 1;
             }
 
-            var entity = new BatchAnimationAddEntity
+            return new BatchAnimationAddEntity
             {
                 Material = materialModel,
                 StartTime = startTime,
                 TrackLevel = trackLevel.Value,
                 Duration = duration,
             };
-            return entity;
         }
         private static BatchTextAddEntity PackText(TimeLinePanel timeLinePanel, List<MaterialModel> lstMaterial, int? beginTime = null, int? trackLevel = null)
         {
@@ -401,14 +396,13 @@ namespace MovieMaker.StoryTimeline
                 trackLevel = lstTextPanel.IndexOf(textPanel) + 1;
             }
 
-            var entity = new BatchTextAddEntity
+            return new BatchTextAddEntity
             {
                 Material = materialModel,
                 StartTime = startTime,
                 TrackLevel = trackLevel.Value,
                 Duration = duration,
             };
-            return entity;
         }
         private static BatchTransAddEntity PackTrans(MediaPanel mediaPanel, List<MaterialModel> lstMaterial, int? mediaIndex = null, int? transIndex = null)
         {
@@ -437,12 +431,11 @@ namespace MovieMaker.StoryTimeline
                 }
             }
 
-            var entity = new BatchTransAddEntity
+            return new BatchTransAddEntity
             {
                 Material = materialModel,
                 Index = index,
             };
-            return entity;
         }
         private static BatchVisualEffectAddEntity PackVisualEffect(MediaPanel mediaPanel, List<MaterialModel> lstMaterial, int? mediaIndex = null)
         {
@@ -461,12 +454,11 @@ namespace MovieMaker.StoryTimeline
                 index = GetEffectAddIndex(mediaPanel);
             }
             index = SetNotFoundEffectIndex(mediaPanel, index);
-            var entity = new BatchVisualEffectAddEntity
+            return new BatchVisualEffectAddEntity
             {
                 Material = materialModel,
                 Index = index,
             };
-            return entity;
         }
         #endregion
 
@@ -574,8 +566,7 @@ namespace MovieMaker.StoryTimeline
         //获取音频添加的位置
         private static int GetAudioAddIndex(TimeLinePanel timeLinePanel)
         {
-            int index = timeLinePanel.GetVideoPanel().Children.Count;
-            return index;
+            return timeLinePanel.GetVideoPanel().Children.Count;
         }
 
         //获取转场添加的位置
