@@ -424,8 +424,8 @@ namespace MovieMaker.StoryTimeline
 
             if (index != -1)
             {
-                var _index = index * 2 + 1;
-                if (CheckIsNotFound(mediaPanel, _index - 1) || CheckIsNotFound(mediaPanel, _index + 1))
+                var childIndex = index * 2 + 1;
+                if (CheckIsNotFound(mediaPanel, childIndex - 1) || CheckIsNotFound(mediaPanel, childIndex + 1))
                 {
                     index = -1;
                 }
@@ -470,14 +470,14 @@ namespace MovieMaker.StoryTimeline
             var selectItem = parentPanel.Children.OfType<ISelectable>();
             if (selectItem != null)
             {
-                var mediaItem = selectItem.FirstOrDefault(t => t.IsSelected);
-                if (mediaItem != null)
+                var selectedItem = selectItem.FirstOrDefault(t => t.IsSelected);
+                if (selectedItem != null)
                 {
-                    if (mediaItem is MediaItem)
+                    if (selectedItem is MediaItem)
                     {
-                        MediaItem _mediaItem = mediaItem as MediaItem;
-                        mediaIndex = parentPanel.Children.IndexOf(_mediaItem);
-                        if (_mediaItem.ContainElement)
+                        MediaItem mediaItem = selectedItem as MediaItem;
+                        mediaIndex = parentPanel.Children.IndexOf(mediaItem);
+                        if (mediaItem.ContainElement)
                         {
                             mediaIndex += 2;
                         }
@@ -534,12 +534,12 @@ namespace MovieMaker.StoryTimeline
                 var selectItem = parentPanel.Children.OfType<ISelectable>();
                 if (selectItem != null)
                 {
-                    var mediaItem = selectItem.FirstOrDefault(t => t.IsSelected);
-                    if (mediaItem != null)
+                    var selectedItem = selectItem.FirstOrDefault(t => t.IsSelected);
+                    if (selectedItem != null)
                     {
-                        if (mediaItem is MediaItem)
+                        if (selectedItem is MediaItem)
                         {
-                            titleIndex = parentPanel.Children.IndexOf((mediaItem as MediaItem));
+                            titleIndex = parentPanel.Children.IndexOf(selectedItem as MediaItem);
                         }
                         else
                         {
@@ -630,12 +630,12 @@ namespace MovieMaker.StoryTimeline
             int animationTrack = -1;
             foreach (var item in timeLinePanel.SelectionService.CurrentSelection)
             {
-                TimeLineItemControl panel = item as TimeLineItemControl;
-                AddClipContent addClip = panel.Tag as AddClipContent;
+                TimeLineItemControl timeLineItem = item as TimeLineItemControl;
+                AddClipContent addClip = timeLineItem.Tag as AddClipContent;
                 if (addClip != null)
                 {
                     var clipLevel = AddClipContentExt.GetTrackLevel(addClip);
-                    if (panel.TimeLineItemType == TimeLineItemType.Text)
+                    if (timeLineItem.TimeLineItemType == TimeLineItemType.Text)
                     {
                         if (textTrack == -1)
                         {
@@ -646,7 +646,7 @@ namespace MovieMaker.StoryTimeline
                             textTrack = clipLevel;
                         }
                     }
-                    else if (panel.TimeLineItemType == TimeLineItemType.Animaiton)
+                    else if (timeLineItem.TimeLineItemType == TimeLineItemType.Animaiton)
                     {
                         if (animationTrack == -1)
                         {
@@ -663,10 +663,10 @@ namespace MovieMaker.StoryTimeline
         }
 
         //获取文字或动画素材的开始时间,即播放线当前时间
-        private static double GetTextAndAnimationStartTime(TimeLinePanel in_timeLinePanel)
+        private static double GetTextAndAnimationStartTime(TimeLinePanel timeLinePanel)
         {
             //获取当前开始时间
-            return in_timeLinePanel.GetPlayLine().StartTime;
+            return timeLinePanel.GetPlayLine().StartTime;
         }
 
         #endregion
@@ -701,13 +701,13 @@ namespace MovieMaker.StoryTimeline
         public static void MaterialBatchDelete(TimeLinePanel timeLinePanel)
         {
             Pause();
-            var ltlPanel = timeLinePanel.SelectionService.CurrentSelection.Select(item =>
+            var selectedItems = timeLinePanel.SelectionService.CurrentSelection.Select(item =>
             {
                 return item as TimeLineItemControl;
             }).ToList();
 
             var medias = new List<AddClipContent>();
-            ltlPanel.Where(item => item is MediaItem).Select(item =>
+            selectedItems.Where(item => item is MediaItem).Select(item =>
             {
                 return item.Tag as AddClipContent;
             }).ToList().ForEach((t) =>
@@ -719,7 +719,7 @@ namespace MovieMaker.StoryTimeline
             });
 
             var texts = new List<AddClipContent>();
-            ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Text
+            selectedItems.Where(item => item.TimeLineItemType == TimeLineItemType.Text
                 &&(!(item is ITextEffect) || !(item as ITextEffect).IsTextEffect)).Select(item =>
                {
                    return item.Tag as AddClipContent;
@@ -732,7 +732,7 @@ namespace MovieMaker.StoryTimeline
                });
 
             var animationItems = new List<AddClipContent>();
-            ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Animaiton).Select(item =>
+            selectedItems.Where(item => item.TimeLineItemType == TimeLineItemType.Animaiton).Select(item =>
             {
                 return item.Tag as AddClipContent;
             }).ToList().ForEach((t) =>
@@ -744,7 +744,7 @@ namespace MovieMaker.StoryTimeline
             });
 
             var lstSelectTransition = new List<AddTransitionContent>();
-            ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Trans).Select(item =>
+            selectedItems.Where(item => item.TimeLineItemType == TimeLineItemType.Trans).Select(item =>
             {
                 return item.Tag as AddTransitionContent;
             }).ToList().ForEach((t) =>
@@ -752,7 +752,7 @@ namespace MovieMaker.StoryTimeline
                 lstSelectTransition.Add(t);
             });
             var lstSelectAudio = new List<AudioClipContent>();
-            ltlPanel.Where(item => item.TimeLineItemType == TimeLineItemType.Audio).Select(item =>
+            selectedItems.Where(item => item.TimeLineItemType == TimeLineItemType.Audio).Select(item =>
             {
                 return item.Tag as AudioClipContent;
             }).ToList().ForEach((t) =>
@@ -807,8 +807,8 @@ namespace MovieMaker.StoryTimeline
             {
                 return;
             }
-            var checkIsSelectTimeLineItem = splitItems.Where(item => item.IsSelected);
-            var selectSplitItems = (checkIsSelectTimeLineItem != null && checkIsSelectTimeLineItem.Any()) ? checkIsSelectTimeLineItem : splitItems;
+            var selectedItems = splitItems.Where(item => item.IsSelected);
+            var selectSplitItems = (selectedItems != null && selectedItems.Any()) ? selectedItems : splitItems;
             foreach (var timeLineItem in selectSplitItems.ToList())
             {
                 if (timeLineItem.TimeLineItemType == TimeLineItemType.Media)
