@@ -425,9 +425,9 @@ namespace MovieMaker.StoryTimeline
         {
             if (tuple.Item1 is MediaItem mItem)
             {
-                double oldSpeed = SpeedUtil.GetUpdateSpeed(tuple.Item2.ToString());
+                double newSpeed = SpeedUtil.GetUpdateSpeed(tuple.Item2.ToString());
                 bool reverse = mItem.ApplyReverseEffect;
-                SetMedisSpeedReverse(mItem,oldSpeed,reverse);
+                SetMedisSpeedReverse(mItem,newSpeed,reverse);
             }else if(tuple.Item1 is VideoItem vItem)
             {
                 var newSpeed = SpeedUtil.GetUpdateSpeed(tuple.Item2.ToString());
@@ -597,8 +597,8 @@ namespace MovieMaker.StoryTimeline
                     {
                         //钳制拖入位置
                         Double tValue = 0;
-                        var mouseSeconds = (mediaPnelPoint.X > 0 ? mediaPnelPoint.X : 0);
-                        this.timeLinePanel.CalcuateStartTime(mouseSeconds, ref tValue);
+                        var mouseX = (mediaPnelPoint.X > 0 ? mediaPnelPoint.X : 0);
+                        this.timeLinePanel.CalcuateStartTime(mouseX, ref tValue);
                         timeValue = tValue;
                     }
                     addVideoIndex = this.videoPanel.GetIndexByTime((int)timeValue);
