@@ -114,10 +114,10 @@ namespace MovieMaker.StoryTimeline
                 ReSizePanel();
             };
 
-            DragDrop.AddDragLeaveHandler(this, new DragEventHandler(DragEnterEventHandler));
+            DragDrop.AddDragLeaveHandler(this, new DragEventHandler(DragLeaveEventHandler));
         }
 
-        private void DragEnterEventHandler(object sender, DragEventArgs e)
+        private void DragLeaveEventHandler(object sender, DragEventArgs e)
         {
             timeLinePanel?.ClearAdorner();
         }
@@ -141,7 +141,7 @@ namespace MovieMaker.StoryTimeline
                 timeLinePanel.GAService = _gAService;
                 InitRegister();
             }
-            mediaPanel.DeleteClipAfter += TimeLinePanel_DeleteClipAfter;
+            mediaPanel.DeleteClipAfter += MediaPanel_DeleteClipAfter;
             if (videoPanel.PasteCommand == null)
             {
                 CommandBase videoPasteCommand = new CommandBase(timeLinePanel.OnPasteClip, timeLinePanel.OnCanPaste);
@@ -149,7 +149,7 @@ namespace MovieMaker.StoryTimeline
             }
         }
 
-        private void TimeLinePanel_DeleteClipAfter(MediaPanel mediaPanel, int index)
+        private void MediaPanel_DeleteClipAfter(MediaPanel mediaPanel, int index)
         {
             if (viewer.ScrollableWidth <= 0)
             {
