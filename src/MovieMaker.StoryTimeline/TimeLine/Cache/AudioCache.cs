@@ -6,14 +6,12 @@ using System.Threading;
 using System.Windows.Media;
 using System.Threading.Tasks;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Diagnostics;
 
 using MovieMaker.DependencyInjection;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.Communication.ITF;
-using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.Common.Utls;
 using MovieMaker.Communication;

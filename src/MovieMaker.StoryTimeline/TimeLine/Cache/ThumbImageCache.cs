@@ -4,7 +4,6 @@ using MovieMaker.DependencyInjection;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
-using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Data;
 using System.Globalization;
@@ -9,7 +8,6 @@ using System.Windows;
 
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 
-using Application = System.Windows.Application;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Converter
 {

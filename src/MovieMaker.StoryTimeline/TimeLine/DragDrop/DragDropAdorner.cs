@@ -1,9 +1,7 @@
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-using MovieMaker.Models.Model;
 
 using Application = System.Windows.Application;
 using EnumType = MovieMaker.Models.Model.EnumType;

@@ -1,13 +1,11 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 using MovieMaker.DependencyInjection;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
-using MovieMaker.Models.Model;
 using EnumType = MovieMaker.Models.Model.EnumType;
 
 namespace MovieMaker.StoryTimeline.TimeLine.DragDrop

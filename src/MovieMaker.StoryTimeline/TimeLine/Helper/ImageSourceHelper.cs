@@ -1,8 +1,6 @@
 using MovieMaker.DependencyInjection;
-using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
-using MovieMaker.Models.JsonModels;
 using System;
 using System.Drawing;
 using System.IO;

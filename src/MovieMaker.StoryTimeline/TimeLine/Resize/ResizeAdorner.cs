@@ -1,4 +1,3 @@
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 using System;
 using System.Windows;
 using System.Windows.Documents;

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Models.Model.EnumType;

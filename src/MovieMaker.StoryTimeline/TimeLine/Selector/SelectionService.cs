@@ -1,10 +1,7 @@
-using MovieMaker.Common;
 using MovieMaker.Models.Interfaces;
-using MovieMaker.Models.Model;
 using MovieMaker.UICommon;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using System.Windows.Controls;
 using TimeLineItemType = MovieMaker.Models.Model.EnumType.TimeLineItemType;
 
