@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using System.Windows.Data;
 using System.Globalization;
 
-using System.Windows.Media.Imaging;
 using System.Windows;
 
 using MovieMaker.StoryTimeline.TimeLine.Helper;
@@ -22,7 +21,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Converter
 			{
 				try
 				{
-					var image = new BitmapImage();
 					return ImageSourceHelper.GetImageSource((string)value, parameter == null);
 				}
 				catch (Exception ex)
