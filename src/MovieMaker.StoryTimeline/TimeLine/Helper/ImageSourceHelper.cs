@@ -31,8 +31,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Helper
         /// <returns>ImageSource</returns>
         public static ImageSource GetImageSource(string imgPath, bool isThumb)
         {
-            ImageSource imageResouce = MovieMaker.Common.Utls.ImageSourceUtil.GetImageSource(imgPath);
-            return imageResouce;
+            return MovieMaker.Common.Utls.ImageSourceUtil.GetImageSource(imgPath);
         }
 
         public static string GetThumbImage(string imgPath)
