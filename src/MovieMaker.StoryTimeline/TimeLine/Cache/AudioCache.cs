@@ -12,7 +12,6 @@ using MovieMaker.DependencyInjection;
 using MovieMaker.LogFactory;
 using MovieMaker.LogFactory.ITF;
 using MovieMaker.Communication.ITF;
-using MovieMaker.Models.JsonModels;
 using MovieMaker.Common.Utls;
 using MovieMaker.Communication;
 

@@ -3,7 +3,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 
 
-using Application = System.Windows.Application;
 using EnumType = MovieMaker.Models.Model.EnumType;
 
 namespace MovieMaker.StoryTimeline.TimeLine.DragDrop

@@ -2,7 +2,6 @@ using MovieMaker.Models.JsonModels;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 
 using System.ComponentModel;
-using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;

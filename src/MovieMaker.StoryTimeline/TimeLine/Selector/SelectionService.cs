@@ -1,5 +1,4 @@
 using MovieMaker.Models.Interfaces;
-using MovieMaker.UICommon;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
