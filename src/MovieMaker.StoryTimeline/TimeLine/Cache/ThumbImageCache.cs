@@ -654,8 +654,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
 
             //根据宽度计算缩略图数量
             double imgWidth = 90; //图片宽度
-            double count = ((double)width / imgWidth) + 1;
-            double startFPS2 = ((double)startTick) * ((double)speed);
+            double count = (width / imgWidth) + 1;
+            double scaledStartFPS = startTick * speed;
 
             //每帧间隔时间   
             int inscrement = (int)(duration / count);
@@ -668,13 +668,13 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             {
                 duration = inscrement + 1;
             }
-            double duration2 = ((double)duration) * ((double)speed);
+            double scaledDuration = duration * speed;
 
             isReverse = reverse;
 
             //出中间位置的不同缩略图.
-            this.startFPS = (int)(startFPS2);//起始帧
-            this.duration = (int)(duration2);
+            this.startFPS = (int)(scaledStartFPS);//起始帧
+            this.duration = (int)(scaledDuration);
             this.inscrement = (int)(inscrement * speed);
 
             m_logger.Log(LogType.Info, $"clip {this.clipContent.ID} get thumb {startFPS} {this.duration} {this.inscrement} init data complete.");
