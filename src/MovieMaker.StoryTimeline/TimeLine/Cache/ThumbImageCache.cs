@@ -154,7 +154,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             TimeSpan ts = TimeSpan.FromSeconds(TimeConverter.ConverterToTime(start));
             string time = string.Format("{0}:{1}:{2}.{3:000}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
 
-            int widthInit = 90, heightInit = 90;
+            int widthInit = ImageSourceHelper.THUM_IMAGE_WIDTH, heightInit = ImageSourceHelper.THUM_IMAGE_HEIGHT;
             string args = string.Format(" -threads 2 -ss {0} -i \"{1}\" -vframes 1 -an -s {2}*{3} -n -f image2 \"{4}\"", time, resourceFile, widthInit, heightInit, outputFile);
             return Process.Start(CreateProcess(args));
         }
@@ -653,7 +653,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             m_logger.Log(LogType.Info, $"clip {this.clipContent.ID} get thumb {startTick} {duration} {width} init data start.");
 
             //根据宽度计算缩略图数量
-            double imgWidth = 90; //图片宽度
+            double imgWidth = ImageSourceHelper.THUM_IMAGE_WIDTH; //图片宽度
             double count = (width / imgWidth) + 1;
             double scaledStartFPS = startTick * speed;
 

@@ -1,6 +1,7 @@
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Common.Base;
 using MovieMaker.Common.Utls;
+using MovieMaker.StoryTimeline.TimeLine.Helper;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -38,7 +39,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache.Thumb
 
             TimeSpan ts = TimeSpan.FromSeconds(TimeConverter.ConverterToTime(frame));
             string time = string.Format("{0}:{1}:{2}.{3:000}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
-            string args = string.Format(" -threads 2 -ss {0} -i \"{1}\" -vframes 1 -an -s {2}*{3} -n -f image2 \"{4}\"", time, input, 90, 90, outputFile);
+            string args = string.Format(" -threads 2 -ss {0} -i \"{1}\" -vframes 1 -an -s {2}*{3} -n -f image2 \"{4}\"", time, input, ImageSourceHelper.THUM_IMAGE_WIDTH, ImageSourceHelper.THUM_IMAGE_HEIGHT, outputFile);
 
             lock (_lockObject)
             {
