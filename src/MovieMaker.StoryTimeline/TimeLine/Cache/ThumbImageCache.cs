@@ -48,7 +48,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
 
         private Task task;
         private CancellationTokenSource tokenSource;
-        private int num;
 
         /// <summary>
         /// 缓存缩略图数据的开始帧数和持续时间
