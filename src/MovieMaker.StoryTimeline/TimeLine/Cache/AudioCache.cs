@@ -271,21 +271,21 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
             if (end > strList.Length)
                 end = strList.Length;
 
-            int temp = end - start;
-            if (temp <= 0)
+            int length = end - start;
+            if (length <= 0)
             {
                 return;
             }
             float width = 10000;
             float scale = 1f;
 
-            if (temp > width)
+            if (length > width)
             {
-                scale = width / temp;
+                scale = width / length;
             }
             else
             {
-                width = temp;
+                width = length;
             }
             int maxHeight = int.MinValue;
             List<PointF> myPoints = new List<PointF>();
@@ -295,9 +295,9 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 try
                 {
                     height = int.Parse(strList[i]);
-                    float count = (i - start) * scale;
-                    myPoints.Add(new PointF(count, 0));
-                    myPoints.Add(new PointF(count, height));
+                    float x = (i - start) * scale;
+                    myPoints.Add(new PointF(x, 0));
+                    myPoints.Add(new PointF(x, height));
                     maxHeight = height > maxHeight ? height : maxHeight;
                 }
                 catch (Exception ex)
@@ -342,29 +342,29 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 try
                 {
                     AcquireWriterLock(rwTimeout);
-                    var temp = audioFileCache.FirstOrDefault(t => t.DataID == dataID && (string.IsNullOrEmpty(t.ClipID) || t.ClipID == clipID));
-                    if (temp == null)
+                    var audioData = audioFileCache.FirstOrDefault(t => t.DataID == dataID && (string.IsNullOrEmpty(t.ClipID) || t.ClipID == clipID));
+                    if (audioData == null)
                     {
-                        temp = new AudioData();
-                        temp.DataID = dataID;
-                        temp.ResourceFile = inputFile;
-                        temp.Start = start;
-                        temp.End = end;
-                        audioFileCache.Add(temp);
+                        audioData = new AudioData();
+                        audioData.DataID = dataID;
+                        audioData.ResourceFile = inputFile;
+                        audioData.Start = start;
+                        audioData.End = end;
+                        audioFileCache.Add(audioData);
                     }
                     else
                     {
-                        if (temp.Start != start || temp.End != end)
+                        if (audioData.Start != start || audioData.End != end)
                         {
-                            temp.ImageFile = string.Empty;
+                            audioData.ImageFile = string.Empty;
                         }
-                        temp.Start = start;
-                        temp.End = end;
-                        temp.Num = 0;
+                        audioData.Start = start;
+                        audioData.End = end;
+                        audioData.Num = 0;
                     }
-                    temp.LineBrush = lineBrush;
-                    temp.AudioAction = imageAction;
-                    temp.ClipID = clipID;
+                    audioData.LineBrush = lineBrush;
+                    audioData.AudioAction = imageAction;
+                    audioData.ClipID = clipID;
                 }
                 finally
                 {
@@ -391,10 +391,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Cache
                 }
             }
             AcquireWriterLock(rwTimeout);
-            var temp = audioFileCache.FirstOrDefault(t => t.DataID == dataID);
-            if (temp != null)
+            var source = audioFileCache.FirstOrDefault(t => t.DataID == dataID);
+            if (source != null)
             {
-                AudioData desc = temp.Clone() as AudioData;
+                AudioData desc = source.Clone() as AudioData;
                 desc.SrcDataID = dataID;
                 desc.DataID = descDataID;
                 desc.AudioFile = descValue;
