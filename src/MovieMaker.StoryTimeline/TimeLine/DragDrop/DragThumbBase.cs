@@ -35,7 +35,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.DragDrop
 			{
 				if (timeLineItem.TimeLineItemType == EnumType.TimeLineItemType.AudioAdd)
 				{
-					addClipContent = (timeLineItem.ContentData as AudioClipContent).ClipData as AddClipContent;
+					addClipContent = (timeLineItem.ContentData as AudioClipContent).ClipData;
 				}
 				else
 				{

@@ -43,7 +43,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Resize
 
             if (addClip != null)
             {
-                isRawModelNotFound = (addClip as ContentBase).RawModel.IsNotFound;
+                isRawModelNotFound = addClip.RawModel.IsNotFound;
             }
 
             return isRawModelNotFound;
