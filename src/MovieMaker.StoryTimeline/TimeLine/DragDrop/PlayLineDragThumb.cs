@@ -57,17 +57,17 @@ namespace MovieMaker.StoryTimeline.TimeLine.DragDrop
 		{
 			startTime = -1.0;
 			BeginDrag();
-			var obj  = DataContext as TimeLinePlayItem;
-			var tick = VisualTreeHelper.GetParent(obj);
+			var playItem = DataContext as TimeLinePlayItem;
+			var tick = VisualTreeHelper.GetParent(playItem);
 		}
 
 		private void PlayLineDragThumb_DragCompleted(object sender, DragCompletedEventArgs e)
 		{
 			TimeLinePanel timeLinePanel = null;
-			if (DataContext is TimeLinePlayItem obj)
+			if (DataContext is TimeLinePlayItem playItem)
 			{
-				m_logger.Log(LogType.Info, $"play line status:{obj.IsPause},current quick:{obj.IsSplit}");
-				var tick = VisualTreeHelper.GetParent(obj);
+				m_logger.Log(LogType.Info, $"play line status:{playItem.IsPause},current quick:{playItem.IsSplit}");
+				var tick = VisualTreeHelper.GetParent(playItem);
 				timeLinePanel = (tick as TimeLineTick)?.TimeLinePanel;
 			}
 
@@ -76,15 +76,15 @@ namespace MovieMaker.StoryTimeline.TimeLine.DragDrop
 
 		void DragThumb_DragDelta(object sender, DragDeltaEventArgs e)
 		{
-			var obj = DataContext as TimeLinePlayItem;
-			var tick = VisualTreeHelper.GetParent(obj) as TimeLineTick;
+			var playItem = DataContext as TimeLinePlayItem;
+			var tick = VisualTreeHelper.GetParent(playItem) as TimeLineTick;
 			if (tick != null)
 			{
 				double min = 0;
 				double delta = e.HorizontalChange;
-				var    val   = (double.IsNaN(obj.Left) ? 0 : obj.Left) + delta;
+				var    val   = (double.IsNaN(playItem.Left) ? 0 : playItem.Left) + delta;
 				val = Math.Max(val, min);
-				startTime = obj.Move(val, true);
+				startTime = playItem.Move(val, true);
 				tick.InvalidateMeasure();
 			}
 			e.Handled = true;
