@@ -531,8 +531,8 @@ namespace MovieMaker.StoryTimeline.TimeLine
                         max = parentPanel.GetTimeLinePanel().GetMediaPanel().GetMediaItemByID(ParentID).Duration;
                     }
                 }
-                double d =TimeConverter.ConvertToDistance(duration, UnitSize);
-                return Math.Min(TimeConverter.ConvertToDistance(max, UnitSize), Math.Max(d, MinWidth));
+                double width =TimeConverter.ConvertToDistance(duration, UnitSize);
+                return Math.Min(TimeConverter.ConvertToDistance(max, UnitSize), Math.Max(width, MinWidth));
             }
             catch (Exception)
             {
