@@ -10,7 +10,7 @@ namespace MovieMaker.UICommon.Unitity.Speed
     {
         public static bool GetIsReverse(string resource)
         {
-            return TryGetSpeed(resource, out double speed) && resource.StartsWith("-");
+            return TryGetSpeed(resource, out _) && resource.StartsWith("-");
         }
 
         public static double GetSpeedValue(string resource)
