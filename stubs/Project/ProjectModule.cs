@@ -532,7 +532,7 @@ namespace MovieMaker.Stubs.Project
             raw._Type = kind;
             clip.EffectIds.RemoveAll(f => f.RawModel?._Type == kind);
             clip.EffectIds.Add(new AddFilterContent { ID = NewId(), RawModel = raw });
-            Post(status, clip, status == ProjectOperStatus.AfterMedisVisualEffectChange ? null : (object)true);
+            Post(status, clip, status == ProjectOperStatus.AfterMedisVisualEffectChange ? null : true);
             return clip;
         }
         #endregion
@@ -944,7 +944,7 @@ namespace MovieMaker.Stubs.Project
             {
                 return false;
             }
-            Post(status, clip, status == ProjectOperStatus.AfterMedisVisualEffectChange ? null : (object)false);
+            Post(status, clip, status == ProjectOperStatus.AfterMedisVisualEffectChange ? null : false);
             if (kind == MaterialType.Rolling)
             {
                 Post(ProjectOperStatus.AfterMotionEffectDelete, clip);
