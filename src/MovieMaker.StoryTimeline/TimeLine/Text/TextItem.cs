@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
-using Microsoft.Win32;
 using MovieMaker.Common.Utls;
 using MovieMaker.Infrastructure.Helpers;
 using MovieMaker.Infrastructure.Interfaces;

@@ -1,6 +1,5 @@
 namespace MovieMaker.StoryTimeline.TimeLine.Text {
     using MovieMaker.Bll.UndoRedo;
-    using MovieMaker.Bridge;
     using MovieMaker.Bridge.Models;
     using MovieMaker.StoryTimeline.TimeLine.Interface;
     using MovieMaker.DependencyInjection;
@@ -11,12 +10,9 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text {
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using System.Windows.Threading;
     using MovieMaker.Models;
     using MovieMaker.Models.JsonModels;
-    using MovieMaker.Models.Model;
     using MovieMaker.UICommon;
-    using MovieMaker.Infrastructure;
     using MovieMaker.Infrastructure.Helpers;
     using MovieMaker.StoryTimeline.TimeLine.Media;
     using MovieMaker.LogFactory;

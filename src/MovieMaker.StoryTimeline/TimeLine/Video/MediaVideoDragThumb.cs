@@ -4,10 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Models;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Media;
 
 namespace MovieMaker.StoryTimeline.TimeLine.Video

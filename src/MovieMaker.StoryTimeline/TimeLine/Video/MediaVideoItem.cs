@@ -1,16 +1,9 @@
 using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Config;
-using MovieMaker.Infrastructure.Helpers;
-using MovieMaker.Models;
 using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.StoryTimeline.TimeLine.Cache;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
-using MovieMaker.StoryTimeline.TimeLine.Media;
-using MovieMaker.StoryTimeline.TimeLine.Text;
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,12 +1,6 @@
 using MovieMaker.Bll.UndoRedo;
-using MovieMaker.Config;
-using MovieMaker.Models;
 using MovieMaker.StoryTimeline.TimeLine.DragDrop;
-using MovieMaker.StoryTimeline.TimeLine.Helper;
-using MovieMaker.StoryTimeline.TimeLine.Media;
-using MovieMaker.StoryTimeline.TimeLine.Text;
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;

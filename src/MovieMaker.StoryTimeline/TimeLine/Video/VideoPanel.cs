@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MovieMaker.Bll.UndoRedo;
 using MovieMaker.Bridge.Models;
-using MovieMaker.Common.Utls;
 using MovieMaker.Communication;
 using MovieMaker.DependencyInjection;
 using MovieMaker.Infrastructure.Helpers;
