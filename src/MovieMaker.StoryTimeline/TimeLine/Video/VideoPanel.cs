@@ -173,8 +173,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                 timelinePanel.SelectionService.AddToSelection(tempItem);
             }
             UpdatePlayLine(medisStatusEntity.SeekTime);
-            AudioClipContent audio = medisStatusEntity.AudioClipContent;
-            MessengerHelper.Send((TimeLineTokenType)MessageTokenType.AudioClipAfterTrim, (AudioClipContent)audio);
+            MessengerHelper.Send((TimeLineTokenType)MessageTokenType.AudioClipAfterTrim, audioClip);
         }
 
         private void OnAudioSpeedEvent(ProjectOperEntity medisStatusEntity)
@@ -188,7 +187,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                 item.UpdateControl(timelinePanel);
                 item.UpdateSpeedParam();
             }
-            MessengerHelper.Send((TimeLineTokenType)MessageTokenType.AudioClipAfterTrim, (AudioClipContent)audio);
+            MessengerHelper.Send((TimeLineTokenType)MessageTokenType.AudioClipAfterTrim, audio);
         }
 
         private void OnAfterAudioSpeedEvent(ProjectOperEntity medisStatusEntity)
