@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
 using MovieMaker.StoryTimeline.TimeLine.Helper;
 using MovieMaker.StoryTimeline.TimeLine.Interface;
 using MovieMaker.Models.Model.EnumType;
@@ -138,8 +137,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
 
         public void TrimReleationItem(HorizontalAlignment alignment, double changed)
         {
-            var parent = VisualTreeHelper.GetParent(this);
-
             double changeTime = TimeConverter.ConvertToDistance(changed, this.UnitSize);
             TrimSizeReleation(alignment, changeTime);
         }

@@ -68,7 +68,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
         protected override double CalculateWidth()
         {
             double width = 0;
-            int startTimeLenth = (int)StartTime;
             width = base.CalculateWidth();
             GetAudioImage();
             return width;

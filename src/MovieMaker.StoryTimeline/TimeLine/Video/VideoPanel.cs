@@ -326,7 +326,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                     MediaItem mediaItem = mediaPanel.GetMediaItemByID(child.ParentID);
                     if (mediaItem != null)
                     {
-                        MediaAddedEntity media = mediaItem.Tag as MediaAddedEntity;
                         double left = mediaItem.Left;
 
                         var audio = (child.Tag as SeparationAudioClipContent);
@@ -397,7 +396,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                     MediaItem mediaItem = mediaPanel.GetMediaItemByID(child.ParentID);
                     if (mediaItem != null)
                     {
-                        MediaAddedEntity media = mediaItem.Tag as MediaAddedEntity;
                         double left = mediaItem.Left;
 
                         var audio = (child.Tag as SeparationAudioClipContent);
