@@ -72,7 +72,6 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
         {
             var fileName = string.Concat(in_stClipContent.ID, ".HTML");
             var file = Path.Combine(PathUtils.TempFilesCachPath, fileName);
-            var source = file;
 
             var blankLength = int.Parse(in_stClipContent.BlankLength);
             int length = TimeConverter.GetFPSLength(int.Parse(in_stClipContent.Out) - int.Parse(in_stClipContent.In));
@@ -87,7 +86,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                 Title = in_stClipContent.RawModel.DisplayName,
                 Tag = in_stClipContent,
                 UnitSize = unitSize,
-                HtmlFile = source
+                HtmlFile = file
             };
             return textControl;
         }
@@ -125,16 +124,16 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
         private void DoTrim(HorizontalAlignment horizontalAlignment, int? pixChanged = null, int? timeChanged = null)
         {
             int changedTime = GetChangedTime(horizontalAlignment, (double)pixChanged);
-            int lp = 0, rp = 0;
+            int trimLeft = 0, trimRight = 0;
             if (horizontalAlignment == HorizontalAlignment.Left)
             {
-                lp = changedTime;
+                trimLeft = changedTime;
             }
             else
             {
-                rp = changedTime;
+                trimRight = changedTime;
             }
-            ApiClient.TextTrim(this, lp, rp);
+            ApiClient.TextTrim(this, trimLeft, trimRight);
         }
 
         protected override void CanEdit(object sender, CanExecuteRoutedEventArgs e)
@@ -213,10 +212,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                         var transitionLeft = mPanel.Children[index - 1] as TransitionItem;
                         if (transitionLeft != null && transitionLeft.ContainElement)
                         {
-                            var v = int.Parse((transitionLeft.Tag as AddTransitionContent).Out);
-                            if (v > 0)
+                            var outFrame = int.Parse((transitionLeft.Tag as AddTransitionContent).Out);
+                            if (outFrame > 0)
                             {
-                                mediaLeft -= TimeConverter.ConvertToDistance(v, transitionLeft.UnitSize);
+                                mediaLeft -= TimeConverter.ConvertToDistance(outFrame, transitionLeft.UnitSize);
                             }
                         }
                     }
@@ -225,10 +224,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                         var transitionRight = mPanel.Children[index + 1] as TransitionItem;
                         if (transitionRight != null && transitionRight.ContainElement)
                         {
-                            var v = int.Parse((transitionRight.Tag as AddTransitionContent).In);
-                            if (v > 0)
+                            var inFrame = int.Parse((transitionRight.Tag as AddTransitionContent).In);
+                            if (inFrame > 0)
                             {
-                                mediaRight += TimeConverter.ConvertToDistance(v, transitionRight.UnitSize);
+                                mediaRight += TimeConverter.ConvertToDistance(inFrame, transitionRight.UnitSize);
                             }
                         }
                     }
@@ -297,10 +296,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                         var transitionLeft = mPanel.Children[index - 1] as TransitionItem;
                         if (transitionLeft != null && transitionLeft.ContainElement)
                         {
-                            var v = int.Parse((transitionLeft.Tag as AddTransitionContent).Out);
-                            if (v > 0)
+                            var outFrame = int.Parse((transitionLeft.Tag as AddTransitionContent).Out);
+                            if (outFrame > 0)
                             {
-                                mediaLeft -= TimeConverter.ConvertToDistance(v, transitionLeft.UnitSize);
+                                mediaLeft -= TimeConverter.ConvertToDistance(outFrame, transitionLeft.UnitSize);
                             }
                         }
                     }
@@ -309,10 +308,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                         var transitionRight = mPanel.Children[index + 1] as TransitionItem;
                         if (transitionRight != null && transitionRight.ContainElement)
                         {
-                            var v = int.Parse((transitionRight.Tag as AddTransitionContent).In);
-                            if (v > 0)
+                            var inFrame = int.Parse((transitionRight.Tag as AddTransitionContent).In);
+                            if (inFrame > 0)
                             {
-                                mediaRight += TimeConverter.ConvertToDistance(v, transitionRight.UnitSize);
+                                mediaRight += TimeConverter.ConvertToDistance(inFrame, transitionRight.UnitSize);
                             }
                         }
                     }
@@ -326,9 +325,9 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                             if (transition != null && transition.ContainElement)
                             {
                                 end = transition.Left;
-                                int outValue = int.Parse((transition.Tag as AddTransitionContent).In);
-                                if (outValue > 0)
-                                    end = end + TimeConverter.ConvertToDistance(outValue, transition.UnitSize);
+                                int inValue = int.Parse((transition.Tag as AddTransitionContent).In);
+                                if (inValue > 0)
+                                    end = end + TimeConverter.ConvertToDistance(inValue, transition.UnitSize);
                                 break;
                             }
                             else
