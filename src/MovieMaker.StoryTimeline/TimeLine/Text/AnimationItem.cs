@@ -137,21 +137,21 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
 
         public void TrimReleationItem(HorizontalAlignment alignment, double changed)
         {
-            double changeTime = TimeConverter.ConvertToDistance(changed, this.UnitSize);
-            TrimSizeReleation(alignment, changeTime);
+            double changeDistance = TimeConverter.ConvertToDistance(changed, this.UnitSize);
+            TrimSizeReleation(alignment, changeDistance);
         }
 
         private void TrimSizeReleation(HorizontalAlignment alignment, double changed)
         {
-            var duration = 0.1;
+            var minDuration = 0.1;
             switch (alignment)
             {
                 case HorizontalAlignment.Left:
                     if (changed > 0)
                     {
                         var t = TimeConverter.ConvertFromDistance(changed, UnitSize);
-                        StartTick = Math.Min(StartTick + t, EndTick - duration);
-                        Duration = Math.Max(EndTick - StartTick, duration);
+                        StartTick = Math.Min(StartTick + t, EndTick - minDuration);
+                        Duration = Math.Max(EndTick - StartTick, minDuration);
                     }
                     else
                     {
@@ -171,7 +171,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                     else
                     {
                         var t = TimeConverter.ConvertFromDistance(-changed, UnitSize);
-                        EndTick = Math.Max(EndTick - t, StartTick + duration);
+                        EndTick = Math.Max(EndTick - t, StartTick + minDuration);
                         Duration = EndTick - StartTick;
                     }
                     break;
@@ -196,7 +196,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
             int timeChanged = 0;
             if (panel != null)
             {
-                double position = 0;
+                double time = 0;
 
                 // 根据将要修改的结束时间，动态判断媒资宽度，实时设置media宽度
                 if (changed > 0)
@@ -210,10 +210,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                     GetLeftPositon(panel, left, ref newChangedPosition);
                 }
 
-                panel.CalcuateStartTime(newChangedPosition, ref position);
+                panel.CalcuateStartTime(newChangedPosition, ref time);
                 if (alignment == HorizontalAlignment.Right)
                 {
-                    timeChanged = (int)(position - (this.StartTime + this.Duration));
+                    timeChanged = (int)(time - (this.StartTime + this.Duration));
                     if (changed >= 0 && timeChanged < 0)
                     {
                         timeChanged = 0;
@@ -221,7 +221,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                 }
                 else
                 {
-                    timeChanged = (int)(position - this.StartTime);
+                    timeChanged = (int)(time - this.StartTime);
                 }
             }
             return timeChanged;
@@ -229,16 +229,16 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
 
         private void GetLeftPositon(TimeLinePanel timeLinePanel, double left, ref double end)
         {
-            double p = end;
-            double pleft = left;
+            double originalEnd = end;
+            double originalLeft = left;
             MediaPanel media = timeLinePanel.GetMediaPanel();
 
             foreach (object item in media.Children.Cast<object>().Reverse())
             {
                 if (item is MediaItem mediaItem && mediaItem.ContainElement && mediaItem.IsTextEffect)
                 {
-                    double mediaItemLastTime = mediaItem.Left;
-                    double mediaItemEndTime = mediaItem.Left + mediaItem.Width;
+                    double mediaItemLeft = mediaItem.Left;
+                    double mediaItemRight = mediaItem.Left + mediaItem.Width;
                     int mediaIndex = media.Children.IndexOf(mediaItem);
 
                     // 前面如果有转场
@@ -254,7 +254,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                                 int outFrame = int.Parse(content.Out);
                                 if (outFrame > 0)
                                 {
-                                    mediaItemLastTime = mediaItemLastTime - TimeConverter.ConvertToDistance(outFrame, t.UnitSize);
+                                    mediaItemLeft = mediaItemLeft - TimeConverter.ConvertToDistance(outFrame, t.UnitSize);
                                 }
                             }
                         }
@@ -272,13 +272,13 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                                 int inFrame = int.Parse(content.In);
                                 if (inFrame > 0)
                                 {
-                                    mediaItemEndTime = mediaItemEndTime + TimeConverter.ConvertToDistance(inFrame, t.UnitSize);
+                                    mediaItemRight = mediaItemRight + TimeConverter.ConvertToDistance(inFrame, t.UnitSize);
                                 }
                             }
                         }
                     }
 
-                    if ((p > mediaItemLastTime && p < mediaItemEndTime) || (p < mediaItemLastTime && mediaItemLastTime < pleft))
+                    if ((originalEnd > mediaItemLeft && originalEnd < mediaItemRight) || (originalEnd < mediaItemLeft && mediaItemLeft < originalLeft))
                     {
                         // 当前是转场则直接返回
                         if (mediaIndex + 1 < media.Children.Count && media.Children[mediaIndex + 1] is TransitionItem t && t.ContainElement)
@@ -336,8 +336,8 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
             {
                 if (item is MediaItem mediaItem && mediaItem.ContainElement && mediaItem.IsTextEffect)
                 {
-                    double mediaItemLastTime = mediaItem.Left;
-                    double mediaItemEndTime = mediaItem.Left + mediaItem.Width;
+                    double mediaItemLeft = mediaItem.Left;
+                    double mediaItemRight = mediaItem.Left + mediaItem.Width;
                     int mediaIndex = media.Children.IndexOf(mediaItem);
 
                     // 前面如果有转场
@@ -353,7 +353,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                                 int outFrame = int.Parse(content.Out);
                                 if (outFrame > 0)
                                 {
-                                    mediaItemLastTime = mediaItemLastTime - TimeConverter.ConvertToDistance(outFrame, t.UnitSize);
+                                    mediaItemLeft = mediaItemLeft - TimeConverter.ConvertToDistance(outFrame, t.UnitSize);
                                 }
                             }
                         }
@@ -371,13 +371,13 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text
                                 int inFrame = int.Parse(content.In);
                                 if (inFrame > 0)
                                 {
-                                    mediaItemEndTime = mediaItemEndTime + TimeConverter.ConvertToDistance(inFrame, t.UnitSize);
+                                    mediaItemRight = mediaItemRight + TimeConverter.ConvertToDistance(inFrame, t.UnitSize);
                                 }
                             }
                         }
                     }
 
-                    if ((end > mediaItemLastTime && end < mediaItemEndTime) || (left < mediaItemLastTime && mediaItemLastTime < end))
+                    if ((end > mediaItemLeft && end < mediaItemRight) || (left < mediaItemLeft && mediaItemLeft < end))
                     {
                         // 当前是转场则直接返回
                         if (mediaIndex > 0)
