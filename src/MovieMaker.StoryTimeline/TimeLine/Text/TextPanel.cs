@@ -354,19 +354,19 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text {
             var timeLinePanel = _timeLinePanel;
             if (clipContent.RawModel._Type == MaterialType.FrameAnimation)
             {
-                var _itemControl = AnimationItem.CreateControl(clipContent, UnitSize);
+                var animationItem = AnimationItem.CreateControl(clipContent, UnitSize);
                 var index = GetIndexByTime(clipContent.BeginTime);
-                InsertItem(index, _itemControl);
-                _itemControl.RefreshLocation(timeLinePanel);
-                itemControl = _itemControl;
+                InsertItem(index, animationItem);
+                animationItem.RefreshLocation(timeLinePanel);
+                itemControl = animationItem;
             }
             else if (clipContent.RawModel._Type == MaterialType.AddText)
             {
-                var _itemControl = TextItem.CreateTextControl(clipContent, UnitSize);
+                var textItem = TextItem.CreateTextControl(clipContent, UnitSize);
                 var index = GetIndexByTime(clipContent.BeginTime);
-                InsertItem(index, _itemControl);
-                _itemControl.RefreshLocation(timeLinePanel);
-                itemControl = _itemControl;
+                InsertItem(index, textItem);
+                textItem.RefreshLocation(timeLinePanel);
+                itemControl = textItem;
             }
             if (itemControl != null)
             {
@@ -542,10 +542,10 @@ namespace MovieMaker.StoryTimeline.TimeLine.Text {
             double minLeft = double.MaxValue;
             for (int i = 0; i < Children.Count; i++)
             {
-                var temp = (Children[i] as TimeLineItemControl).Left;
-                if (temp < left)
+                var itemLeft = (Children[i] as TimeLineItemControl).Left;
+                if (itemLeft < left)
                 {
-                    var recLeft = left - temp;
+                    var recLeft = left - itemLeft;
                     if (recLeft < minLeft)
                     {
                         minLeft = recLeft;
