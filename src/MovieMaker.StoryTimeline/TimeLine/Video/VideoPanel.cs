@@ -378,12 +378,12 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
             {
                 for (int i = 0; i < this.Children.Count; i++)
                 {
-                    TimeLineItemControl next = this.Children[i] as TimeLineItemControl;
-                    double left = next.Left;
+                    TimeLineItemControl child = this.Children[i] as TimeLineItemControl;
+                    double left = child.Left;
                     //! 根据StartTime取得Left值
-                    GetTimeLinePanel().CalcuateLocation(next.StartTime, ref left);
-                    next.Left = left;
-                    next.PlaceOnCanvas();
+                    GetTimeLinePanel().CalcuateLocation(child.StartTime, ref left);
+                    child.Left = left;
+                    child.PlaceOnCanvas();
                 }
             }
             else
@@ -547,14 +547,14 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
 
             int insertIndex = 0;
             Point point = e.GetPosition(this);
-            double newLeft = 0;
+            double startTime = 0;
             if (max != 0)
             {
-                timelinePanel.CalcuateStartTime(point.X, ref newLeft);
+                timelinePanel.CalcuateStartTime(point.X, ref startTime);
             }
-            insertIndex = GetIndexByTime((int)newLeft);
+            insertIndex = GetIndexByTime((int)startTime);
 
-            ApiClient.BatchAddMaterial(timelinePanel, lstMaterial, null, (int)newLeft, null, insertIndex, null);
+            ApiClient.BatchAddMaterial(timelinePanel, lstMaterial, null, (int)startTime, null, insertIndex, null);
             Keyboard.ClearFocus();
             Keyboard.Focus(timelinePanel);
             FocusManager.SetIsFocusScope(timelinePanel, true);
