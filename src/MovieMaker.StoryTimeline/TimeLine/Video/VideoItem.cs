@@ -148,23 +148,23 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
         {
             var content = this.Tag as AudioClipContent;
             var clip = content.ClipData;
-            MaterialModel m = clip.RawModel;
+            MaterialModel material = clip.RawModel;
 
             var color = Application.Current.FindResource("VideoBrush") as SolidColorBrush;
 
             int start = int.Parse(clip.In);
             int end = int.Parse(clip.Out);
 
-            if (!File.Exists(m.PreviewPath) && m.IsSystem)
+            if (!File.Exists(material.PreviewPath) && material.IsSystem)
             {
-                m.PreviewPath = Path.Combine(PathUtils.MusicAppPath, Path.GetFileName(m.PreviewPath));
+                material.PreviewPath = Path.Combine(PathUtils.MusicAppPath, Path.GetFileName(material.PreviewPath));
             }
             int FrameStart, FrameEnd;
             SpeedUtil.GetWithoutSpeed(SpeedUtil.GetSpeedValue(clip.Resource), start, end, out FrameStart, out FrameEnd);
 
             if (!(this.Tag as AudioClipContent).ClipData.RawModel.IsNotFound)
             {
-                AudioCache.Instance.GetAudioImage(clip.ID, m.ID, m.PreviewPath, FrameStart, FrameEnd, color, (string img) =>
+                AudioCache.Instance.GetAudioImage(clip.ID, material.ID, material.PreviewPath, FrameStart, FrameEnd, color, (string img) =>
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -262,19 +262,19 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                                 double mw = TimeConverter.ConvertToDistance((StartTime + Duration) - maxMediaItem.StartTime,
                                     UnitSize);
 
-                                double height = pw + mw;
+                                double width = pw + mw;
                                 for (int i = pindex + 1; i < mindex; i++)
                                 {
                                     if ((mediaPanel.Children[i] as TimeLineItemControl).TimeLineItemType == TimeLineItemType.Transition)
                                     {
-                                        height += (mediaPanel.Children[i] as TimeLineItemControl).Width;
+                                        width += (mediaPanel.Children[i] as TimeLineItemControl).Width;
                                     }
                                     else
                                     {
-                                        height += TimeConverter.ConvertToDistance((mediaPanel.Children[i] as TimeLineItemControl).Duration, UnitSize);
+                                        width += TimeConverter.ConvertToDistance((mediaPanel.Children[i] as TimeLineItemControl).Duration, UnitSize);
                                     }
                                 }
-                                return height + minExWidth;
+                                return width + minExWidth;
                             }
                         }
                     }
