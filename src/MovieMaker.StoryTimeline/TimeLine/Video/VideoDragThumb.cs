@@ -41,13 +41,13 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
                         return;
 
                     //检查是否有条件移动(碰撞检查 并不返回 不修改数据库数据）
-                    double validMoveLeft = -1;
+                    double toTime = -1;
 
-                    design.CalcuateStartTime(x, ref validMoveLeft);
-                    if (validMoveLeft < 0)
+                    design.CalcuateStartTime(x, ref toTime);
+                    if (toTime < 0)
                         return;
 
-                    ApiClient.AudioMove(control, (int)validMoveLeft);
+                    ApiClient.AudioMove(control, (int)toTime);
                 }
             }
 
