@@ -67,8 +67,7 @@ namespace MovieMaker.StoryTimeline.TimeLine.Video
 
         protected override double CalculateWidth()
         {
-            double width = 0;
-            width = base.CalculateWidth();
+            double width = base.CalculateWidth();
             GetAudioImage();
             return width;
         }
