@@ -185,7 +185,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             List<double> offsetX = new List<double>();
 
             // 创建 TickLine DrawingContext
-            DrawingContext dcTickLine = TimeLineTickCanvas?.GetTimeLineTickCanvas();
+            DrawingContext dcTickLine = TimeLineTickCanvas?.OpenDrawingContext();
 
             IEnumerable<MediaItem> items = mediaPanel.Children.OfType<MediaItem>();
             if (items != null && items.Count() > 0)

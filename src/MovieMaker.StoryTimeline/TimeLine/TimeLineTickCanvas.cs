@@ -59,7 +59,7 @@ namespace MovieMaker.StoryTimeline.TimeLine
             return size;
         }
 
-        public DrawingContext GetTimeLineTickCanvas()
+        public DrawingContext OpenDrawingContext()
         {
             return drawingVisual.RenderOpen();
         }
